@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class CompactListItem : MonoBehaviour
+{
+	public CompactList control;
+
+	public string itemId;
+
+	public SpriteRenderer pic;
+
+	public float width = 50f;
+
+	public void Setup(CompactList control, string itemId)
+	{
+		this.control = control;
+		this.itemId = itemId;
+	}
+
+	public void Toggle(bool itemEnabled)
+	{
+		if ((bool)pic)
+		{
+			pic.SetSpriteAlpha(itemEnabled ? 1f : 0.5f);
+		}
+	}
+
+	/// <summary>
+	/// Forwards the press to the owning list, which calls the registered action if any.
+	/// </summary>
+	private void PressedAction()
+	{
+		control.ItemPressed(itemId);
+	}
+}

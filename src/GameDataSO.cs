@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Asset wrapper that stores a GameData.
+/// </summary>
+public class GameDataSO : ScriptableObject
+{
+    public GameData gameData;
+}

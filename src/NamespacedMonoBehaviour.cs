@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty MonoBehaviour base with no members.
+/// </summary>
+public class NamespacedMonoBehaviour : MonoBehaviour
+{
+}

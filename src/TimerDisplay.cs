@@ -1,0 +1,68 @@
+using UnityEngine;
+
+/// <summary>
+/// Counts down whole seconds once per second and shows them formatted.
+/// </summary>
+public class TimerDisplay : MonoBehaviour
+{
+    public bool allowNegative = false;
+    public bool hideWhenNegative = false;
+
+    public TextMesh display;
+    int secondsRemaining;
+
+    public int SecondsRemaining
+    {
+        get
+        {
+            return secondsRemaining;
+        }
+    }
+
+    public void Set (int seconds) {
+        secondsRemaining = seconds;
+        SetActive (true);
+        // TickDown runs immediately, so the first shown value is already one less than the seconds
+        // passed in.
+        this.ReinvokeRepeating (TickDown, 1f, 1f);
+        TickDown ();
+    }
+
+    public void Stop ()
+    {
+        this.CancelInvoke (TickDown);
+    }
+
+    public void Resume()
+    {
+        if (secondsRemaining > 0 || allowNegative)
+        {
+            this.ReinvokeRepeating(TickDown, 1f, 1f);
+        }
+    }
+
+    private void RefreshDisplay () {
+        display.text = FormatHelper.FormatSeconds (secondsRemaining);
+    }
+
+    private void TickDown () {
+        secondsRemaining--;
+        // Without allowNegative the value either hides the display and stops ticking, or holds at
+        // zero and keeps ticking.
+        if (secondsRemaining < 0 && !allowNegative) {
+            if (hideWhenNegative)
+            {
+                SetActive(false);
+                this.CancelInvoke(TickDown);
+            } else
+            {
+                secondsRemaining = 0;
+            }
+        }
+        RefreshDisplay ();
+    }
+
+    public void SetActive (bool active) {
+        gameObject.SetActive (active);
+    }
+}
