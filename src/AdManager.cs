@@ -1,14 +1,11 @@
 using System;
 using System.Collections;
-using MireLio.Extensions;
-using SalemCitySimulator;
-using SuperPowers.Extensions;
-using SuperPowers.Utility;
 using UnityEngine;
+using UnityEngine.Advertisements;
 
 /// <summary>
-/// Decides when interstitials may show, from total fuel used and premium status. Showing itself is
-/// stubbed: readiness is always false.
+/// Decides when interstitials may show, from total fuel used and premium status, and shows them and
+/// rewarded videos through the ad service.
 /// </summary>
 public class AdManager : MonoSingleton<AdManager>
 {
@@ -45,6 +42,7 @@ public class AdManager : MonoSingleton<AdManager>
         PlayerData.FuelUsedEvent += FuelUsed;
 
         initTime = DateTime.Now;
+        Advertisement.Initialize(gameId);
 
         ConfigSystem();
     }
@@ -53,7 +51,7 @@ public class AdManager : MonoSingleton<AdManager>
 
     public bool IsInitFinished()
     {
-        return true;
+        return Advertisement.isInitialized;
     }
 
     private void FuelUsed(int amount)
@@ -100,14 +98,14 @@ public class AdManager : MonoSingleton<AdManager>
 
     private void ShowInterstitial()
     {
-        // Fires InterstitialDismissedEvent after half a second of real time, which still runs
-        // while Time.timeScale is 0.
-        StartCoroutine(InterstitialClosedCoro());
+        // Fires InterstitialDismissedEvent half a second of real time after the ad closes, which
+        // still runs while Time.timeScale is 0.
+        Advertisement.Show(interstitialPlacementId, result => StartCoroutine(InterstitialClosedCoro()));
     }
 
     private bool IsInterstitialReady()
     {
-        return false;
+        return Advertisement.IsReady(interstitialPlacementId);
     }
 
     private IEnumerator InterstitialClosedCoro()
@@ -123,11 +121,23 @@ public class AdManager : MonoSingleton<AdManager>
 
     public bool IsVideoReady()
     {
-        return false;
+        return Advertisement.IsReady(rewardedPlacementId);
     }
 
     public void TryShowVideo()
     {
+        if (IsVideoReady())
+        {
+            Advertisement.Show(rewardedPlacementId, VideoClosed);
+        }
+    }
+
+    private void VideoClosed(ShowResult result)
+    {
+        if (result == ShowResult.Finished)
+        {
+            RewardedVideoReceivedRewardEvent.Invoke();
+        }
     }
 
     public string GetDebugString()

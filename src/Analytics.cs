@@ -48,39 +48,49 @@ public class Analytics : MonoBehaviour
     }
 
     public static void ReportFirebaseEvent(string eventName) {
+        Firebase.Analytics.FirebaseAnalytics.LogEvent(eventName);
     }
 
     public static void ReportFirebaseEvent(string eventName, string paramName, int paramVal) {
+        Firebase.Analytics.FirebaseAnalytics.LogEvent(eventName, paramName, paramVal);
     }
 
     public static void ReportFirebaseEvent(string eventName, string paramName, float paramVal) {
+        Firebase.Analytics.FirebaseAnalytics.LogEvent(eventName, paramName, paramVal);
     }
 
     public static void ReportFirebaseEvent(string eventName, string paramName, string paramVal) {
+        Firebase.Analytics.FirebaseAnalytics.LogEvent(eventName, paramName, paramVal);
     }
 
 	public static void ReportFirebaseEvent(string eventName, params Parameter[] parameters)
 	{
+        Firebase.Analytics.FirebaseAnalytics.LogEvent(eventName, Array.ConvertAll(parameters, p => new Firebase.Analytics.Parameter(p.id, p.val)));
     }
 
     public static void ReportFirebaseImportantEvent(string eventName)
     {
+        ReportFirebaseEvent(eventName);
     }
 
     public static void ReportFirebaseImportantEvent(string eventName, string paramName, int paramVal)
     {
+        ReportFirebaseEvent(eventName, paramName, paramVal);
     }
 
     public static void ReportFirebaseImportantEvent(string eventName, string paramName, float paramVal)
     {
+        ReportFirebaseEvent(eventName, paramName, paramVal);
     }
 
     public static void ReportFirebaseImportantEvent(string eventName, string paramName, string paramVal)
     {
+        ReportFirebaseEvent(eventName, paramName, paramVal);
     }
 
     public static void ReportFirebaseImportantEvent(string eventName, params Parameter[] parameters)
     {
+        ReportFirebaseEvent(eventName, parameters);
     }
 
     /// <summary>

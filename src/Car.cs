@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using Extensions.Printables;
-using MIVEFEN.Unity.LevelFeatures;
 using UnityEngine;
 
 [Serializable]

@@ -732,13 +732,13 @@ public class CarManager : MonoBehaviour {
         foreach (var group in pendingUpgradeDeliveries) {
             string notifId = group.GetNotifId();
             string upgradeName = GetUpgradeName(group.type);
-            Notifications.Instance.CreateNotification(notifId, System.DateTime.Now.AddSeconds(group.time), string.Format(LocalizationManager.GetText("notif_upg"), upgradeName));
+            Notifications.Instance.CreateNotification(notifId, System.DateTime.Now.AddSeconds(group.time), upgradeName, string.Format(LocalizationManager.GetText("notif_upg"), upgradeName));
         }
         foreach (var pair in playerCars) {
             PlayerCar car = pair.Value;
             if (car.IsBeingDelivered) {
                 string notifId = car.GetNotifId();
-                Notifications.Instance.CreateNotification(notifId, System.DateTime.Now.AddSeconds(car.DeliverySeconds), string.Format(LocalizationManager.GetText("notif_car"), car.Data.displayName));
+                Notifications.Instance.CreateNotification(notifId, System.DateTime.Now.AddSeconds(car.DeliverySeconds), car.Data.displayName, string.Format(LocalizationManager.GetText("notif_car"), car.Data.displayName));
             }
         }
     }

@@ -3,8 +3,7 @@ using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
 /// <summary>
-/// The constructor ignores its arguments, so every property stays at its default (null, false)
-/// after construction.
+/// A leaderboard player's name, id and avatar URL; isFriend, state and image stay at their defaults.
 /// </summary>
 [Serializable]
 public class GameServicesUserProfile : IUserProfile
@@ -17,6 +16,9 @@ public class GameServicesUserProfile : IUserProfile
 
     public GameServicesUserProfile(string userName, string id, string avatarUrl)
     {
+        this.userName = userName;
+        this.id = id;
+        AvatarURL = avatarUrl;
     }
 
 

@@ -1,4 +1,3 @@
-using Modules.General;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -248,9 +248,9 @@ public class MainPane : Pane {
 
             var dict = JsonMapper.ToObject<Dictionary<string, object>>(DistributedPrefs.pendingSave);
 
-            if(dict.ContainsKey("Main"))
+            if(dict != null)
             {
-                Dictionary<string, object> mainValues = dict["Main"] as Dictionary<string, object>;
+                Dictionary<string, object> mainValues = dict;
                 if(mainValues != null)
                 {
                     //defaults

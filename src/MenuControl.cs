@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using AudioManagement;
 using DG.Tweening;
 using Menu.PlayerInfo;
 
@@ -189,6 +188,7 @@ public class MenuControl : MonoBehaviour, IEscapeBackable
             // Returning from a race applies results and pushes result panes before the top pane is
             // shown.
             StartFromRaceResults();
+            Race.current = null;
         }
         else
         {
@@ -318,7 +318,7 @@ public class MenuControl : MonoBehaviour, IEscapeBackable
                                                                      race.raceData.Tier, raceCarId);
                 ProfileData.RaceWonWithCar(raceCarId);
             }
-            PlayerData.AddReward(reward, showOnEvents: false);
+            PlayerData.AddReward(reward, refresh: false);
 
             // Points change only when the reward has versus currency. On a win the bet is
             // subtracted. Example: reward 150, bet 100 gives +50.
@@ -731,8 +731,7 @@ public class MenuControl : MonoBehaviour, IEscapeBackable
             TutorialManager.Instance.TutorialEventCompleted(TutorialEvent.ZoneRaceStarted);
         }
 
-        // Fuel was already checked in GoRace, so the failure popup is suppressed.
-        PlayerData.TrySpendingFuel(raceData.fuelCost, showOnFalse: false);
+        PlayerData.TrySpendingFuel(raceData.fuelCost);
 
         if (raceData.Variant == RaceVariant.Daily)
         {

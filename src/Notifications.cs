@@ -216,7 +216,7 @@ public class Notifications : NotificationsBase<Notifications>
 
 	public void CreateNotification(string gameId, DateTime date, string title, string message)
 	{
-		if (Allowed)
+		if (Allowed && Options.NotificationsEnabled)
 		{
 			int androidId = 0;
 			string icon = "ic_notif";

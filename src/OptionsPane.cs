@@ -1,4 +1,3 @@
-using MoreLinq;
 using MIVEFEN.Localization;
 using UnityEngine;
 using UnityEngine.Analytics;

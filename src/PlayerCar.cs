@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Text;
 using System.Linq;
 using UnityEngine;
-using Lists;
 using Extensions.Printables;
 
-using Logs;
 
 /// <summary>
 /// A player's owned car: upgrades, cosmetics and best times, saved under "PC_" plus the car id.
@@ -288,12 +286,12 @@ public class PlayerCar
     /// <summary>
     /// The level argument is not used; the check covers the whole upgrade type.
     /// </summary>
-    public bool IsUpgradeBeingDelivered( UpgradeType upgradeType, int level )
+    public bool IsUpgradeBeingDelivered( UpgradeType upgradeType, int level = 0 )
     {
         return upgradeStatuses[ upgradeType ].DeliverySeconds > 0;
     }
 
-    public int UpgradeDeliverySeconds( UpgradeType upgradeType, int level )
+    public int UpgradeDeliverySeconds( UpgradeType upgradeType, int level = 0 )
     {
         return upgradeStatuses[ upgradeType ].DeliverySeconds;
     }
@@ -404,6 +402,22 @@ public class PlayerCar
             }
         }
         return subPartGroup;
+    }
+
+    public int GetSubPartsCountForRarities(params SubPartRarity[] rarities)
+    {
+        int count = 0;
+        foreach (var upgradeKV in upgradeStatuses)
+        {
+            foreach (SubPartRarity rarity in upgradeKV.Value.subParts)
+            {
+                if (Array.IndexOf(rarities, rarity) >= 0)
+                {
+                    count++;
+                }
+            }
+        }
+        return count;
     }
 
     public bool HasAnyNewUpgrades()

@@ -32,7 +32,7 @@ public class BestTimePair
 
 	public bool TrySetBest(RaceDistance distance, int time)
 	{
-		if (distance == RaceDistance.QuarterMile)
+		if (distance == RaceDistance.Quarter)
 		{
 			// A stored 0 means no time, so any first time is accepted even though it is not below
 			// 0.

@@ -126,9 +126,9 @@ public class PromoPackWindow : Window, IEscapeBackable
             }
 
             OneTimeOfferData data = promoManager.GetOneTimeOfferData(offer.id);
-            // Unobtainable-car offers get the blueprint title; every other condition gets the
+            // Blueprint car offers get the blueprint title; every other condition gets the
             // losing-streak title.
-            string localId = data.conditionType == OneTimeOfferConditionType.UnobtainableCarsFilter ? "specialpack_blueprint_unlock_car_title" : "specialpack_losestreak_title";
+            string localId = data.conditionType == OneTimeOfferData.Condition.BlueprintCarBuy ? "specialpack_blueprint_unlock_car_title" : "specialpack_losestreak_title";
 
             offerButton.SetForOneTimeOffer(offer.id, localId, offer.GetSecondsUntilEnd());
         }

@@ -138,25 +138,25 @@ public class RaceManager : MonoBehaviour {
 				break;
 			case TutorialStep.InitialOpponentRace:
 			case TutorialStep.InitialOpponentRaceLost:
-				TutorialManager.Instance.TutorialEventCompleted (hasWon ? TutorialEvent.InitialOpponentRaceWon : TutorialEvent.InitialOpponentRaceLost);
+				TutorialManager.Instance.TutorialEventCompleted (hasWon ? TutorialEvent.FirstRaceFinishedWin : TutorialEvent.FirstRaceFinishedLoss);
 				break;
 			case TutorialStep.ZoneRace:
 			case TutorialStep.ZoneRaceExplained:
 			case TutorialStep.ZoneRaceStarted:
 				if (race.Variant == RaceVariant.Zone) {
-					TutorialManager.Instance.TutorialEventCompleted (hasWon ? TutorialEvent.ZoneRaceFinishedWon : TutorialEvent.ZoneRaceFinishedLost);
+					TutorialManager.Instance.TutorialEventCompleted (hasWon ? TutorialEvent.ZoneRaceWon : TutorialEvent.ZoneRaceLost);
 				}
 				break;
 			case TutorialStep.BossRace:
 			case TutorialStep.BossRaceExplained:
 				if (race.Variant == RaceVariant.Boss) {
-					TutorialManager.Instance.TutorialEventCompleted (hasWon ? TutorialEvent.BossRaceFinishedWon : TutorialEvent.BossRaceFinishedLost);
+					TutorialManager.Instance.TutorialEventCompleted (hasWon ? TutorialEvent.BossRaceWon : TutorialEvent.BossRaceLost);
 				}
 				break;
 			case TutorialStep.InfluenceRace:
 			case TutorialStep.InfluenceRaceExplained:
-				if (race.Variant == RaceVariant.Normal) {
-					TutorialManager.Instance.TutorialEventCompleted (hasWon ? TutorialEvent.InfluenceRaceFinishedWon : TutorialEvent.InfluenceRaceFinishedLost);
+				if (race.Variant == RaceVariant.Influence) {
+					TutorialManager.Instance.TutorialEventCompleted (hasWon ? TutorialEvent.InfluenceRaceWon : TutorialEvent.InfluenceRaceLost);
 				}
 				break;
 			case TutorialStep.ZeroRacesAfterRanking:

@@ -1,4 +1,3 @@
-using MIVEFEN.Common;
 using UnityEngine;
 
 /// <summary>

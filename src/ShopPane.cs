@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameAnalyticsSDK;
 using System.Collections.Generic;
 using Menu.PlayerInfo;
 

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using GameAnalyticsSDK;
 
 /// <summary>
 /// Social rewards screen; only one instance is live at a time, and the static instance field is

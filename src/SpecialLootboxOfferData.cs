@@ -8,7 +8,7 @@ public class SpecialLootboxOfferData
 {
     public enum Condition
     {
-        TierFinished,
+        UnlockedTier,
         CarBought
     }
 

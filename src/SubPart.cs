@@ -1,5 +1,4 @@
 using System;
-using Lists;
 
 [Serializable]
 public class SubPart

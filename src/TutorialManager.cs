@@ -1,29 +1,4 @@
 using System;
-using Core.Network.Services.Apis.Analytics;
-using Game.DataController.Cars;
-using Game.DataController.PopupItems;
-using Game.DataController.RaceItemsUnlock;
-using Game.DataController.ResourceItemsUnlock;
-using Game.DataController.ResourceItemsUpgrade;
-using Game.ExternalData.Db;
-using Game.Managers;
-using Game.Managers.Menu.Pane;
-using Game.Managers.MoneySafe;
-using Game.Services.MenuSaf;
-using Game.Services.Network;
-using Game.Services.PopupSystem.Collections;
-using Game.Services.PopupSystem.Popups;
-using Game.Views.MenuSafScene.Panes.DailyReward;
-using Game.Views.MenuSafScene.Panes.PanelLibrary;
-using Game.Views.MenuSafScene.Panes.PartsShop;
-using Game.Views.MenuSafScene.Panes.PartsShop.Buy;
-using Game.Views.MenuSafScene.Panes.Upgrade;
-using Game.Views.MenuSafScene.Panes.Upgrade.Overview.Ranking;
-using Game.Views.MenuSafScene.Panes.Upgrade.Part;
-using Game.Views.RaceScene;
-using Game.Views.RaceScene.Scene;
-using Game.Views.RaceScene.Scene.Stats;
-using Malee;
 using UnityEngine;
 
 

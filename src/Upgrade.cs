@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Lists;
 
 [Serializable]
 public class Upgrade

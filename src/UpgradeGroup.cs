@@ -1,7 +1,5 @@
 using System;
-using Lists;
 using UnityEngine;
-using Logs;
 
 [Serializable]
 public class UpgradeGroup

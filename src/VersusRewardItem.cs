@@ -1,3 +1,4 @@
+using DG.Tweening;
 using UnityEngine;
 
 public class VersusRewardItem : MonoBehaviour {
@@ -92,6 +93,17 @@ public class VersusRewardItem : MonoBehaviour {
                 rewardDisplay.text = "?";
                 break;
         }
+    }
+
+    public void AnimateShowCheckmark(float duration) {
+        checkmark.gameObject.SetActive(true);
+        checkmark.SetSpriteAlpha(0.0f);
+        tweener = DOTween.To(alpha => checkmark.SetSpriteAlpha(alpha), 0.0f, 1.0f, duration);
+    }
+
+    public void AnimateHidePadlock(float duration) {
+        tweener = DOTween.To(alpha => padlock.SetSpriteAlpha(alpha), 1.0f, 0.0f, duration)
+            .OnComplete(() => padlock.gameObject.SetActive(false));
     }
 
     public void SetClaimable(bool claimable) {

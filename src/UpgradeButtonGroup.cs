@@ -1,13 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Marks which upgrade category a toggle button selects.
-/// </summary>
-public class UpgradeButton : ToggleMenuButton
-{
-    public UpgradeType upgradeType;
-}
-
 public class UpgradeButtonGroup : MonoBehaviour
 {
     public UpgradePane control;

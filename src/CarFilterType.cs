@@ -1,0 +1,5 @@
+public enum CarFilterType
+{
+    Tier,
+    Car
+}

@@ -1,0 +1,8 @@
+public enum CustomizeTutorialStep
+{
+    NotStarted,
+    Started,
+    ChangedColor,
+    ChangedDecal,
+    Finished
+}

@@ -1,0 +1,8 @@
+public enum DailyState
+{
+    Inactive,
+    Active,
+    ActiveFailed,
+    Completed,
+    Failed
+}

@@ -1,0 +1,8 @@
+public enum LootboxDropRarity
+{
+    None,
+    Common,
+    Uncommon,
+    Rare,
+    Epic
+}

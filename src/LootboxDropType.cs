@@ -1,0 +1,8 @@
+public enum LootboxDropType
+{
+    Cash,
+    Premium,
+    Versus,
+    SubPart,
+    Blueprint
+}

@@ -1,0 +1,8 @@
+public enum NitroTutorialStep
+{
+    NotStarted,
+    Started,
+    Asked,
+    Bought,
+    Finished
+}

@@ -1,0 +1,5 @@
+public enum PromoOfferType
+{
+    StarterPack,
+    OneTimeOffer
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// What one opened lootbox gave.
+/// </summary>
+public class UnpackedLootbox
+{
+    public string lootboxId;
+    public List<LootboxData.Drop> allDrops = new List<LootboxData.Drop>();
+}
