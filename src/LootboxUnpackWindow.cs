@@ -69,7 +69,7 @@ public class LootboxUnpackWindow : Window, IEscapeBackable
             case LootboxDropType.SubPart:
                 SubPart part = CarManager.Instance.GetSubPart(drop.itemId);
                 return LocalizationManager.GetText("lootbox_drop_subpart", drop.amount.ToString(),
-                    LocalizationManager.GetText("subpart_type_" + part.type.ToString().ToLowerInvariant()), part.bonus.ToString());
+                    LocalizationManager.GetText("subpart_type_" + part.type.ToString().ToLowerInvariant()), part.bonus.ToString("+0;-0"));
             default:
                 BlueprintData blueprint = CarManager.Instance.GetBlueprintData(b => b.invId == drop.itemId);
                 string carName = blueprint != null ? CarManager.Instance.GetCar(blueprint.carId).displayName : string.Empty;

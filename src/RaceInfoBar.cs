@@ -14,7 +14,6 @@ public class RaceInfoBar : MonoBehaviour
 
     public MapPane control;
 
-    public GameObject unlockedGroup;
     public TMLocalizedLabel nameDisplay;
     public TMLocalizedLabel descriptionDisplay;
     public TMProFontLabel rewardDisplay;
@@ -25,16 +24,16 @@ public class RaceInfoBar : MonoBehaviour
     public GameObject rankGroup;
     public TMLocalizedLabel rankDisplay;
 
-    public GameObject lockedGroup;
     public TMLocalizedLabel lockedDisplay;
     public SpriteRenderer bossPic;
 
     private Func<RaceData> currentRaceGetter;
+    private bool locked;
 
     public void SetForUnlocked()
     {
-        unlockedGroup.SetActive(true);
-        lockedGroup.SetActive(false);
+        SetLocked(false);
+        Refresh();
     }
 
     /// <summary>
@@ -42,10 +41,28 @@ public class RaceInfoBar : MonoBehaviour
     /// </summary>
     public void SetForLocked(int tier, string bossPicId)
     {
-        unlockedGroup.SetActive(false);
-        lockedGroup.SetActive(true);
+        SetLocked(true);
         lockedDisplay.Refresh("map_tier_locked", (tier - 1).ToString());
         bossPic.sprite = MenuSprites.GetBigCharacterSprite(bossPicId);
+    }
+
+    private void SetLocked(bool locked)
+    {
+        this.locked = locked;
+        nameDisplay.gameObject.SetActive(!locked);
+        descriptionDisplay.gameObject.SetActive(!locked);
+        rewardDisplay.gameObject.SetActive(!locked);
+        fuelCostDisplay.gameObject.SetActive(!locked);
+        lockedDisplay.gameObject.SetActive(locked);
+        bossPic.gameObject.SetActive(locked);
+        if (locked)
+        {
+            difficultyDisplay.gameObject.SetActive(false);
+            positionDisplay.gameObject.SetActive(false);
+            rankingButton.SetActive(false);
+            rankGroup.SetActive(false);
+            rankDisplay.gameObject.SetActive(false);
+        }
     }
 
     public void LoadRace<T>(RaceGroup<T> group) where T : RaceData, new()
@@ -53,12 +70,13 @@ public class RaceInfoBar : MonoBehaviour
         currentRaceGetter = () => group.GetCurrentRace();
         rankingButton.SetActive(group is InfluenceRaceGroup);
         rankGroup.SetActive(group is ZoneRaceGroup);
+        rankDisplay.gameObject.SetActive(group is ZoneRaceGroup);
         Refresh();
     }
 
     public void Refresh()
     {
-        if (currentRaceGetter == null)
+        if (currentRaceGetter == null || locked)
         {
             return;
         }

@@ -7,7 +7,6 @@ using UnityEngine;
 /// </summary>
 public class StarterPackGroup : MonoBehaviour
 {
-    public GameObject carGroup;
     public TextMesh carNameDisplay;
     public Renderer carPreview;
     public TMProFontLabel currency1Display;
@@ -28,7 +27,8 @@ public class StarterPackGroup : MonoBehaviour
         StarterPackData pack = promoManager.GetStarterPackData(packId);
         bool betterOffer = promoManager.IsPackBetterOfferActive;
 
-        carGroup.SetActive(pack.HasCar());
+        carNameDisplay.gameObject.SetActive(pack.HasCar());
+        carPreview.gameObject.SetActive(pack.HasCar());
         if (pack.HasCar())
         {
             CarData car = CarManager.Instance.GetCar(pack.carId);

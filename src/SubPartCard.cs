@@ -8,8 +8,6 @@ public class SubPartCard : MonoBehaviour
 {
     private const string PrefabPath = "Prefabs/SubPartCard";
 
-    public SpriteRenderer icon;
-    public SpriteRenderer background;
     public TMLocalizedLabel typeDisplay;
     public TMLocalizedLabel rarityDisplay;
     public TextMesh bonusDisplay;
@@ -27,11 +25,9 @@ public class SubPartCard : MonoBehaviour
         card.picker = picker;
         card.Part = part;
         card.button.roller = picker.list;
-        card.icon.sprite = MenuSprites.Instance.GetSubPartIcon(part.type);
-        card.background.sprite = MenuSprites.Instance.GetSubPartBackground(part.rarity);
         card.typeDisplay.Refresh("subpart_type_" + part.type.ToString().ToLowerInvariant());
         card.rarityDisplay.Refresh("subpart_rarity_" + part.rarity.ToString().ToLowerInvariant());
-        card.bonusDisplay.text = "+" + part.bonus;
+        card.bonusDisplay.text = part.bonus.ToString("+0;-0");
         card.quantityDisplay.text = "x" + quantity;
         card.SetFocused(false);
         return card;

@@ -27,7 +27,7 @@ public class SubPartReplacePrompt : Window
 
     private static string GetPartText(SubPart part)
     {
-        return LocalizationManager.GetText("subpart_rarity_" + part.rarity.ToString().ToLowerInvariant()) + " +" + part.bonus;
+        return LocalizationManager.GetText("subpart_rarity_" + part.rarity.ToString().ToLowerInvariant()) + " " + part.bonus.ToString("+0;-0");
     }
 
     private void ConfirmAction()

@@ -146,6 +146,7 @@ namespace UnityEngine
             invokes.Clear();
             destroys.Clear();
             scenes.Clear();
+            SceneManager.ClearLoaded();
             sceneLoads.Clear();
             activeScene = "";
             QuitRequested = Paused = false;
@@ -438,6 +439,7 @@ namespace UnityEngine
                 roots.Add(go);
             }
             foreach (var go in roots) go.SetActive(true);
+            SceneManager.Loaded(op.sceneName);
             op.Finish();
         }
 

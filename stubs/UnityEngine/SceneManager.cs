@@ -9,8 +9,16 @@ namespace UnityEngine.SceneManagement
         public string name { get; }
     }
 
+    public enum LoadSceneMode { Single, Additive }
+
     public static class SceneManager
     {
+        /// <summary>Raised when a scene's roots are created and awake, before their Start.</summary>
+        public static event System.Action<Scene, LoadSceneMode> sceneLoaded;
+
+        internal static void Loaded(string name) { sceneLoaded?.Invoke(new Scene(name), LoadSceneMode.Single); }
+        internal static void ClearLoaded() { sceneLoaded = null; }
+
         /// <summary>Loads the scene at the start of the next frame.</summary>
         public static void LoadScene(string sceneName) { Engine.LoadScene(sceneName, false); }
 

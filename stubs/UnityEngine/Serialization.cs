@@ -12,7 +12,7 @@ namespace UnityEngine
 {
     internal static class Ser
     {
-        const int MaxChildDepth = 4, MaxDepth = 10;
+        const int MaxChildDepth = 8, MaxDepth = 10;
         const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Dictionary<Type, FieldInfo[]> serialized = new Dictionary<Type, FieldInfo[]>(), all = new Dictionary<Type, FieldInfo[]>();
         static readonly Assembly stubs = typeof(Object).Assembly;
