@@ -4,8 +4,9 @@ using UnityEngine;
 
 /// <summary>
 /// What the Menu scene's file holds beyond what the engine fills in from the scripts: each pane's
-/// type, the shop pages' item slots, one map tier a race tier, and blank art in the menu's sprite
-/// arrays. No layout or art is invented beyond the counts the scripts index.
+/// type, the windows and the quit popup hidden until shown, the shop pages' item slots, one map tier
+/// a race tier, and blank art in the menu's sprite arrays. No layout or art is invented beyond the
+/// counts the scripts index.
 /// </summary>
 public static class MenuScene
 {
@@ -18,6 +19,11 @@ public static class MenuScene
         {
             pane.Value.type = pane.Key;
         }
+        foreach (Window window in Object.FindObjectsOfType<Window>())
+        {
+            window.gameObject.SetActive(false);
+        }
+        menu.quitConfirmPopup.SetActive(false);
 
         ShopData shopData = GameData.instance.shopData;
         AddItems(Get<ShopPage>(menu.shopPane, "cashPage"), shopData.GetNormalItemsByType(CurrencyType.Cash).Length);

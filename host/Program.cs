@@ -30,7 +30,11 @@ public static class Program
             {
                 break;
             }
-            Console.WriteLine(Command(words[0], words.Skip(1).ToArray()));
+            string output = Command(words[0], words.Skip(1).ToArray());
+            if (output.Length > 0)
+            {
+                Console.WriteLine(output);
+            }
         }
         if (!Engine.QuitRequested)
         {

@@ -52,6 +52,11 @@ public class Loader : MonoBehaviour, IEscapeBackable {
 		MenuControl.InputSuppressedByLoader = true;
 		Application.backgroundLoadingPriority = ThreadPriority.High;
 
+		// The tips are the strings table's loading_tip_1, loading_tip_2, ...
+		for( int i = 1; LocalizationManager.Has( "loading_tip_" + i ); i++ ) {
+			this.strings.Add( LocalizationManager.GetText( "loading_tip_" + i ) );
+		}
+
 		// Select a random selection of strings.
 		for( int i = 0; i < 6; i++ ) {
 			// Six tips are drawn because Load reads usedStrings up to index 5.
