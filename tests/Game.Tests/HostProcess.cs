@@ -36,6 +36,13 @@ sealed class HostProcess
         }
     }
 
+    /// <summary>Starts from a save of a player who has finished the tutorial and nothing more.</summary>
+    public HostProcess TutorialDone()
+    {
+        File.WriteAllText(prefsPath, "{\"strings\":{\"Main\":\"{\\\"Tut\\\":\\\"27.6.4.4.4\\\",\\\"version\\\":\\\"1\\\"}\"}}");
+        return this;
+    }
+
     public string Prefs()
     {
         return File.ReadAllText(prefsPath);
