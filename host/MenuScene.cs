@@ -15,20 +15,46 @@ public static class MenuScene
     public static void Setup()
     {
         MenuControl menu = MenuControl.instance;
+        // The options pane's object holds an OptionsPane (MenuControl's field is typed Pane); the
+        // language label is on its button.
+        Object.DestroyImmediate(menu.optionsPane.gameObject);
+        OptionsPane options = Object.Instantiate(Resources.Load<GameObject>("OptionsPane"), menu.transform).GetComponent<OptionsPane>();
+        options.languageLabel.transform.SetParent(options.languageButton.transform, false);
+        options.gameObject.SetActive(false);
+        menu.panes[PaneType.Options] = menu.optionsPane = options;
         foreach (KeyValuePair<PaneType, Pane> pane in menu.panes)
         {
             pane.Value.type = pane.Key;
         }
-        foreach (Window window in Object.FindObjectsOfType<Window>())
+        foreach (Window window in menu.GetComponentsInChildren<Window>(true))
         {
             window.gameObject.SetActive(false);
         }
         menu.quitConfirmPopup.SetActive(false);
+        // The delivery window's labels hold the default delivery wording (SetForBlueprintDelivery(false)'s).
+        menu.deliveryWindow.labelDisplay.localizationId = "delivery_label";
+        menu.deliveryWindow.descriptionDisplay.localizationId = "delivery_description";
 
         ShopData shopData = GameData.instance.shopData;
         AddItems(Get<ShopPage>(menu.shopPane, "cashPage"), shopData.GetNormalItemsByType(CurrencyType.Cash).Length);
         AddItems(Get<ShopPage>(menu.shopPane, "premiumPage"), shopData.GetNormalItemsByType(CurrencyType.Premium).Length);
         AddItems(Get<ShopPage>(menu.shopPane, "versusPage"), shopData.GetNormalItemsByType(CurrencyType.Versus).Length);
+        // Each shop page sits in its window, the promo pack window spawns its tabs from a prefab, and
+        // each top bar's back button is a button.
+        foreach (string page in new[] { "cash", "premium", "versus", "lootbox" })
+        {
+            Get<Component>(menu.shopPane, page + "Page").transform.SetParent(Get<GameObject>(menu.shopPane, page + "Window").transform, false);
+        }
+        // The special lootbox offer's countdown label holds its wording.
+        Get<MIVEFEN.Localization.TMProLocalizedLabel>(Get<LootboxShopPage>(menu.shopPane, "lootboxPage").specialOfferItem, "timerDisplay").localizationId = "lootbox_offer_ends";
+        typeof(PromoPackWindow).GetField("promoPackButtonPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu.promoPackWindow, Resources.Load<GameObject>("Prefabs/PromoPackButton"));
+        foreach (Menu.PlayerInfo.InfoBar bar in Object.FindObjectsOfType<Menu.PlayerInfo.InfoBar>())
+        {
+            MenuButton back = bar.backButton.AddComponent<MenuButton>();
+            back.target = bar.gameObject;
+            back.methodName = "BackAction";
+            back.actionName = "escape";
+        }
 
         var tiers = new MapTier[GameData.instance.raceTiers.Length];
         for (int i = 0; i < tiers.Length; i++)
@@ -36,6 +62,44 @@ public static class MenuScene
             tiers[i] = Object.Instantiate(Resources.Load<GameObject>("Prefabs/MapTier"), menu.mapPane.list.transform).GetComponent<MapTier>();
         }
         menu.mapPane.tiers = tiers;
+        // A daily race row names its day, and its busted stamp is a sprite.
+        DailyListItem dailyItem = Resources.Load<GameObject>("Prefabs/DailyListItem").GetComponent<DailyListItem>();
+        dailyItem.nameDisplay.localizationId = "daily_race_day";
+        if (dailyItem.bustedObject.GetComponent<SpriteRenderer>() == null)
+        {
+            dailyItem.bustedObject.AddComponent<SpriteRenderer>();
+        }
+
+        // The mechanic pane: a button a boost, the free-fuel view hidden until chosen, each display in the group showing it.
+        MechanicPane mechanic = menu.mechanicPane;
+        mechanic.buttons = new MechanicButton[GameData.instance.mechanic.boosts.Length];
+        for (int i = 0; i < mechanic.buttons.Length; i++)
+        {
+            mechanic.buttons[i] = Object.Instantiate(Resources.Load<GameObject>("Prefabs/MechanicButton"), mechanic.mechInactiveGroup.transform).GetComponent<MechanicButton>();
+            mechanic.buttons[i].priceDisplay.transform.SetParent(mechanic.buttons[i].priceGroup.transform, false);
+        }
+        mechanic.racesLeftDisplay.transform.SetParent(mechanic.mechActiveGroup.transform, false);
+        mechanic.mechActiveGroup.transform.SetParent(mechanic.mainGroup.transform, false);
+        mechanic.mechInactiveGroup.transform.SetParent(mechanic.mainGroup.transform, false);
+        mechanic.freeFuelGroup.SetActive(false);
+        mechanic.tankUpgradePriceDisplay.transform.SetParent(mechanic.upgradeTankButton.transform, false);
+        foreach (Component part in new Component[] { mechanic.upgradeTankButton.transform, mechanic.unlimitedFuelPriceDisplay, mechanic.refillCostDisplay })
+        {
+            part.transform.SetParent(mechanic.fuelGroup.transform, false);
+        }
+
+        // The fuel bar's main segment is a sprite, tinted for unlimited fuel.
+        foreach (Menu.PlayerInfo.FuelDisplay fuel in Object.FindObjectsOfType<Menu.PlayerInfo.FuelDisplay>())
+        {
+            fuel.bar.mainBar.gameObject.AddComponent<SpriteRenderer>();
+        }
+
+        // The garage's car list spawns its items from a prefab; its tier filter has an item a tier.
+        CompactList tierList = menu.garagePane.tierFilterList;
+        menu.garagePane.carList.itemPrefab = tierList.itemPrefab = Resources.Load<GameObject>("Prefabs/CompactListItem");
+        tierList.Create(System.Array.ConvertAll(GameData.instance.raceTiers, t => t.Tier.ToString()));
+        tierList.items.ForEach(item => item.name = "tier" + item.itemId);
+        SocialRewards(menu.socialRewardsPane);
 
         GameObject sprites = Resources.Load<GameObject>("MenuSprites");
         foreach (FieldInfo field in typeof(MenuSprites).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -60,13 +124,79 @@ public static class MenuScene
                 field.SetValue(sprites.GetComponent<MenuSprites>(), art);
             }
         }
+        // The upgrade pane has a sub-part socket display for each socket of the upgrade that has the most.
+        int socketCount = 0;
+        foreach (CarData car in GameData.instance.cars)
+        {
+            foreach (UpgradeGroup group in car.upgradeGroupsRaw)
+            {
+                socketCount = Mathf.Max(socketCount, group.sockets.Length);
+            }
+        }
+        var sockets = new SubPartSocketDisplay[socketCount];
+        for (int i = 0; i < socketCount; i++)
+        {
+            sockets[i] = Object.Instantiate(Resources.Load<GameObject>("Prefabs/SubPartSocketDisplay"), menu.upgradePane.transform).GetComponent<SubPartSocketDisplay>();
+            Object.DestroyImmediate(sockets[i].control.gameObject); // the prefab's own stand-in pane
+            sockets[i].control = menu.upgradePane;
+            sockets[i].socketIndex = i;
+        }
+        typeof(UpgradePane).GetField("socketDisplays", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu.upgradePane, sockets);
+        // The upgrade pane's stats show the viewed stage's change (less weight is better), each change in its group.
+        StatDisplayGroup stats = menu.upgradePane.statDisplay;
+        foreach (string stat in new[] { "power", "weight", "grip", "gearbox" })
+        {
+            FieldInfo field = typeof(StatDisplayGroup).GetField(stat);
+            Object.DestroyImmediate(((StatDisplay)field.GetValue(stats)).gameObject);
+            var display = Object.Instantiate(Resources.Load<GameObject>("Prefabs/ChangeableStatDisplay"), stats.transform).GetComponent<ChangeableStatDisplay>();
+            display.name = stat;
+            display.lowerIsBetter = stat == "weight";
+            display.changeDisplay.transform.SetParent(display.changeGroup.transform, false);
+            field.SetValue(stats, display);
+        }
+        // A rating display's second number sits in its upgrade group, shown only when the rating would change.
+        foreach (RatingDisplay rating in menu.GetComponentsInChildren<RatingDisplay>(true))
+        {
+            rating.toDisplay.transform.SetParent(rating.upgradeGroup.transform, false);
+        }
+        // The upgrade models (stages 0 to 5) are meshes: UpgradePane fades their Renderer.
+        foreach (UpgradeType type in System.Enum.GetValues(typeof(UpgradeType)))
+        {
+            for (int stage = 0; stage <= 5; stage++)
+            {
+                GameObject model = MenuSprites.GetUpgradeGameObject(type, stage);
+                if (model.GetComponent<Renderer>() == null)
+                {
+                    model.AddComponent<MeshRenderer>();
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The favour windows and their check-all marks show on a tap; each window holds its header, and
+    /// each list's roller sits in the parent its boxes are read from.
+    /// </summary>
+    public static void SocialRewards(SocialRewardsPane pane)
+    {
+        foreach (GameObject hidden in new[] { pane.returnFavorWindow, pane.returnAskRequestsWindow, pane.checkAllFuel, pane.checkAllPowerBoost, pane.checkAllAskFuel, pane.checkAllAskPowerBoost })
+        {
+            hidden.SetActive(false);
+        }
+        pane.returnFavorWindowHeader.transform.SetParent(pane.returnFavorWindow.transform, false);
+        pane.returnAskWindowHeader.transform.SetParent(pane.returnAskRequestsWindow.transform, false);
+        pane.playerBoxRoller.transform.SetParent(pane.playerBoxesParent.transform, false);
+        pane.playerBoxAskRoller.transform.SetParent(pane.playerBoxesAskParent.transform, false);
     }
 
     private static void AddItems(ShopPage page, int count)
     {
         for (int i = page.GetComponentsInChildren<ShopItem>(true).Length; i < count; i++)
         {
-            Object.Instantiate(Resources.Load<GameObject>("ShopItem"), page.transform);
+            // Its bonus label sits in the bonus group and holds the bonus wording ("+amount currency").
+            ShopItem item = Object.Instantiate(Resources.Load<GameObject>("ShopItem"), page.transform).GetComponent<ShopItem>();
+            item.freeDisplay.transform.SetParent(item.freeGroup.transform, false);
+            item.freeDisplay.localizationId = "shop_item_bonus";
         }
     }
 

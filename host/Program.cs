@@ -100,9 +100,14 @@ public static class Program
         }
     }
 
-    /// <summary>Calls Method on the active component of class Type, as a button naming that handler does.</summary>
+    /// <summary>
+    /// Calls Method on the active component of class Type, as a button naming that handler does;
+    /// "Name/Type" picks the one on the object whose path ends in Name.
+    /// </summary>
     private static string Press(string typeName, string method)
     {
+        string objectName = typeName.Contains('/') ? typeName.Substring(0, typeName.LastIndexOf('/')) : null;
+        typeName = typeName.Substring(typeName.LastIndexOf('/') + 1);
         Type type = typeof(MenuControl).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t));
         if (type == null)
         {
@@ -110,7 +115,7 @@ public static class Program
         }
         Engine.RunUntil(() => MenuControl.InputEnabled || MenuControl.instance == null, 5f);
         Component target = Object.FindObjectsOfType(type).Cast<Component>()
-            .LastOrDefault(c => !(c is Behaviour) || ((Behaviour)c).enabled);
+            .LastOrDefault(c => (!(c is Behaviour) || ((Behaviour)c).enabled) && (objectName == null || ("/" + Path(c.transform)).EndsWith("/" + objectName)));
         if (target == null)
         {
             return "no active " + typeName;
@@ -141,11 +146,16 @@ public static class Program
         {
             return;
         }
-        string path = label.name;
-        for (Transform parent = label.transform.parent; parent != null; parent = parent.parent)
+        lines.Add(Path(label.transform) + ": " + text.Replace("\n", " "));
+    }
+
+    private static string Path(Transform transform)
+    {
+        string path = transform.name;
+        for (Transform parent = transform.parent; parent != null; parent = parent.parent)
         {
             path = parent.name + "/" + path;
         }
-        lines.Add(path + ": " + text.Replace("\n", " "));
+        return path;
     }
 }

@@ -88,8 +88,18 @@ public class DailyManager
     {
         string saved = SaveManager.Instance.GetString(PrefsKey);
         string[] subs = string.IsNullOrEmpty(saved) ? new string[0] : saved.Split(SaveSeparator);
-        this.CurrentRaceIndex = subs.Length == 3 ? Mathf.Min(int.Parse(subs[0]), this.races.Length) : 0;
-        this.currentFailed = subs.Length == 3 && subs[1] == "1";
-        this.nextRaceTime = subs.Length == 3 ? new DateTime(long.Parse(subs[2])) : DateTime.MinValue;
+        try
+        {
+            this.CurrentRaceIndex = subs.Length == 3 ? Mathf.Min(int.Parse(subs[0]), this.races.Length) : 0;
+            this.currentFailed = subs.Length == 3 && subs[1] == "1";
+            this.nextRaceTime = subs.Length == 3 ? new DateTime(long.Parse(subs[2])) : DateTime.MinValue;
+        }
+        catch (Exception)
+        {
+            // A broken save loads as a missing one.
+            this.CurrentRaceIndex = 0;
+            this.currentFailed = false;
+            this.nextRaceTime = DateTime.MinValue;
+        }
     }
 }

@@ -276,6 +276,7 @@ public class DealerPane : Pane
 
         bool delivered = car.deliveryTime <= 0;
         CarManager.Instance.BuyCar(car.id, delivered, car.colorIds[currentColorIndex]);
+        Menu.PlayerInfo.InfoBar.instance.ResetCar();
         PlayerData.AddExp(car.xpForBuying);
         MenuControl.instance.AwardPendingLevels();
         TutorialManager.Instance.TutorialEventCompleted(TutorialEvent.CarBought);

@@ -38,8 +38,16 @@ public class FreeFuelTimer : MonoSingleton<FreeFuelTimer>
 
     protected override void Init()
     {
-        string saveString = SaveManager.Instance.GetString(PrefsKey);
-        save = string.IsNullOrEmpty(saveString) ? new SaveContainer() : JsonMapper.ToObject<SaveContainer>(saveString);
+        string saveString = PlayerPrefs.GetString(PrefsKey);
+        try
+        {
+            save = string.IsNullOrEmpty(saveString) ? new SaveContainer() : JsonMapper.ToObject<SaveContainer>(saveString);
+        }
+        catch (Exception)
+        {
+            // A broken save loads as a new one, as the game's other JSON saves do.
+            save = new SaveContainer();
+        }
         Refill();
         InvokeRepeating("Refill", 1f, 1f);
     }
@@ -81,8 +89,13 @@ public class FreeFuelTimer : MonoSingleton<FreeFuelTimer>
         }
     }
 
+    /// <summary>
+    /// Kept beside the fuel in PlayerPrefs and written at once, as the fuel is, so a reload of the
+    /// main save never brings back an interval start whose fuel was already given.
+    /// </summary>
     private void Save()
     {
-        SaveManager.Instance.SetString(PrefsKey, JsonMapper.ToJson(save));
+        PlayerPrefs.SetString(PrefsKey, JsonMapper.ToJson(save));
+        PlayerPrefs.Save();
     }
 }

@@ -142,7 +142,9 @@ public static class GameServices
         LeaderboardID tierBoard;
         if (Enum.TryParse("Tier_" + tier + "_BestTime" + mile, out tierBoard))
         {
-            TryReportScore(tierBoard, time);
+            // The tier's best, so a slower race does not replace it on the board.
+            BestTimePair best = ProfileData.tierBestTimes[tier - 1];
+            TryReportScore(tierBoard, distance == RaceDistance.Half ? best.BestHalfTime : best.BestQuarterTime);
         }
         if (overallBest)
         {
@@ -199,14 +201,10 @@ public static class GameServices
         data.Scores = new IScore[to - from];
         Array.Copy(scores, from, data.Scores, 0, to - from);
         data.PlayerScore = Array.Find(scores, s => s.userID == Social.localUser.id);
-        if (from > 0)
-        {
-            data.PrevPageToken = new PageToken(leaderboardId, Math.Max(0, from - PageSize), from);
-        }
-        if (to < scores.Length)
-        {
-            data.NextPageToken = new PageToken(leaderboardId, to, to + PageSize);
-        }
+        // Tokens are there at either end too: a page past the end is empty. The aggregator reads a
+        // missing token as "no page yet" and would fetch the first page again.
+        data.PrevPageToken = new PageToken(leaderboardId, Math.Max(0, from - PageSize), from);
+        data.NextPageToken = new PageToken(leaderboardId, to, to + PageSize);
         return data;
     }
 

@@ -126,6 +126,9 @@ public static class Global
 		if (MonoSingleton<LootboxManager>.HasInstance())
 			MonoSingleton<LootboxManager>.Instance.Load();
 
+		if (MonoSingleton<VersusManager>.HasInstance())
+			MonoSingleton<VersusManager>.Instance.Load();
+
 		GameAnalytics.Load();
 	}
 

@@ -11,7 +11,7 @@ public class LootboxShopItem : MonoBehaviour
 
     public string lootboxId;
     public bool isSpecialOffer;
-    public ShopPane control;
+    private ShopPane control;
 
     [SerializeField] protected TMProLocalizedLabel nameDisplay;
     [SerializeField] private TMProFontLabel priceDisplay;

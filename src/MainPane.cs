@@ -211,7 +211,7 @@ public class MainPane : Pane {
 		// always measured from that first spot.
 		if (!buttonBarInitialized)
 		{
-			initialBarPos = buttonBar.position;
+			initialBarPos = buttonBar.localPosition;
 			buttonBarInitialized = true;
 			buttonBarItems.SetActive(false);
 		}

@@ -19,11 +19,12 @@ public static class MonoBehExtensions
     private static readonly ConditionalWeakTable<MonoBehaviour, List<Scheduled>> scheduled = new ConditionalWeakTable<MonoBehaviour, List<Scheduled>>();
 
     /// <summary>
-    /// Calls method after time seconds, as MonoBehaviour.Invoke does by name.
+    /// Calls method after time seconds through MonoBehaviour.Invoke by its name, so it runs on an
+    /// inactive object too.
     /// </summary>
     public static void Invoke(this MonoBehaviour behaviour, Action method, float time)
     {
-        Schedule(behaviour, method, entry => Repeat(entry, method, time, -1f));
+        behaviour.Invoke(method.Method.Name, time);
     }
 
     /// <summary>
@@ -31,12 +32,12 @@ public static class MonoBehExtensions
     /// </summary>
     public static void CancelInvoke(this MonoBehaviour behaviour, Action method)
     {
-        Stop(behaviour, method);
+        behaviour.CancelInvoke(method.Method.Name);
     }
 
     public static void Reinvoke(this MonoBehaviour behaviour, Action method, float time)
     {
-        Stop(behaviour, method);
+        behaviour.CancelInvoke(method);
         behaviour.Invoke(method, time);
     }
 
@@ -46,8 +47,8 @@ public static class MonoBehExtensions
     /// </summary>
     public static void ReinvokeRepeating(this MonoBehaviour behaviour, Action method, float time, float repeatRate)
     {
-        Stop(behaviour, method);
-        Schedule(behaviour, method, entry => Repeat(entry, method, time, repeatRate));
+        behaviour.CancelInvoke(method);
+        behaviour.InvokeRepeating(method.Method.Name, time, repeatRate);
     }
 
     public static Coroutine StartCoroutine(this MonoBehaviour behaviour, Func<IEnumerator> routine)
@@ -95,24 +96,5 @@ public static class MonoBehExtensions
     {
         yield return routine;
         entry.entries.Remove(entry);
-    }
-
-    /// <summary>
-    /// A single call leaves the schedule before it runs, so the method may schedule itself again.
-    /// </summary>
-    private static IEnumerator Repeat(Scheduled entry, Action method, float time, float repeatRate)
-    {
-        yield return new WaitForSeconds(time);
-        if (repeatRate < 0f)
-        {
-            entry.entries.Remove(entry);
-            method();
-            yield break;
-        }
-        while (true)
-        {
-            method();
-            yield return new WaitForSeconds(repeatRate);
-        }
     }
 }

@@ -62,6 +62,17 @@ public class OptionsPane : Pane
             soundLabel.Refresh("options_sound_off");
         }
 
+        if (Options.NotificationsEnabled)
+        {
+            notificationIcon.SetSpriteAlpha(1);
+            notificationLabel.Refresh("options_notifications_on");
+        }
+        else
+        {
+            notificationIcon.SetSpriteAlpha(0.4f);
+            notificationLabel.Refresh("options_notifications_off");
+        }
+
         // The language toggle appears only when the system language is not English, so switching
         // to English does something.
         languageButton.SetActive(LocalizationManager.SystemLangId != "en");

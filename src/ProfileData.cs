@@ -257,6 +257,10 @@ public class ProfileData
 	private static void Reset()
 	{
 		// Starts lifetime totals from the balances the player already holds.
+		TotalDistance = 0;
+		TotalCash = TotalPremium = TotalUsedFuel = TotalEarlyShifts = TotalPerfectShifts = TotalLateShifts = TotalUsedBoosts = 0;
+		TotalCarCash = TotalCarPremium = TotalCarVersus = TotalUpgradeCash = TotalUpgradePremium = 0;
+		overallBestTime = new BestTimePair();
 		InitTierTimes(); // Any code that can not be covered by the Load method should go here
 		AddCash(PlayerData.Cash);
 		AddPremium(PlayerData.PremiumCurrency);

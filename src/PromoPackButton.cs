@@ -9,6 +9,7 @@ public class PromoPackButton : MonoBehaviour
 {
     public PromoOfferType packType;
     public string packId;
+    [System.NonSerialized]
     public PromoPackWindow control;
     public int height = 120;
 

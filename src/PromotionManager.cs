@@ -71,12 +71,12 @@ public class PromotionManager : MonoBehaviour {
 	int SecondsUntilDayEnd {
 		get {
 			// next day
-			DateTime target = DateTime.Now.AddDays(1);
-			// minus current time
-			DateTime diff = target.Subtract(DateTime.Now.TimeOfDay);
+			DateTime target = normalPromotionStartDate.AddDays(1);
+			// minus the time of day the promotion started
+			DateTime diff = target.Subtract(normalPromotionStartDate.TimeOfDay);
 
-			// minus the time the promotion started
-			return (int)(diff - normalPromotionStartDate).TotalSeconds;
+			// minus current time
+			return (int)(diff - DateTime.Now).TotalSeconds;
 		}
 	}
 
@@ -320,10 +320,10 @@ public class PromotionManager : MonoBehaviour {
         int result = x.tier.CompareTo(y.tier);
         if(result != 0) {
             if(x.tier.CompareTo(maxPlayerTier) == 0) {
-                return 1;
+                return -1;
             }
             if(y.tier.CompareTo(maxPlayerTier) == 0) {
-                return -1;
+                return 1;
             }
             return result;
         } else {

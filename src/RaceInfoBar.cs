@@ -88,9 +88,11 @@ public class RaceInfoBar : MonoBehaviour
         rewardDisplay.SetLabelText(CurrencyText.Format(race.winReward));
         fuelCostDisplay.text = race.fuelCost.ToString();
 
+        // A daily race is run in the criminal's car, not the player's, so it has no rating for it.
         PlayerCar playerCar = CarManager.Instance.CurrentPlayerCar;
-        difficultyDisplay.gameObject.SetActive(playerCar != null && race.targetTime > 0);
-        if (playerCar != null && race.targetTime > 0)
+        bool rated = playerCar != null && race.targetTime > 0 && race.Variant != RaceVariant.Daily;
+        difficultyDisplay.gameObject.SetActive(rated);
+        if (rated)
         {
             RaceDifficulty difficulty = RaceManager.Instance.CalcRelativeDifficultyByTime(race.Tier, race.targetTime, playerCar.GetParams(true).GetSimTime(false));
             difficultyDisplay.Refresh("difficulty_" + difficulty.ToString().ToLowerInvariant());

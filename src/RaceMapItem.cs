@@ -24,6 +24,7 @@ public class RaceMapItem : MapItem
         RaceMapItem item = CreationHelper.SpawnLocal<RaceMapItem>(PrefabPath, parent, Vector3.zero);
         item.control = control;
         item.type = type;
+        item.name = type.ToString();
         return item;
     }
 

@@ -3,8 +3,8 @@ using Menu.PlayerInfo;
 
 /// <summary>
 /// Tells the player why the car can't enter a race and offers the way out: the car the race
-/// needs, the best owned car of an allowed tier, the dealer, or tuning the car down to the
-/// race's rating cap.
+/// needs, the best owned car of an allowed tier, the dealer, or the quick upgrades window that
+/// tunes the car down to the race's rating cap.
 /// </summary>
 public class RaceRequirementResolver
 {
@@ -31,7 +31,7 @@ public class RaceRequirementResolver
         }
         else if (restrictionRace != null && carParams.Rating > restrictionRace.maxRating)
         {
-            Offer("popup_race_rating_cap", () => MenuControl.instance.AutoAdjustAndGoRace(restrictionRace.maxRating), restrictionRace.maxRating.ToString());
+            MenuControl.instance.ShowQuickUpgrades(restrictionRace.maxRating, raceData.targetTime, raceData.Tier);
         }
     }
 

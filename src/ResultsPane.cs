@@ -41,6 +41,17 @@ public class ResultsPane : Pane
         }
     }
 
+    /// <summary>
+    /// The reward was added without a refresh; the top bar counts it in now, then any level it
+    /// completed is awarded.
+    /// </summary>
+    protected override void ShowFinished()
+    {
+        base.ShowFinished();
+        PlayerData.Refresh();
+        MenuControl.instance.AwardPendingLevels();
+    }
+
     protected override void HideFinished()
     {
         base.HideFinished();
@@ -52,6 +63,8 @@ public class ResultsPane : Pane
         if (PromotionManager.Instance.PendingBossCarTier.HasValue)
         {
             MenuControl.instance.ShowPendingBossCar();
+            // The offer takes the results' place, so closing it does not show them again.
+            MenuControl.instance.RemovePane(PaneType.Results);
         }
         else
         {

@@ -182,11 +182,11 @@ public class SocialRewardsPane : Pane {
     {
         if (returnFavorWindow.activeSelf)
         {
-            returnFavorWindow.SetActive(false);
+            CloseReturnFavorAction();
         }
         if (returnAskRequestsWindow.activeSelf)
         {
-            returnAskRequestsWindow.SetActive(false);
+            CloseReturnAskRequestsAction();
         }
     }
 
@@ -420,8 +420,8 @@ public class SocialRewardsPane : Pane {
     }
 
     /// <summary>
-    /// The check all mark is only ever turned on here, never off; with no player boxes the loop
-    /// finds nothing and it is switched on.
+    /// The open window's check all mark is only ever turned on here, never off; with no player
+    /// boxes the loop finds nothing and it is switched on.
     /// </summary>
     public void CheckIfAllCheckboxes(bool isFuel)
     {
@@ -440,7 +440,7 @@ public class SocialRewardsPane : Pane {
             }
             if (allChecked)
             {
-                checkAllFuel.SetActive(true);
+                (returnAskRequestsWindow.activeSelf ? checkAllAskFuel : checkAllFuel).SetActive(true);
             }
         }
         else
@@ -455,7 +455,7 @@ public class SocialRewardsPane : Pane {
             }
             if (allChecked)
             {
-                checkAllPowerBoost.SetActive(true);
+                (returnAskRequestsWindow.activeSelf ? checkAllAskPowerBoost : checkAllPowerBoost).SetActive(true);
             }
         }
     }

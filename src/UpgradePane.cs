@@ -53,6 +53,7 @@ public class UpgradePane : Pane
 
     public override void Init()
     {
+        base.Init();
         priceButtonGroup.Init();
         stageDisplay.SetChangeAction(StageChanged);
         initialLeftArrowPos = arrowLeft.localPosition;

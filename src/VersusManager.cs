@@ -66,7 +66,15 @@ public class VersusManager : MonoSingleton<VersusManager>
     public void Load()
     {
         string saveString = SaveManager.Instance.GetString(PrefsKey);
-        save = string.IsNullOrEmpty(saveString) ? new SaveContainer() : JsonMapper.ToObject<SaveContainer>(saveString);
+        try
+        {
+            save = string.IsNullOrEmpty(saveString) ? new SaveContainer() : JsonMapper.ToObject<SaveContainer>(saveString);
+        }
+        catch (Exception)
+        {
+            // A broken save loads as a new one, as the game's other JSON saves do.
+            save = new SaveContainer();
+        }
     }
 
     private void Save()

@@ -135,11 +135,13 @@ namespace UnityEngine
             return GUI.drawn.ToArray();
         }
 
-        /// <summary>For tests: drops every object (no messages), the scenes, time, pending input and
-        /// loads; PlayerPrefs are read again from PLAYERPREFS_PATH.</summary>
+        /// <summary>For tests: drops every object (no messages) and the handlers they left on static
+        /// events, the scenes, time, pending input and loads; PlayerPrefs are read again from
+        /// PLAYERPREFS_PATH.</summary>
         public static void Reset()
         {
             foreach (var go in objects) Kill(go);
+            DropStaticHandlersOf(typeof(Object));
             objects.Clear();
             behaviours.Clear();
             coroutines.Clear();
@@ -155,6 +157,20 @@ namespace UnityEngine
             TouchScreenKeyboard.open.Clear();
             Resources.cache.Clear();
             PlayerPrefs.Load();
+        }
+
+        static void DropStaticHandlersOf(Type owner)
+        {
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == typeof(Engine).Assembly.GetName().Name)))
+            {
+                foreach (var field in assembly.GetTypes().Where(t => !t.ContainsGenericParameters).SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
+                {
+                    if (typeof(Delegate).IsAssignableFrom(field.FieldType) && field.GetValue(null) is Delegate handlers)
+                    {
+                        field.SetValue(null, handlers.GetInvocationList().Where(h => !owner.IsInstanceOfType(h.Target)).Aggregate((Delegate)null, Delegate.Combine));
+                    }
+                }
+            }
         }
 
         static void Kill(GameObject go)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MIVEFEN.LitJson;
+using UnityEngine;
 using Xunit;
 
 public class FreeFuelTimerTests
@@ -9,7 +10,7 @@ public class FreeFuelTimerTests
     {
         PlayerData.TrySpendingFuel(fuel);
         Dictionary<string, DateTime> save = new Dictionary<string, DateTime> { { "refillStart", DateTime.Now.AddSeconds(-seconds) } };
-        SaveManager.Instance.SetString("freefuel", JsonMapper.ToJson(save));
+        PlayerPrefs.SetString("freefuel", JsonMapper.ToJson(save));
     }
 
     [Fact]
