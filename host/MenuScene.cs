@@ -48,6 +48,9 @@ public static class MenuScene
         // The special lootbox offer's countdown label holds its wording.
         Get<MIVEFEN.Localization.TMProLocalizedLabel>(Get<LootboxShopPage>(menu.shopPane, "lootboxPage").specialOfferItem, "timerDisplay").localizationId = "lootbox_offer_ends";
         typeof(PromoPackWindow).GetField("promoPackButtonPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu.promoPackWindow, Resources.Load<GameObject>("Prefabs/PromoPackButton"));
+        // The versus pane spawns its replay items, and its streak display its reward items, from prefabs.
+        typeof(VersusPane).GetField("replayItemPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu.versusPane, Resources.Load<GameObject>("Prefabs/VersusReplayItem"));
+        typeof(VersusStreakDisplay).GetField("rewardItemPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Get<VersusStreakDisplay>(menu.versusPane, "streakDisplay"), Resources.Load<GameObject>("Prefabs/VersusRewardItem"));
         foreach (Menu.PlayerInfo.InfoBar bar in Object.FindObjectsOfType<Menu.PlayerInfo.InfoBar>())
         {
             MenuButton back = bar.backButton.AddComponent<MenuButton>();
@@ -60,6 +63,10 @@ public static class MenuScene
         for (int i = 0; i < tiers.Length; i++)
         {
             tiers[i] = Object.Instantiate(Resources.Load<GameObject>("Prefabs/MapTier"), menu.mapPane.list.transform).GetComponent<MapTier>();
+            // A tier's versus spot is a button that opens the tier's versus pane.
+            MenuButton versus = tiers[i].versusItem.AddComponent<MenuButton>();
+            versus.target = tiers[i].gameObject;
+            versus.methodName = "VersusAction";
         }
         menu.mapPane.tiers = tiers;
         // A daily race row names its day, and its busted stamp is a sprite.
@@ -124,6 +131,8 @@ public static class MenuScene
                 field.SetValue(sprites.GetComponent<MenuSprites>(), art);
             }
         }
+        // Each lootbox model holds its display (its top and bottom halves).
+        System.Array.Fill(Get<GameObject[]>(sprites.GetComponent<MenuSprites>(), "lootboxes"), Resources.Load<GameObject>("Prefabs/LootboxDisplay"));
         // The upgrade pane has a sub-part socket display for each socket of the upgrade that has the most.
         int socketCount = 0;
         foreach (CarData car in GameData.instance.cars)

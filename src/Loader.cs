@@ -65,6 +65,7 @@ public class Loader : MonoBehaviour, IEscapeBackable {
 
 		this.bar.Set( 0.0f );
 		this.InitForLanguages();
+		this.InitKillswitchFetchers();
 
 		yield return StartCoroutine( this.Load() );
 		yield return null;
@@ -106,6 +107,8 @@ public class Loader : MonoBehaviour, IEscapeBackable {
 
 		this.bar.Set( 0.2f );
 		yield return StartCoroutine( Global.InitCoroutine() );
+		StartCoroutine( HandleVersusKillswitch() );
+		StartCoroutine( HandleXmasKillswitch() );
 
 		this.bar.Set( 0.4f );
 		this.waitLabel.text = this.usedStrings[2];

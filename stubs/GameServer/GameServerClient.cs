@@ -47,7 +47,8 @@ namespace GameServer
         // statistic name -> period key ("all" or a week number) -> player id -> value
         private static readonly Dictionary<string, Dictionary<string, Dictionary<string, int>>> statistics =
             new Dictionary<string, Dictionary<string, Dictionary<string, int>>>();
-        private static readonly Dictionary<string, string> titleData = new Dictionary<string, string>();
+        // The title's switches as set on the server: the versus mode is on, the Christmas theme unset (off).
+        private static readonly Dictionary<string, string> titleData = new Dictionary<string, string> { { "versus_enabled", "true" } };
         private static readonly System.Random random = new System.Random();
 
         public static string LoggedInPlayerId { get; private set; }

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Loader;
 using System.Text;
 
 namespace UnityEngine
@@ -173,7 +174,7 @@ namespace UnityEngine
         {
             if (!classes.TryGetValue(name, out var type))
             {
-                type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(Types)
+                type = AssemblyLoadContext.GetLoadContext(typeof(Resources).Assembly).Assemblies.SelectMany(Types)
                     .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract);
                 classes[name] = type;
             }

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -161,7 +162,7 @@ namespace UnityEngine
 
         static void DropStaticHandlersOf(Type owner)
         {
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == typeof(Engine).Assembly.GetName().Name)))
+            foreach (var assembly in AssemblyLoadContext.GetLoadContext(typeof(Engine).Assembly).Assemblies.Where(a => a.GetReferencedAssemblies().Any(r => r.Name == typeof(Engine).Assembly.GetName().Name)))
             {
                 foreach (var field in assembly.GetTypes().Where(t => !t.ContainsGenericParameters).SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
                 {

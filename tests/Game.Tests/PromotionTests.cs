@@ -5,13 +5,8 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
-public class PromotionTests : IDisposable
+public class PromotionTests
 {
-    public void Dispose()
-    {
-        ShopTests.Stop();
-    }
-
     private const string AfterFirstBossRace = "version=1|main=;;;;|starterpacks=1...0.1";
 
     [Fact]
@@ -41,7 +36,11 @@ public class PromotionTests : IDisposable
     [Fact]
     public void ATierUnlockBringsTheTiersPackTheBossCarAndALootboxOfferAndBoughtPacksGiveWhatTheyHold()
     {
-        ShopTests.Start(ShopTests.Save(AfterFirstBossRace, ""));
+        if (IsolatedGame.Run(ATierUnlockBringsTheTiersPackTheBossCarAndALootboxOfferAndBoughtPacksGiveWhatTheyHold))
+        {
+            return;
+        }
+        IsolatedGame.Start(ShopTests.Save(AfterFirstBossRace, ""));
         PromotionManager promos = PromotionManager.Instance;
         Assert.Equal("starterpack_1", promos.currentStarterPackId);
 
@@ -78,7 +77,11 @@ public class PromotionTests : IDisposable
     [Fact]
     public void ALosingStreakStartsAnOfferThatTheMainMenuShowsAndThatEndsWhenBoughtOrWhenItsHoursAreUp()
     {
-        ShopTests.Start(ShopTests.Save("", ""));
+        if (IsolatedGame.Run(ALosingStreakStartsAnOfferThatTheMainMenuShowsAndThatEndsWhenBoughtOrWhenItsHoursAreUp))
+        {
+            return;
+        }
+        IsolatedGame.Start(ShopTests.Save("", ""));
         RaceData race = RaceManager.Instance.GetTierData(1).influenceRaceGroup.GetCurrentRace();
         for (int i = 0; i < 3; i++)
         {

@@ -1,32 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
-public class ShopTests : IDisposable
+public class ShopTests
 {
-    private static List<KeyValuePair<FieldInfo, object>> pristine, beforeStart;
-
-    /// <summary>The game's static state as a new process has it, taken as the tests load.</summary>
-    [ModuleInitializer]
-    internal static void TakePristineState()
-    {
-        pristine = Statics();
-    }
-
-    private static List<KeyValuePair<FieldInfo, object>> Statics()
-    {
-        return typeof(Global).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
-            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            .Where(f => !f.IsLiteral && !f.IsInitOnly).Select(f => new KeyValuePair<FieldInfo, object>(f, f.GetValue(null))).ToList();
-    }
-
     /// <summary>Past the tutorial with car 11, 10,000 cash, 25 gold, 100 versus points, a tier-2 lootbox offer.</summary>
     internal static string Save(string promos = "", string promos2 = null, int fuel = 10)
     {
@@ -35,33 +15,6 @@ public class ShopTests : IDisposable
         string main = "{\"Tut\":\"27.6.4.4.4\",\"version\":\"1\",\"player\":\"2.10000.25.1.0.0.0.10.0.0.100.0\",\"PlayerCars\":\"11\",\"CurrentPlayerCar\":\"11\","
             + "\"Promos\":" + Quote(promos) + ",\"Promos2\":" + Quote(promos2) + "}";
         return "{\"ints\":{\"NEW_LOCAL_FUEL_VAL\":" + fuel + "},\"strings\":{\"Main\":" + Quote(main) + "}}";
-    }
-
-    /// <summary>
-    /// The game as the host starts it, in this process, from the given save and the static state of
-    /// a new process; Stop puts back the static state (events, counters, started services) of
-    /// before, for the tests after.
-    /// </summary>
-    internal static void Start(string save)
-    {
-        beforeStart = beforeStart ?? Statics();
-        pristine.ForEach(field => field.Key.SetValue(null, field.Value));
-        var game = new HostProcess();
-        File.WriteAllText(game.prefsPath, save);
-        Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", game.prefsPath);
-        Engine.Reset();
-        Program.Start();
-    }
-
-    internal static void Stop()
-    {
-        beforeStart?.ForEach(field => field.Key.SetValue(null, field.Value));
-        beforeStart = null;
-    }
-
-    public void Dispose()
-    {
-        Stop();
     }
 
     private static string Quote(string text)
@@ -93,7 +46,11 @@ public class ShopTests : IDisposable
     [Fact]
     public void PaidPacksAndUnlimitedFuelBoughtInTheShopAreGivenReportedAndShown()
     {
-        Start(Save());
+        if (IsolatedGame.Run(PaidPacksAndUnlimitedFuelBoughtInTheShopAreGivenReportedAndShown))
+        {
+            return;
+        }
+        IsolatedGame.Start(Save());
         Program.Command("press", "InfoBar", "ShopAction");
         Program.Command("press", "ShopPane", "ShowCashAction");
         var log = new StringWriter();

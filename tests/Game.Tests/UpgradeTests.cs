@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class UpgradeTests : IDisposable
+public class UpgradeTests
 {
     [Fact]
     public void UpgradesTwoTypesTakesADeliveryForGoldRefusesADearLevelAndFitsASubPart()
@@ -85,21 +85,11 @@ public class UpgradeTests : IDisposable
     /// <summary>The menu as the host starts it, in this process, with a car bought and its upgrades shown.</summary>
     static UpgradePane StartMenuWithACar()
     {
-        Race.current = null;
-        ShopTests.Start("{\"strings\":{\"Main\":\"{\\\"Tut\\\":\\\"27.6.4.4.4\\\",\\\"version\\\":\\\"1\\\"}\"}}");
+        IsolatedGame.Start("{\"strings\":{\"Main\":\"{\\\"Tut\\\":\\\"27.6.4.4.4\\\",\\\"version\\\":\\\"1\\\"}\"}}");
         CarManager.Instance.BuyCar("11", true);
         MenuControl.instance.ShowUpgrades();
         Engine.Run(1f);
         return MenuControl.instance.upgradePane;
-    }
-
-    /// <summary>The menu is left for an empty scene, as for a race, so its objects leave the game's events.</summary>
-    public void Dispose()
-    {
-        Engine.RegisterScene("Empty");
-        SceneManager.LoadScene("Empty");
-        Engine.Frame();
-        ShopTests.Stop();
     }
 
     static void Buy(UpgradePane pane, string action = "BuyWithCashAction")
@@ -112,6 +102,10 @@ public class UpgradeTests : IDisposable
     [Fact]
     public void ThePaneTakesItsLayoutOnceSoLeavingMidAnimationDoesNotShrinkTheModel()
     {
+        if (IsolatedGame.Run(ThePaneTakesItsLayoutOnceSoLeavingMidAnimationDoesNotShrinkTheModel))
+        {
+            return;
+        }
         UpgradePane pane = StartMenuWithACar();
         Buy(pane);
         // The bought stage's model grows back to the pane's size over a second; the player leaves
@@ -133,6 +127,10 @@ public class UpgradeTests : IDisposable
     [Fact]
     public void TheTopStageBoughtWithGoldComesWithoutItsDeliveryAndReportsItsAchievement()
     {
+        if (IsolatedGame.Run(TheTopStageBoughtWithGoldComesWithoutItsDeliveryAndReportsItsAchievement))
+        {
+            return;
+        }
         UpgradePane pane = StartMenuWithACar();
         PlayerCar car = CarManager.Instance.CurrentPlayerCar;
         car.SetOwnedUpgradeStage(UpgradeType.Engine, 4, true);
@@ -153,6 +151,10 @@ public class UpgradeTests : IDisposable
     [Fact]
     public void ASwipeWiderThanItsShareOfTheScreenStepsTheUpgradeTypeAndAShortOneDoesNot()
     {
+        if (IsolatedGame.Run(ASwipeWiderThanItsShareOfTheScreenStepsTheUpgradeTypeAndAShortOneDoesNot))
+        {
+            return;
+        }
         UpgradePane pane = StartMenuWithACar();
         UpgradeSwipe swipe = pane.gameObject.AddComponent<UpgradeSwipe>();
         swipe.control = pane;
@@ -178,6 +180,10 @@ public class UpgradeTests : IDisposable
     [Fact]
     public void PendingLevelsComeOnePopupALevelEachPayingItsReward()
     {
+        if (IsolatedGame.Run(PendingLevelsComeOnePopupALevelEachPayingItsReward))
+        {
+            return;
+        }
         StartMenuWithACar();
         int premium = PlayerData.PremiumCurrency;
         PlayerLevelData[] levels = GameData.instance.levels;
@@ -200,6 +206,10 @@ public class UpgradeTests : IDisposable
     [Fact]
     public void TheDeliveryWindowClosesWhenTheTimeIsUpSkipsOnlyForGoldAndShowMeOpensTheDeliveredStage()
     {
+        if (IsolatedGame.Run(TheDeliveryWindowClosesWhenTheTimeIsUpSkipsOnlyForGoldAndShowMeOpensTheDeliveredStage))
+        {
+            return;
+        }
         UpgradePane pane = StartMenuWithACar();
         PlayerData.TrySpendingCurrency(CurrencyType.Premium, PlayerData.PremiumCurrency);
         PlayerCar car = CarManager.Instance.CurrentPlayerCar;
