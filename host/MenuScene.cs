@@ -48,9 +48,7 @@ public static class MenuScene
         // The special lootbox offer's countdown label holds its wording.
         Get<MIVEFEN.Localization.TMProLocalizedLabel>(Get<LootboxShopPage>(menu.shopPane, "lootboxPage").specialOfferItem, "timerDisplay").localizationId = "lootbox_offer_ends";
         typeof(PromoPackWindow).GetField("promoPackButtonPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu.promoPackWindow, Resources.Load<GameObject>("Prefabs/PromoPackButton"));
-        // The versus pane spawns its replay items, and its streak display its reward items, from prefabs.
-        typeof(VersusPane).GetField("replayItemPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu.versusPane, Resources.Load<GameObject>("Prefabs/VersusReplayItem"));
-        typeof(VersusStreakDisplay).GetField("rewardItemPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Get<VersusStreakDisplay>(menu.versusPane, "streakDisplay"), Resources.Load<GameObject>("Prefabs/VersusRewardItem"));
+        Versus(menu.versusPane);
         foreach (Menu.PlayerInfo.InfoBar bar in Object.FindObjectsOfType<Menu.PlayerInfo.InfoBar>())
         {
             MenuButton back = bar.backButton.AddComponent<MenuButton>();
@@ -196,6 +194,59 @@ public static class MenuScene
         pane.returnAskWindowHeader.transform.SetParent(pane.returnAskRequestsWindow.transform, false);
         pane.playerBoxRoller.transform.SetParent(pane.playerBoxesParent.transform, false);
         pane.playerBoxAskRoller.transform.SetParent(pane.playerBoxesAskParent.transform, false);
+    }
+
+    /// <summary>
+    /// The versus pane's main view holds the opponents' list (in its groups) and the streak, and the
+    /// connect window its label; the no-car overlay names the tier. The leaderboard has a button a
+    /// timeframe, each with its background and touch area. Replay, reward and leaderboard rows are
+    /// spawned from prefabs.
+    /// </summary>
+    public static void Versus(VersusPane pane)
+    {
+        string[] nesting = { "replayItemList", "replayListGroup", "noReplayGroup", "replayGroup", "replayListGroup", "replayGroup", "replayGroup", "mainGroup", "streakDisplay", "mainGroup", "fbConnectLabel", "fbWindow", "noCarLabel", "noCarOverlay" };
+        for (int i = 0; i < nesting.Length; i += 2)
+        {
+            Place(pane, nesting[i]).SetParent(Place(pane, nesting[i + 1]), false);
+        }
+        Get<MIVEFEN.Localization.TMLocalizedLabel>(pane, "noCarLabel").localizationId = "versus_no_car";
+        VersusStreakDisplay streak = Get<VersusStreakDisplay>(pane, "streakDisplay");
+        VersusLeaderboardWindow board = Get<VersusLeaderboardWindow>(pane, "leaderboardGroup");
+        var buttons = new List<VersusLeaderboardWindow.TimeframeButton>();
+        foreach (VersusLeaderboardWindow.Timeframe timeframe in new[] { VersusLeaderboardWindow.Timeframe.Global, VersusLeaderboardWindow.Timeframe.CurrentWeek, VersusLeaderboardWindow.Timeframe.LastWeek })
+        {
+            var button = new GameObject(timeframe.ToString());
+            button.transform.SetParent(board.transform, false);
+            var bg = new GameObject("bg");
+            bg.transform.SetParent(button.transform, false);
+            buttons.Add(new VersusLeaderboardWindow.TimeframeButton { timeframe = timeframe, tf = button.transform, bg = bg.transform, collider = button.AddComponent<BoxCollider>() });
+        }
+        Set(board, "timeframeButtons", buttons.ToArray());
+        // A replay's and a streak reward's button press their item; the bet window's buttons accept and cancel.
+        Press(Get<MenuButton>(Resources.Load<GameObject>("Prefabs/VersusReplayItem").GetComponent<VersusReplayItem>(), "button"), "PressedAction");
+        Press(Get<MenuButton>(Resources.Load<GameObject>("Prefabs/VersusRewardItem").GetComponent<VersusRewardItem>(), "button"), "ClaimAction");
+        Press(Get<MenuButton>(Get<VersusBetWindow>(pane, "betChooseGroup"), "acceptBetButton"), "AcceptBetAction");
+        Press(Get<MenuButton>(Get<VersusBetWindow>(pane, "betChooseGroup"), "cancelButton"), "CancelBetAction");
+        Set(pane, "replayItemPrefab", Resources.Load<GameObject>("Prefabs/VersusReplayItem"));
+        Set(streak, "rewardItemPrefab", Resources.Load<GameObject>("Prefabs/VersusRewardItem"));
+        Set(board, "leaderboardItemPrefab", Resources.Load<GameObject>("Prefabs/VersusLeaderboardItem"));
+    }
+
+    private static void Press(MenuButton button, string method)
+    {
+        button.target = button.transform.parent.gameObject;
+        button.methodName = method;
+    }
+
+    private static Transform Place(object owner, string field)
+    {
+        object value = Get<object>(owner, field);
+        return value is GameObject gameObject ? gameObject.transform : ((Component)value).transform;
+    }
+
+    private static void Set(object owner, string field, object value)
+    {
+        owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(owner, value);
     }
 
     private static void AddItems(ShopPage page, int count)

@@ -183,6 +183,7 @@ public class VersusBetWindow : MonoBehaviour {
                 // The opponent accepts any bet inside its current range, bounds included.
                 if (aiBetRange.ContainsValue(betValue, true)) {
                     parent.BettingFinished(betValue);
+                    CancelInvoke();
                     return;
                 }
                 else {

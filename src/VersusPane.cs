@@ -120,6 +120,10 @@ public class VersusPane : Pane
 			}
 			fbConnectLabel.RefreshExplicit(text);
 		}
+		else
+		{
+			StartCoroutine(LoginForVersus());
+		}
 	}
 
 	/// <summary>
@@ -513,6 +517,9 @@ public class VersusPane : Pane
 
 	private IEnumerator LoginToPlayfab()
 	{
+		// The game server account takes the player's Facebook id and name, which the replay search needs.
+		fbDataUpdating = true;
+		FbDataUpdateFinished(MultiplayerController.LogIn());
 		yield return null;
 	}
 

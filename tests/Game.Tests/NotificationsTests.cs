@@ -28,6 +28,10 @@ public class NotificationsTests
 	[Fact]
 	public void AReminderIsScheduledOnPauseForFivePmAWeekLaterUnlessTurnedOffInTheOptions()
 	{
+		if (IsolatedGame.Run(AReminderIsScheduledOnPauseForFivePmAWeekLaterUnlessTurnedOffInTheOptions))
+		{
+			return;
+		}
 		ServicesTestGame.Start();
 		Notifications.Create();
 		DateTime due = DateTime.Now.AddDays(7).Date.AddHours(17);
