@@ -56,16 +56,7 @@ public class DailyRewardsManager : MonoSingleton<DailyRewardsManager>
 
     public void Load()
     {
-        string saveString = SaveManager.Instance.GetString(PrefsKey);
-        try
-        {
-            save = string.IsNullOrEmpty(saveString) ? new SaveContainer() : JsonMapper.ToObject<SaveContainer>(saveString);
-        }
-        catch (Exception)
-        {
-            // A broken save loads as a new one, as the game's other JSON saves do.
-            save = new SaveContainer();
-        }
+        save = Helper.LoadJson<SaveContainer>(PrefsKey);
     }
 
     public bool CanClaimForToday()

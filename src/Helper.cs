@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Text;
+using MIVEFEN.LitJson;
 
 /// <summary>
 /// Number and save-string helpers.
@@ -7,6 +9,23 @@ using System.Text;
 public static class Helper
 {
     private const char KeyValueSeparator = '=';
+
+    /// <summary>
+    /// The JSON saved under key, or a new T when there is none or it is broken, as the game's other
+    /// JSON saves load.
+    /// </summary>
+    public static T LoadJson<T>(string key) where T : new()
+    {
+        string saveString = SaveManager.Instance.GetString(key);
+        try
+        {
+            return string.IsNullOrEmpty(saveString) ? new T() : JsonMapper.ToObject<T>(saveString);
+        }
+        catch (Exception)
+        {
+            return new T();
+        }
+    }
 
     /// <summary>
     /// Wraps value around into min..max, e.g. with 0..9, 10 gives 0 and -1 gives 9.
