@@ -34,6 +34,9 @@ public static class MenuScene
         // The delivery window's labels hold the default delivery wording (SetForBlueprintDelivery(false)'s).
         menu.deliveryWindow.labelDisplay.localizationId = "delivery_label";
         menu.deliveryWindow.descriptionDisplay.localizationId = "delivery_description";
+        // The countdown and the skip's price belong to the confirmation view, not the delivered one.
+        menu.deliveryWindow.descriptionDisplay.transform.SetParent(menu.deliveryWindow.confirmationGroup.transform, false);
+        menu.deliveryWindow.skipPriceDisplay.transform.SetParent(menu.deliveryWindow.confirmationGroup.transform, false);
 
         ShopData shopData = GameData.instance.shopData;
         AddItems(Get<ShopPage>(menu.shopPane, "cashPage"), shopData.GetNormalItemsByType(CurrencyType.Cash).Length);

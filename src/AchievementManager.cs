@@ -54,6 +54,11 @@ public class AchievementManager : MonoBehaviour
     /// </summary>
     public static void Create()
     {
+        if (instance != null)
+        {
+            return;
+        }
+
         instance = CreationHelper.SpawnScriptInstance<AchievementManager>(PersistentAnchor.Get());
 
         instance.Load();

@@ -495,6 +495,10 @@ public class CarManager : MonoBehaviour {
     private void CarDelivered(PlayerCar playerCar, bool deliverySkipped) {
         playerCar.MarkDelivered(deliverySkipped);
         CarDeliveredEvent(playerCar.Data);
+        if (!deliverySkipped && DeliveryWindow.instance != null) {
+            DeliveryWindow.instance.SetDeliveredCar(playerCar.carId);
+            DeliveryWindow.instance.Show();
+        }
     }
 
     public void RefreshPendingUpgradeDeliveries() {
@@ -538,6 +542,10 @@ public class CarManager : MonoBehaviour {
             if (!playerCar.IsUpgradeBeingDelivered(group.type)) {
                 playerCar.SetUsedUpgradeStageToOwned(group.type);
                 fittedGroups.Add(group);
+                if (DeliveryWindow.instance != null) {
+                    DeliveryWindow.instance.SetDeliveredUpgrade(group.id, group.type, playerCar.GetUsedUpgradeStage(group.type));
+                    DeliveryWindow.instance.Show();
+                }
             }
         }
         // Groups are removed after the loop, because removing them while iterating
@@ -710,6 +718,7 @@ public class CarManager : MonoBehaviour {
         foreach (var pair in playerCars) {
             pair.Value.FitNewUpgrades();
         }
+        RefreshPendingUpgradeDeliveries();
         this.RestartCoroutine(RefreshPendingCarDeliveriesAfterDelay);
     }
 

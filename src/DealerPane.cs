@@ -274,6 +274,11 @@ public class DealerPane : Pane
             return;
         }
 
+        ProfileData.AddCarCashSpent(price.Cash);
+        ProfileData.AddCarPremiumSpent(price.PremiumCurrency);
+        ProfileData.AddCarVersusSpent(price.VersusCurrency);
+        AchievementManager.Instance.CarCashSpent(price.Cash);
+
         bool delivered = car.deliveryTime <= 0;
         CarManager.Instance.BuyCar(car.id, delivered, car.colorIds[currentColorIndex]);
         Menu.PlayerInfo.InfoBar.instance.ResetCar();

@@ -336,6 +336,11 @@ public class MenuControl : MonoBehaviour, IEscapeBackable
 
             ProfileData.AddShifts(race.playerResult.earlyShifts, race.playerResult.perfectShifts, race.playerResult.lateShifts);
 
+            if (race.playerResult.perfectStart && race.playerResult.earlyShifts == 0 && race.playerResult.lateShifts == 0)
+            {
+                AchievementManager.Instance.AddPerfectRace();
+            }
+
             if (race.playerCarParams.isBoosted)
             {
                 ProfileData.AddPowerBoost();

@@ -524,6 +524,8 @@ public class UpgradePane : Pane
             if (IsUpgradeFree())
                 TutorialManager.Instance.TutorialEventCompleted(TutorialEvent.UpgradeBought);
 
+            PlayerData.AddExp(currentUpgrade.xp);
+
             if (deliver)
             {
                 ShowDeliveryWindow();
@@ -539,13 +541,15 @@ public class UpgradePane : Pane
                 RefreshAnimated();
             }
 
-            PlayerData.AddExp(currentUpgrade.xp);
             MenuControl.instance.AwardPendingLevels();
 
             MenuAudio.instance.PlayShopGratification();
 
             if (currency == CurrencyType.Cash)
+            {
                 ProfileData.AddUpgradeCashSpent(price);
+                AchievementManager.Instance.UpgradeCashSpent(price);
+            }
             else if (currency == CurrencyType.Premium)
             {
                 ProfileData.AddUpgradePremiumSpent(price);

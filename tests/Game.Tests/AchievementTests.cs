@@ -73,7 +73,7 @@ public class AchievementTests
 	}
 
 	[Fact]
-	public void ARacesPayMakesAMillionaireAndTheServicesShowTheAchievementAndTheBestTime()
+	public void ACarsPriceAndAPerfectRaceAreCountedAndTheRacesPayMakesAMillionaireShownWithTheBestTime()
 	{
 		var game = new HostProcess();
 		string main = JsonSerializer.Serialize(new Dictionary<string, string>
@@ -82,10 +82,15 @@ public class AchievementTests
 			{ "ProfileData", "version=1;totalDist=0;totalCash=999900;totalPremium=0;bestOverall=0:0;tierBest1=0:0;tierBest2=0:0;tierBest3=0:0;tierBest4=0:0;tierBest5=0:0" }
 		});
 		File.WriteAllText(game.prefsPath, JsonSerializer.Serialize(new { strings = new Dictionary<string, string> { { "Main", main } } }));
-		var commands = new List<string> { "press MainPane DealerAction", "press DealerPane BuyAction", "back", "press MainPane PlayAction", "press MapPane RaceAction", "press CharacterPopup Button1Action", "wait 2" };
-		for (int i = 0; i < 8; i++)
+		var commands = new List<string> { "press MainPane DealerAction", "press DealerPane BuyAction", "back", "press MainPane PlayAction", "press MapPane RaceAction", "press CharacterPopup Button1Action" };
+		// A perfect start and four perfect shifts, nitro after the third.
+		foreach (string wait in new[] { "2.75", "1.45", "1.75", "1.2", "3.65" })
 		{
-			commands.Add("press RaceControl ShiftAction");
+			commands.AddRange(new[] { "wait " + wait, "press RaceControl ShiftAction" });
+			if (wait == "1.75")
+			{
+				commands.Add("press RaceControl NitroAction");
+			}
 		}
 		commands.AddRange(new[] { "wait 20", "back", "press MainPane AchievementsAction", "press MainPane LeaderboardsAction", "press MainPane ProfileAction", "back" });
 
@@ -96,6 +101,10 @@ public class AchievementTests
 		string best = Regex.Match(game.Prefs(), "bestOverall=([1-9][0-9]*):0").Groups[1].Value;
 		Assert.Contains("[Social] LEADERBOARD_ID_16: Player " + best + "\n", log.Replace("\r", ""));
 		Assert.DoesNotContain("Exception", log);
+		// The car's price and the perfect race are counted.
+		Assert.Contains("totalCarCash=6800;totalCarPremium=0;", game.Prefs());
+		Assert.Contains("perfectRaces=1;", game.Prefs());
+		Assert.Contains("cashSpentOnCars=6800;", game.Prefs());
 	}
 
 	[Fact]

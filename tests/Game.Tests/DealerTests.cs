@@ -20,7 +20,7 @@ public class DealerTests
         Assert.Contains("dealerPane/discountDisplay/textMesh: 15% off", first);
         Assert.Contains("dealerPane/priceDisplay/textMesh: <sprite name=\"cash\"> 6,800", first);
         Assert.Contains("carDisplay/carNameDisplay: Flash Roadster", first);
-        Assert.Contains("deliveryWindow/descriptionDisplay/textMesh: Your delivery arrives in 5:00.", first);
+        Assert.Contains("confirmationGroup/descriptionDisplay/textMesh: Your delivery arrives in 5:00.", first);
         Assert.Contains("dealerPane/carCycler/label: Club Racer", first);
         Assert.Contains("You don't have enough gold.", first);
         Assert.DoesNotContain("Exception", first);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -30,7 +31,7 @@ public class UpgradeTests
         Assert.Contains("upgradePane/upgradeNameDisplay: Tires", output);
         Assert.Contains("upgradePane/statDisplay/grip/valueDisplay: 72", output);
         // Engine 3 comes in three minutes, or at once for 3 gold; the XP gained is a level.
-        Assert.Contains("deliveryWindow/descriptionDisplay/textMesh: Your delivery arrives in 3:00.", output);
+        Assert.Contains("confirmationGroup/descriptionDisplay/textMesh: Your delivery arrives in 3:00.", output);
         Assert.Contains("upgradePane/deliveryButtonGroup/skipCostDisplay: 3", output);
         Assert.Contains("levelPopup/levelDisplay: 2", output);
         // Engine 4 costs 1,280 with 960 left.
@@ -48,6 +49,8 @@ public class UpgradeTests
         string car = saved["PC_11"].GetValue<string>();
         Assert.Contains("{\"t\":0,\"us\":3,\"unl\":3,\"dt\":0,\"sp\":[3]}", car);
         Assert.Contains("{\"t\":5,\"us\":1,\"unl\":1,", car);
+        // 120 XP: the car's 50 and each bought stage's own (10, 10, 20, 30) make level 2 with 20 over.
+        Assert.StartsWith("2.960.24.2.20.", saved["player"].GetValue<string>());
         Assert.Equal("{\"items\":{}}", saved["playerinv"].GetValue<string>());
     }
 
@@ -204,9 +207,9 @@ public class UpgradeTests
     }
 
     [Fact]
-    public void TheDeliveryWindowClosesWhenTheTimeIsUpSkipsOnlyForGoldAndShowMeOpensTheDeliveredStage()
+    public void TheDeliveryWindowClosesWhenTheTimeIsUpSkipsOnlyForGoldAndShowsAnArrivedCarWithTheWayToIt()
     {
-        if (IsolatedGame.Run(TheDeliveryWindowClosesWhenTheTimeIsUpSkipsOnlyForGoldAndShowMeOpensTheDeliveredStage))
+        if (IsolatedGame.Run(TheDeliveryWindowClosesWhenTheTimeIsUpSkipsOnlyForGoldAndShowsAnArrivedCarWithTheWayToIt))
         {
             return;
         }
@@ -230,14 +233,48 @@ public class UpgradeTests
         Assert.True(car.IsUpgradeBeingDelivered(UpgradeType.Tires));
         Assert.Contains("You don't have enough gold.", Program.Screen());
 
-        MenuControl.instance.GoBack();
-        Engine.Run(1f);
-        window.SetDeliveredUpgrade("11", UpgradeType.Nitro, 0);
-        window.Show();
+        // A car on its way: the clock says it is there when the delivery's timer wakes.
+        CarManager.Instance.BuyCar("21", false);
+        typeof(PlayerCar).GetField("deliveryDate", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(CarManager.Instance.GetPlayerCar("21"), DateTime.Now);
+        Engine.Run(301f);
+        Assert.True(window.gameObject.activeSelf && window.deliveredGroup.activeSelf);
         window.ShowMeAction();
         Engine.Run(1f);
-        Assert.Equal(PaneType.Upgrades, MenuControl.instance.GetCurrentPaneType());
-        Assert.Equal("Nitro", pane.upgradeNameDisplay.text);
-        Assert.Equal("Stock", pane.stageDisplay.label.text);
+        Assert.Equal(PaneType.Customize, MenuControl.instance.GetCurrentPaneType());
+        Assert.Equal("21", CarManager.Instance.CurrentPlayerCarId);
+    }
+
+    [Fact]
+    public void AStageOnItsWayAtARestartIsFittedWhenItArrivesAndShownWithTheWayToIt()
+    {
+        Assert.True(IsolatedGame.Run(BuyAStageWithADeliveryAndQuit));
+        Assert.True(IsolatedGame.Run(RestartAndLetItArrive));
+    }
+
+    static void BuyAStageWithADeliveryAndQuit()
+    {
+        UpgradePane pane = StartMenuWithACar();
+        CarManager.Instance.CurrentPlayerCar.SetOwnedUpgradeStage(UpgradeType.Gearbox, 3, true);
+        pane.SetUpgrade(UpgradeType.Gearbox);
+        Buy(pane);
+        Engine.Quit();
+    }
+
+    static void RestartAndLetItArrive()
+    {
+        Program.Start();
+        PlayerCar car = CarManager.Instance.GetPlayerCar("11");
+        DeliveryWindow window = MenuControl.instance.deliveryWindow;
+        Assert.Equal(3, car.GetUsedUpgradeStage(UpgradeType.Gearbox));
+        // The clock says the gearbox is there; the delivery's timer wakes after its four minutes.
+        car.upgradeStatuses[UpgradeType.Gearbox].DeliverySeconds = 0;
+        Engine.Run(242f);
+        Assert.Equal(4, car.GetUsedUpgradeStage(UpgradeType.Gearbox));
+        Assert.True(window.gameObject.activeSelf && window.deliveredGroup.activeSelf);
+        window.ShowMeAction();
+        Engine.Run(1f);
+        Assert.Equal("Gearbox", MenuControl.instance.upgradePane.upgradeNameDisplay.text);
+        Assert.Equal("Stage 4", MenuControl.instance.upgradePane.stageDisplay.label.text);
+
     }
 }
