@@ -54,12 +54,6 @@ namespace MIVEFEN.Notifications.Internal
         private readonly List<Notification> scheduled = new List<Notification>();
         private bool nativeLogs;
 
-        /// <summary>What is scheduled now, soonest first.</summary>
-        public IList<Notification> Scheduled
-        {
-            get { return scheduled.AsReadOnly(); }
-        }
-
         protected virtual void InitChannels()
         {
         }

@@ -1,6 +1,5 @@
 // Stand-in for Unity's coroutine types: Coroutine, the yield instructions (WaitForSeconds,
-// WaitForSecondsRealtime, WaitForEndOfFrame, WaitUntil) and AsyncOperation.
-using System;
+// WaitForSecondsRealtime) and AsyncOperation.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -16,7 +15,7 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float resumeAt;
-        internal int lastFrame = -1, lastEndOfFrame = -1;
+        internal int lastFrame = -1;
         internal bool done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine, string method)
@@ -34,8 +33,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -49,13 +46,6 @@ namespace UnityEngine
         readonly float until;
         public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
         public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
     }
 
     public class AsyncOperation : YieldInstruction

@@ -23,7 +23,7 @@ namespace UnityEngine
         static readonly List<AsyncOperation> sceneLoads = new List<AsyncOperation>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         internal static string activeScene = "";
-        internal static bool makingAsset, endOfFrame;
+        internal static bool makingAsset;
 
         /// <summary>Raised once a frame after Update and the coroutines (tweens run here).</summary>
         public static event Action FrameUpdate;
@@ -66,9 +66,6 @@ namespace UnityEngine
             try { FrameUpdate?.Invoke(); }
             catch (Exception e) { Debug.LogException(e); }
             Each("LateUpdate");
-            endOfFrame = true;
-            RunCoroutines();
-            endOfFrame = false;
             foreach (var d in destroys.ToArray())
             {
                 if (d.Value > Time.time) continue;
@@ -113,7 +110,7 @@ namespace UnityEngine
             foreach (var go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
         }
 
-        /// <summary>Input.GetKeyDown(key) and GetKey(key) are true during the next frame only.</summary>
+        /// <summary>Input.GetKeyDown(key) is true during the next frame only.</summary>
         public static void PressKey(KeyCode key) { Input.pressed.Add(key); }
 
         /// <summary>Where the pointer (mouse, one finger) is and whether it is down, from the next frame on.</summary>
@@ -368,8 +365,7 @@ namespace UnityEngine
 
         static bool Ready(Coroutine c)
         {
-            if (c.wait is WaitForEndOfFrame) return endOfFrame && c.lastEndOfFrame != Time.frameCount;
-            if (endOfFrame || c.lastFrame == Time.frameCount) return false;
+            if (c.lastFrame == Time.frameCount) return false;
             switch (c.wait)
             {
                 case WaitForSeconds w: return Time.time >= c.resumeAt;
@@ -382,7 +378,6 @@ namespace UnityEngine
         static void Step(Coroutine c)
         {
             c.lastFrame = Time.frameCount;
-            if (endOfFrame) c.lastEndOfFrame = Time.frameCount;
             while (!c.done)
             {
                 var top = c.stack.Peek();

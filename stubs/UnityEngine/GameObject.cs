@@ -91,18 +91,6 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-
-        public Component GetComponentInParent(Type type)
-        {
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.activeInHierarchy ? t.gameObject.GetComponent(type) : null;
-                if (c != null) return c;
-            }
-            return null;
-        }
-
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             Engine.SendMessage(this, methodName, value, options);

@@ -15,10 +15,8 @@ namespace UnityEngine
 
         public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition { get { return position; } }
-        public static bool GetMouseButton(int button) { return button == 0 && isDown; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && isDown && !wasDown; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && !isDown && wasDown; }
-        public static bool GetKey(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static int touchCount { get { return isDown || wasDown ? 1 : 0; } }
 

@@ -2,7 +2,6 @@
 // Screen, Debug (to the console) and Physics (hits nothing).
 using System;
 using System.Globalization;
-using System.IO;
 using System.Reflection;
 
 namespace UnityEngine
@@ -47,24 +46,24 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
         public static string version { get { return Assembly.GetEntryAssembly()?.GetName().Version?.ToString(3) ?? "0.0.0"; } }
-        public static string persistentDataPath { get { return Path.GetDirectoryName(PlayerPrefs.Path()); } }
 
         public static NetworkReachability internetReachability
         {
             get { return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
         }
 
-        /// <summary>The language of the process's culture; English when it names none.</summary>
+        /// <summary>Korean or Japanese when the process's culture is one of them (the languages the
+        /// game tells apart), else English.</summary>
         public static SystemLanguage systemLanguage
         {
             get
             {
-                var c = CultureInfo.CurrentUICulture;
-                if (c.Name.StartsWith("zh")) return c.Name.Contains("Hant") || c.Name.EndsWith("TW") || c.Name.EndsWith("HK") ? SystemLanguage.ChineseTraditional : SystemLanguage.ChineseSimplified;
-                if (c.TwoLetterISOLanguageName == "nb" || c.TwoLetterISOLanguageName == "nn") return SystemLanguage.Norwegian;
-                if (c.TwoLetterISOLanguageName == "sr" || c.TwoLetterISOLanguageName == "hr") return SystemLanguage.SerboCroatian;
-                var english = (c.IsNeutralCulture || c.Parent == null ? c : c.Parent).EnglishName.Split(' ')[0];
-                return Enum.TryParse(english, out SystemLanguage l) && l != SystemLanguage.Unknown ? l : SystemLanguage.English;
+                switch (CultureInfo.CurrentUICulture.TwoLetterISOLanguageName)
+                {
+                    case "ko": return SystemLanguage.Korean;
+                    case "ja": return SystemLanguage.Japanese;
+                    default: return SystemLanguage.English;
+                }
             }
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's maths and plain values: Mathf, Random, Color, Rect, Bounds, Ray,
-// RaycastHit, LayerMask, AnimationCurve and Keyframe.
+// RaycastHit, LayerMask and AnimationCurve.
 using System;
 using System.Globalization;
 
@@ -50,10 +50,8 @@ namespace UnityEngine
         public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 
         public static Color white { get { return new Color(1f, 1f, 1f); } }
-        public static Color black { get { return new Color(0f, 0f, 0f); } }
         public static Color red { get { return new Color(1f, 0f, 0f); } }
         public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f); } }
-        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -113,36 +111,10 @@ namespace UnityEngine
         public static implicit operator LayerMask(int mask) { return new LayerMask { m_Mask = mask }; }
     }
 
-    [Serializable]
-    public struct Keyframe
-    {
-        public float time, value, inTangent, outTangent;
-
-        public Keyframe(float time, float value, float inTangent = 0f, float outTangent = 0f) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
-    }
-
-    /// <summary>A curve through keys, Hermite between them and flat beyond the ends.</summary>
+    /// <summary>A curve with no keys, as the game's one curve is: it gives 0 everywhere, as Unity's does.</summary>
     [Serializable]
     public class AnimationCurve
     {
-        public Keyframe[] keys;
-
-        public AnimationCurve() : this(new Keyframe[0]) { }
-
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; Array.Sort(this.keys, (a, b) => a.time.CompareTo(b.time)); }
-
-        public float Evaluate(float time)
-        {
-            if (keys.Length == 0) return 0f;
-            if (time <= keys[0].time) return keys[0].value;
-            for (int i = 1; i < keys.Length; i++)
-            {
-                Keyframe k0 = keys[i - 1], k1 = keys[i];
-                if (time > k1.time) continue;
-                float dt = k1.time - k0.time, t = (time - k0.time) / dt, t2 = t * t, t3 = t2 * t;
-                return (2 * t3 - 3 * t2 + 1) * k0.value + (t3 - 2 * t2 + t) * k0.outTangent * dt + (-2 * t3 + 3 * t2) * k1.value + (t3 - t2) * k1.inTangent * dt;
-            }
-            return keys[keys.Length - 1].value;
-        }
+        public float Evaluate(float time) { return 0f; }
     }
 }
