@@ -35,59 +35,89 @@ namespace UnityEngine
         public static bool Paused { get; private set; }
 
         /// <summary>Names a scene by the root scripts it holds; each root gets its own object.</summary>
-        public static void RegisterScene(string sceneName, params Type[] rootComponents) { scenes[sceneName] = rootComponents; }
+        public static void RegisterScene(string sceneName, params Type[] rootComponents)
+        {
+            scenes[sceneName] = rootComponents;
+        }
 
         public static void Frame(float deltaTime = 1f / 60f)
         {
             Time.Advance(deltaTime);
             Input.BeginFrame();
             LoadPendingScene();
-            foreach (var mb in behaviours.ToArray())
+            foreach (MonoBehaviour behaviour in behaviours.ToArray())
             {
-                if (mb.live && !mb.started)
+                if (behaviour.live && !behaviour.started)
                 {
-                    mb.started = true;
-                    Send(mb, "Start");
+                    behaviour.started = true;
+                    Send(behaviour, "Start");
                 }
             }
             Each("Update");
             RunCoroutines();
-            foreach (var inv in invokes.ToArray())
+            foreach (Invocation invocation in invokes.ToArray())
             {
-                if (!invokes.Contains(inv) || Time.time < inv.due) continue;
-                if (inv.owner == null) invokes.Remove(inv);
+                if (!invokes.Contains(invocation) || Time.time < invocation.due)
+                {
+                    continue;
+                }
+                if (invocation.owner == null)
+                {
+                    invokes.Remove(invocation);
+                }
                 else
                 {
-                    if (inv.repeat) inv.due += inv.rate;
-                    else invokes.Remove(inv);
-                    Send(inv.owner, inv.method);
+                    if (invocation.repeat)
+                    {
+                        invocation.due += invocation.rate;
+                    }
+                    else
+                    {
+                        invokes.Remove(invocation);
+                    }
+                    Send(invocation.owner, invocation.method);
                 }
             }
-            try { FrameUpdate?.Invoke(); }
-            catch (Exception e) { Debug.LogException(e); }
-            Each("LateUpdate");
-            foreach (var d in destroys.ToArray())
+            try
             {
-                if (d.Value > Time.time) continue;
-                destroys.Remove(d);
-                DestroyNow(d.Key);
+                FrameUpdate?.Invoke();
+            }
+            catch (Exception exception)
+            {
+                Debug.LogException(exception);
+            }
+            Each("LateUpdate");
+            foreach (KeyValuePair<Object, float> destroy in destroys.ToArray())
+            {
+                if (destroy.Value > Time.time)
+                {
+                    continue;
+                }
+                destroys.Remove(destroy);
+                DestroyNow(destroy.Key);
             }
             Input.EndFrame();
-            objects.RemoveAll(o => o.destroyed);
-            behaviours.RemoveAll(b => b.destroyed);
-            coroutines.RemoveAll(c => c.done);
+            objects.RemoveAll(gameObject => gameObject.destroyed);
+            behaviours.RemoveAll(behaviour => behaviour.destroyed);
+            coroutines.RemoveAll(coroutine => coroutine.done);
         }
 
         public static void Run(float seconds)
         {
-            for (int n = Mathf.RoundToInt(seconds * 60f); n > 0; n--) Frame();
+            for (int frames = Mathf.RoundToInt(seconds * 60f); frames > 0; frames--)
+            {
+                Frame();
+            }
         }
 
         public static bool RunUntil(Func<bool> condition, float maxSeconds)
         {
-            for (int n = Mathf.RoundToInt(maxSeconds * 60f); !condition(); n--)
+            for (int frames = Mathf.RoundToInt(maxSeconds * 60f); !condition(); frames--)
             {
-                if (n <= 0) return false;
+                if (frames <= 0)
+                {
+                    return false;
+                }
                 Frame();
             }
             return true;
@@ -99,7 +129,10 @@ namespace UnityEngine
             Paused = paused;
             Each("OnApplicationPause", paused, false);
             Each("OnApplicationFocus", !paused, false);
-            if (paused) PlayerPrefs.Save();
+            if (paused)
+            {
+                PlayerPrefs.Save();
+            }
         }
 
         /// <summary>OnApplicationQuit to every active script, then saves the prefs and destroys every object.</summary>
@@ -107,11 +140,20 @@ namespace UnityEngine
         {
             Each("OnApplicationQuit", null, false);
             PlayerPrefs.Save();
-            foreach (var go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
+            foreach (GameObject gameObject in objects.ToArray())
+            {
+                if (gameObject.transform.parent == null)
+                {
+                    DestroyNow(gameObject);
+                }
+            }
         }
 
         /// <summary>Input.GetKeyDown(key) is true during the next frame only.</summary>
-        public static void PressKey(KeyCode key) { Input.pressed.Add(key); }
+        public static void PressKey(KeyCode key)
+        {
+            Input.pressed.Add(key);
+        }
 
         /// <summary>Where the pointer (mouse, one finger) is and whether it is down, from the next frame on.</summary>
         public static void SetPointer(Vector2 position, bool down)
@@ -121,15 +163,24 @@ namespace UnityEngine
         }
 
         /// <summary>The open on-screen keyboard gets this text and is done; it closes after the next frame.</summary>
-        public static void TypeText(string text) { TouchScreenKeyboard.Type(text); }
+        public static void TypeText(string text)
+        {
+            TouchScreenKeyboard.Type(text);
+        }
 
         /// <summary>Runs OnGUI of every active script once; GUI buttons labelled <paramref name="click"/>
         /// return true. Returns the labels drawn.</summary>
         public static string[] DrawGUI(string click = null)
         {
             GUI.Begin(click);
-            try { Each("OnGUI"); }
-            finally { GUI.drawing = false; }
+            try
+            {
+                Each("OnGUI");
+            }
+            finally
+            {
+                GUI.drawing = false;
+            }
             return GUI.drawn.ToArray();
         }
 
@@ -138,7 +189,10 @@ namespace UnityEngine
         /// PLAYERPREFS_PATH.</summary>
         public static void Reset()
         {
-            foreach (var go in objects) Kill(go);
+            foreach (GameObject gameObject in objects)
+            {
+                Kill(gameObject);
+            }
             DropStaticHandlersOf(typeof(Object));
             objects.Clear();
             behaviours.Clear();
@@ -159,252 +213,346 @@ namespace UnityEngine
 
         static void DropStaticHandlersOf(Type owner)
         {
-            foreach (var assembly in AssemblyLoadContext.GetLoadContext(typeof(Engine).Assembly).Assemblies.Where(a => a.GetReferencedAssemblies().Any(r => r.Name == typeof(Engine).Assembly.GetName().Name)))
+            foreach (Assembly assembly in AssemblyLoadContext.GetLoadContext(typeof(Engine).Assembly).Assemblies.Where(candidate => candidate.GetReferencedAssemblies().Any(reference => reference.Name == typeof(Engine).Assembly.GetName().Name)))
             {
-                foreach (var field in assembly.GetTypes().Where(t => !t.ContainsGenericParameters).SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
+                foreach (FieldInfo field in assembly.GetTypes().Where(type => !type.ContainsGenericParameters).SelectMany(type => type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
                 {
                     if (typeof(Delegate).IsAssignableFrom(field.FieldType) && field.GetValue(null) is Delegate handlers)
                     {
-                        field.SetValue(null, handlers.GetInvocationList().Where(h => !owner.IsInstanceOfType(h.Target)).Aggregate((Delegate)null, Delegate.Combine));
+                        field.SetValue(null, handlers.GetInvocationList().Where(handler => !owner.IsInstanceOfType(handler.Target)).Aggregate((Delegate)null, Delegate.Combine));
                     }
                 }
             }
         }
 
-        static void Kill(GameObject go)
+        static void Kill(GameObject gameObject)
         {
-            go.destroyed = true;
-            foreach (var c in go.components) c.destroyed = true;
-        }
-
-        internal static void Register(GameObject go)
-        {
-            go.sceneName = activeScene;
-            objects.Add(go);
-        }
-
-        static void Each(string message, object arg = null, bool needsLive = true)
-        {
-            foreach (var mb in behaviours.ToArray())
+            gameObject.destroyed = true;
+            foreach (Component component in gameObject.components)
             {
-                if (needsLive ? mb.live && mb.started : mb.awoken && !mb.destroyed && mb.gameObject.activeInHierarchy)
+                component.destroyed = true;
+            }
+        }
+
+        internal static void Register(GameObject gameObject)
+        {
+            gameObject.sceneName = activeScene;
+            objects.Add(gameObject);
+        }
+
+        static void Each(string message, object argument = null, bool needsLive = true)
+        {
+            foreach (MonoBehaviour behaviour in behaviours.ToArray())
+            {
+                if (needsLive ? behaviour.live && behaviour.started : behaviour.awoken && !behaviour.destroyed && behaviour.gameObject.activeInHierarchy)
                 {
-                    Send(mb, message, arg, arg != null);
+                    Send(behaviour, message, argument, argument != null);
                 }
             }
         }
 
         static MethodInfo Method(Type type, string name)
         {
-            if (methods.TryGetValue((type, name), out var m)) return m;
-            for (var t = type; m == null && t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
+            if (methods.TryGetValue((type, name), out MethodInfo method))
             {
-                m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(x => x.Name == name && !x.IsGenericMethodDefinition && x.GetParameters().Length <= 1);
+                return method;
             }
-            return methods[(type, name)] = m;
+            for (Type current = type; method == null && current != null && current != typeof(MonoBehaviour) && current != typeof(ScriptableObject) && current != typeof(object); current = current.BaseType)
+            {
+                method = current.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(candidate => candidate.Name == name && !candidate.IsGenericMethodDefinition && candidate.GetParameters().Length <= 1);
+            }
+            return methods[(type, name)] = method;
         }
 
-        internal static bool HasMethod(object target, string name) { return Method(target.GetType(), name) != null; }
+        internal static bool HasMethod(object target, string name)
+        {
+            return Method(target.GetType(), name) != null;
+        }
 
         /// <summary>Calls a method by name as Unity's messages do (any access, zero or one parameter).
         /// Exceptions are logged.</summary>
-        internal static object Call(object target, string name, object arg = null, bool withArg = false)
+        internal static object Call(object target, string name, object argument = null, bool withArgument = false)
         {
-            var m = Method(target.GetType(), name);
-            if (m == null) return null;
+            MethodInfo method = Method(target.GetType(), name);
+            if (method == null)
+            {
+                return null;
+            }
             object result = null;
             try
             {
-                result = m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { withArg ? arg : null });
+                result = method.Invoke(target, method.GetParameters().Length == 0 ? null : new[] { withArgument ? argument : null });
             }
-            catch (TargetInvocationException e)
+            catch (TargetInvocationException exception)
             {
-                Debug.LogException(e.InnerException);
+                Debug.LogException(exception.InnerException);
             }
             return result;
         }
 
         /// <summary>Call, and a returned IEnumerator runs as a coroutine.</summary>
-        static void Send(MonoBehaviour mb, string name, object arg = null, bool withArg = false)
+        static void Send(MonoBehaviour behaviour, string name, object argument = null, bool withArgument = false)
         {
-            if (Call(mb, name, arg, withArg) is IEnumerator routine) StartCoroutine(mb, routine, null);
+            if (Call(behaviour, name, argument, withArgument) is IEnumerator routine)
+            {
+                StartCoroutine(behaviour, routine, null);
+            }
         }
 
-        internal static void SendMessage(GameObject go, string name, object value, SendMessageOptions options)
+        internal static void SendMessage(GameObject gameObject, string name, object value, SendMessageOptions options)
         {
             bool received = false;
-            if (go.activeInHierarchy)
+            if (gameObject.activeInHierarchy)
             {
-                foreach (var mb in go.GetComponents<MonoBehaviour>())
+                foreach (MonoBehaviour behaviour in gameObject.GetComponents<MonoBehaviour>())
                 {
-                    if (!HasMethod(mb, name)) continue;
+                    if (!HasMethod(behaviour, name))
+                    {
+                        continue;
+                    }
                     received = true;
-                    Send(mb, name, value, true);
+                    Send(behaviour, name, value, true);
                 }
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
             {
-                Debug.LogError("SendMessage " + name + " has no receiver on " + go.name + "!");
+                Debug.LogError("SendMessage " + name + " has no receiver on " + gameObject.name + "!");
             }
         }
 
-        internal static void Wake(MonoBehaviour mb)
+        internal static void Wake(MonoBehaviour behaviour)
         {
-            if (!mb.awoken)
+            if (!behaviour.awoken)
             {
-                mb.awoken = true;
-                Send(mb, "Awake");
+                behaviour.awoken = true;
+                Send(behaviour, "Awake");
             }
-            Refresh(mb);
+            Refresh(behaviour);
         }
 
         /// <summary>OnEnable or OnDisable when whether the script is enabled and active changes.</summary>
-        internal static void Refresh(MonoBehaviour mb)
+        internal static void Refresh(MonoBehaviour behaviour)
         {
-            if (!mb.awoken) return;
-            bool on = mb.isEnabled && !mb.destroyed && mb.gameObject.activeInHierarchy;
-            if (on == mb.live) return;
-            mb.live = on;
-            Send(mb, on ? "OnEnable" : "OnDisable");
-        }
-
-        internal static void ActiveChanged(GameObject go, bool was)
-        {
-            if (go.activeInHierarchy == was) return;
-            if (was) Deactivate(go);
-            else Activate(go);
-        }
-
-        internal static void Activate(GameObject go)
-        {
-            if (!go.activeInHierarchy) return;
-            foreach (var mb in go.components.OfType<MonoBehaviour>().ToArray())
+            if (!behaviour.awoken)
             {
-                if (!mb.destroyed && go.activeInHierarchy) Wake(mb);
+                return;
             }
-            foreach (Transform child in go.transform) Activate(child.gameObject);
-        }
-
-        static void Deactivate(GameObject go)
-        {
-            foreach (var mb in go.components.OfType<MonoBehaviour>().ToArray())
+            bool on = behaviour.isEnabled && !behaviour.destroyed && behaviour.gameObject.activeInHierarchy;
+            if (on == behaviour.live)
             {
-                StopCoroutines(mb, c => true);
-                Refresh(mb);
+                return;
             }
-            foreach (Transform child in go.transform) Deactivate(child.gameObject);
+            behaviour.live = on;
+            Send(behaviour, on ? "OnEnable" : "OnDisable");
         }
 
-        internal static void Destroy(Object obj, float delay)
+        internal static void ActiveChanged(GameObject gameObject, bool wasActive)
         {
-            if ((object)obj != null && !obj.destroyed) destroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+            if (gameObject.activeInHierarchy == wasActive)
+            {
+                return;
+            }
+            if (wasActive)
+            {
+                Deactivate(gameObject);
+            }
+            else
+            {
+                Activate(gameObject);
+            }
         }
 
-        internal static void DestroyNow(Object obj)
+        internal static void Activate(GameObject gameObject)
         {
-            if ((object)obj == null || obj.destroyed) return;
-            if (obj is Transform)
+            if (!gameObject.activeInHierarchy)
+            {
+                return;
+            }
+            foreach (MonoBehaviour behaviour in gameObject.components.OfType<MonoBehaviour>().ToArray())
+            {
+                if (!behaviour.destroyed && gameObject.activeInHierarchy)
+                {
+                    Wake(behaviour);
+                }
+            }
+            foreach (Transform child in gameObject.transform)
+            {
+                Activate(child.gameObject);
+            }
+        }
+
+        static void Deactivate(GameObject gameObject)
+        {
+            foreach (MonoBehaviour behaviour in gameObject.components.OfType<MonoBehaviour>().ToArray())
+            {
+                StopCoroutines(behaviour, coroutine => true);
+                Refresh(behaviour);
+            }
+            foreach (Transform child in gameObject.transform)
+            {
+                Deactivate(child.gameObject);
+            }
+        }
+
+        internal static void Destroy(Object target, float delay)
+        {
+            if ((object)target != null && !target.destroyed)
+            {
+                destroys.Add(new KeyValuePair<Object, float>(target, Time.time + delay));
+            }
+        }
+
+        internal static void DestroyNow(Object target)
+        {
+            if ((object)target == null || target.destroyed)
+            {
+                return;
+            }
+            if (target is Transform)
             {
                 Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
                 return;
             }
-            var go = obj as GameObject;
-            bool whole = (object)go != null;
-            var all = whole ? go.GetComponentsInChildren<Component>(true) : obj is Component c ? new[] { c } : new Component[0];
-            foreach (var mb in all.OfType<MonoBehaviour>())
+            GameObject gameObject = target as GameObject;
+            bool whole = (object)gameObject != null;
+            Component[] all = whole ? gameObject.GetComponentsInChildren<Component>(true) : target is Component single ? new[] { single } : new Component[0];
+            foreach (MonoBehaviour behaviour in all.OfType<MonoBehaviour>())
             {
-                if (mb.live)
+                if (behaviour.live)
                 {
-                    mb.live = false;
-                    Call(mb, "OnDisable");
+                    behaviour.live = false;
+                    Call(behaviour, "OnDisable");
                 }
             }
-            foreach (var mb in all.OfType<MonoBehaviour>()) if (mb.awoken) Call(mb, "OnDestroy");
-            foreach (var comp in all)
+            foreach (MonoBehaviour behaviour in all.OfType<MonoBehaviour>())
             {
-                comp.destroyed = true;
-                comp.go.destroyed |= whole;
-                if (comp is MonoBehaviour mb)
+                if (behaviour.awoken)
                 {
-                    StopCoroutines(mb, x => true);
-                    invokes.RemoveAll(i => i.owner == mb);
+                    Call(behaviour, "OnDestroy");
                 }
-                if (!whole) comp.go.components.Remove(comp);
             }
-            obj.destroyed = true;
-            go?.transform.Detach();
+            foreach (Component component in all)
+            {
+                component.destroyed = true;
+                component.go.destroyed |= whole;
+                if (component is MonoBehaviour behaviour)
+                {
+                    StopCoroutines(behaviour, coroutine => true);
+                    invokes.RemoveAll(invocation => invocation.owner == behaviour);
+                }
+                if (!whole)
+                {
+                    component.go.components.Remove(component);
+                }
+            }
+            target.destroyed = true;
+            gameObject?.transform.Detach();
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method)
         {
-            if (routine == null) return null;
+            if (routine == null)
+            {
+                return null;
+            }
             if (!owner.gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine(owner, routine, method);
-            Step(c);
-            if (!c.done) coroutines.Add(c);
-            return c;
+            Coroutine coroutine = new Coroutine(owner, routine, method);
+            Step(coroutine);
+            if (!coroutine.done)
+            {
+                coroutines.Add(coroutine);
+            }
+            return coroutine;
         }
 
         internal static void StopCoroutines(MonoBehaviour owner, Func<Coroutine, bool> which)
         {
-            foreach (var c in coroutines) if (c.owner == owner && which(c)) c.done = true;
+            foreach (Coroutine coroutine in coroutines)
+            {
+                if (coroutine.owner == owner && which(coroutine))
+                {
+                    coroutine.done = true;
+                }
+            }
         }
 
         static void RunCoroutines()
         {
-            foreach (var c in coroutines.ToArray())
+            foreach (Coroutine coroutine in coroutines.ToArray())
             {
-                if (!c.done && Ready(c)) Step(c);
-            }
-        }
-
-        static bool Ready(Coroutine c)
-        {
-            if (c.lastFrame == Time.frameCount) return false;
-            switch (c.wait)
-            {
-                case WaitForSeconds w: return Time.time >= c.resumeAt;
-                case Coroutine other: return other.done;
-                case AsyncOperation op: return op.isDone;
-                default: return true;
-            }
-        }
-
-        static void Step(Coroutine c)
-        {
-            c.lastFrame = Time.frameCount;
-            while (!c.done)
-            {
-                var top = c.stack.Peek();
-                bool more;
-                try { more = top.MoveNext(); }
-                catch (Exception e)
+                if (!coroutine.done && Ready(coroutine))
                 {
-                    Debug.LogException(e);
-                    c.done = true;
+                    Step(coroutine);
+                }
+            }
+        }
+
+        static bool Ready(Coroutine coroutine)
+        {
+            if (coroutine.lastFrame == Time.frameCount)
+            {
+                return false;
+            }
+            switch (coroutine.wait)
+            {
+                case WaitForSeconds:
+                    return Time.time >= coroutine.resumeAt;
+                case Coroutine other:
+                    return other.done;
+                case AsyncOperation operation:
+                    return operation.isDone;
+                default:
+                    return true;
+            }
+        }
+
+        static void Step(Coroutine coroutine)
+        {
+            coroutine.lastFrame = Time.frameCount;
+            while (!coroutine.done)
+            {
+                IEnumerator top = coroutine.stack.Peek();
+                bool more;
+                try
+                {
+                    more = top.MoveNext();
+                }
+                catch (Exception exception)
+                {
+                    Debug.LogException(exception);
+                    coroutine.done = true;
                     return;
                 }
                 if (!more)
                 {
-                    c.stack.Pop();
-                    c.done = c.stack.Count == 0;
+                    coroutine.stack.Pop();
+                    coroutine.done = coroutine.stack.Count == 0;
                     continue;
                 }
                 if (top.Current is IEnumerator inner)
                 {
-                    c.stack.Push(inner);
+                    coroutine.stack.Push(inner);
                     continue;
                 }
-                c.wait = top.Current;
-                if (c.wait is WaitForSeconds w) c.resumeAt = Time.time + w.seconds;
+                coroutine.wait = top.Current;
+                if (coroutine.wait is WaitForSeconds waitForSeconds)
+                {
+                    coroutine.resumeAt = Time.time + waitForSeconds.seconds;
+                }
                 return;
             }
-            foreach (var waiting in coroutines.ToArray()) if (!waiting.done && waiting.wait == c) Step(waiting);
+            foreach (Coroutine waiting in coroutines.ToArray())
+            {
+                if (!waiting.done && waiting.wait == coroutine)
+                {
+                    Step(waiting);
+                }
+            }
         }
 
         internal static void Invoke(MonoBehaviour owner, string method, float time, float rate, bool repeat)
@@ -419,43 +567,58 @@ namespace UnityEngine
                 Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been registered.");
                 return null;
             }
-            var op = new AsyncOperation { sceneName = name, immediate = !async };
-            sceneLoads.Add(op);
-            return op;
+            AsyncOperation operation = new AsyncOperation { sceneName = name, immediate = !async };
+            sceneLoads.Add(operation);
+            return operation;
         }
 
         /// <summary>An async load reaches 0.9 in one frame and activates the next (when allowed). Objects
         /// kept with DontDestroyOnLoad or HideFlags.DontSave stay.</summary>
         static void LoadPendingScene()
         {
-            if (sceneLoads.Count == 0) return;
-            var op = sceneLoads[0];
-            if (!op.immediate && op.progress < 0.9f)
+            if (sceneLoads.Count == 0)
             {
-                op.progress = 0.9f;
                 return;
             }
-            if (!op.allowSceneActivation) return;
+            AsyncOperation operation = sceneLoads[0];
+            if (!operation.immediate && operation.progress < 0.9f)
+            {
+                operation.progress = 0.9f;
+                return;
+            }
+            if (!operation.allowSceneActivation)
+            {
+                return;
+            }
             sceneLoads.RemoveAt(0);
-            foreach (var go in objects.ToArray())
+            foreach (GameObject gameObject in objects.ToArray())
             {
-                if (go.transform.parent == null && go.sceneName != Persistent && (go.hideFlags & HideFlags.DontSave) != HideFlags.DontSave) DestroyNow(go);
+                if (gameObject.transform.parent == null && gameObject.sceneName != Persistent && (gameObject.hideFlags & HideFlags.DontSave) != HideFlags.DontSave)
+                {
+                    DestroyNow(gameObject);
+                }
             }
-            activeScene = op.sceneName;
-            var roots = new List<GameObject>();
-            foreach (var type in scenes[op.sceneName])
+            activeScene = operation.sceneName;
+            List<GameObject> roots = new List<GameObject>();
+            foreach (Type type in scenes[operation.sceneName])
             {
-                var go = new GameObject(type.Name);
-                go.active = false;
-                Ser.Fill(go.AddComponent(type), go, 0);
-                roots.Add(go);
+                GameObject root = new GameObject(type.Name);
+                root.active = false;
+                Ser.Fill(root.AddComponent(type), root, 0);
+                roots.Add(root);
             }
-            foreach (var go in roots) go.SetActive(true);
-            SceneManager.Loaded(op.sceneName);
-            op.Finish();
+            foreach (GameObject root in roots)
+            {
+                root.SetActive(true);
+            }
+            SceneManager.Loaded(operation.sceneName);
+            operation.Finish();
         }
 
-        internal static Scene ActiveScene() { return new Scene(activeScene); }
+        internal static Scene ActiveScene()
+        {
+            return new Scene(activeScene);
+        }
 
         internal sealed class Invocation
         {

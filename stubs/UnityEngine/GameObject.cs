@@ -13,19 +13,27 @@ namespace UnityEngine
         internal readonly bool asset;
         internal string sceneName;
 
-        public GameObject() : this("New Game Object") { }
+        public GameObject() : this("New Game Object")
+        {
+        }
 
         public GameObject(string name)
         {
             this.name = name;
             asset = Engine.makingAsset;
             components.Add(new Transform { go = this });
-            if (!asset) Engine.Register(this);
+            if (!asset)
+            {
+                Engine.Register(this);
+            }
         }
 
         public GameObject(string name, params Type[] components) : this(name)
         {
-            foreach (var t in components) AddComponent(t);
+            foreach (Type type in components)
+            {
+                AddComponent(type);
+            }
         }
 
         public Transform transform { get { return (Transform)components[0]; } }
@@ -36,19 +44,28 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
-            if (active == value) return;
-            bool was = activeInHierarchy;
+            if (active == value)
+            {
+                return;
+            }
+            bool wasActive = activeInHierarchy;
             active = value;
-            Engine.ActiveChanged(this, was);
+            Engine.ActiveChanged(this, wasActive);
         }
 
         internal void SetScene(string sceneName)
         {
             this.sceneName = sceneName;
-            foreach (Transform child in transform) child.gameObject.SetScene(sceneName);
+            foreach (Transform child in transform)
+            {
+                child.gameObject.SetScene(sceneName);
+            }
         }
 
-        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        public T AddComponent<T>() where T : Component
+        {
+            return (T)AddComponent(typeof(T));
+        }
 
         public Component AddComponent(Type type)
         {
@@ -62,32 +79,66 @@ namespace UnityEngine
 
         internal Component Attach(Type type)
         {
-            var c = (Component)Activator.CreateInstance(type, true);
-            c.go = this;
-            components.Add(c);
-            if (c is MonoBehaviour mb && !asset)
+            Component component = (Component)Activator.CreateInstance(type, true);
+            component.go = this;
+            components.Add(component);
+            if (component is MonoBehaviour behaviour && !asset)
             {
-                Engine.behaviours.Add(mb);
-                if (activeInHierarchy) Engine.Wake(mb);
+                Engine.behaviours.Add(behaviour);
+                if (activeInHierarchy)
+                {
+                    Engine.Wake(behaviour);
+                }
             }
-            return c;
+            return component;
         }
 
-        public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component GetComponent(Type type) { return components.FirstOrDefault(type.IsInstanceOfType); }
-        public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
-        public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }
+        public T GetComponent<T>()
+        {
+            return (T)(object)GetComponent(typeof(T));
+        }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return InChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
+        public Component GetComponent(Type type)
+        {
+            return components.FirstOrDefault(type.IsInstanceOfType);
+        }
+
+        public T[] GetComponents<T>()
+        {
+            return components.OfType<T>().ToArray();
+        }
+
+        public Component[] GetComponents(Type type)
+        {
+            return components.Where(type.IsInstanceOfType).ToArray();
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive = false)
+        {
+            return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            return InChildren(typeof(T), includeInactive).Cast<T>().ToArray();
+        }
 
         IEnumerable<Component> InChildren(Type type, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
-            foreach (var c in GetComponents(type)) yield return c;
+            if (!includeInactive && !activeInHierarchy)
+            {
+                yield break;
+            }
+            foreach (Component component in GetComponents(type))
+            {
+                yield return component;
+            }
             foreach (Transform child in transform)
             {
-                foreach (var c in child.gameObject.InChildren(type, includeInactive)) yield return c;
+                foreach (Component component in child.gameObject.InChildren(type, includeInactive))
+                {
+                    yield return component;
+                }
             }
         }
 
@@ -96,28 +147,41 @@ namespace UnityEngine
             Engine.SendMessage(this, methodName, value, options);
         }
 
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+        public void SendMessage(string methodName, SendMessageOptions options)
+        {
+            SendMessage(methodName, null, options);
+        }
 
         /// <summary>The active object with this name, or with this path of names ("a/b", "/root/b").</summary>
         public static GameObject Find(string name)
         {
             bool rooted = name.StartsWith("/");
-            var parts = name.Trim('/').Split('/');
-            foreach (var go in Engine.objects.ToArray())
+            string[] parts = name.Trim('/').Split('/');
+            foreach (GameObject candidate in Engine.objects.ToArray())
             {
-                if (!go.activeInHierarchy) continue;
-                var t = go.transform;
-                int i = parts.Length - 1;
-                while (i >= 0 && t != null && t.name == parts[i])
+                if (!candidate.activeInHierarchy)
                 {
-                    t = t.parent;
-                    i--;
+                    continue;
                 }
-                if (i < 0 && (!rooted || t == null)) return go;
+                Transform current = candidate.transform;
+                int index = parts.Length - 1;
+                while (index >= 0 && current != null && current.name == parts[index])
+                {
+                    current = current.parent;
+                    index--;
+                }
+                if (index < 0 && (!rooted || current == null))
+                {
+                    return candidate;
+                }
             }
             return null;
         }
     }
 
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+    public enum SendMessageOptions
+    {
+        RequireReceiver,
+        DontRequireReceiver
+    }
 }
