@@ -24,8 +24,8 @@ namespace UnityEngine
 
         internal static string Path()
         {
-            var env = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
-            return !string.IsNullOrEmpty(env) ? System.IO.Path.GetFullPath(env)
+            string variable = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
+            return !string.IsNullOrEmpty(variable) ? System.IO.Path.GetFullPath(variable)
                 : System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Game", "playerprefs.json");
         }
 
@@ -35,30 +35,63 @@ namespace UnityEngine
             store = File.Exists(path) ? JsonSerializer.Deserialize<Store>(File.ReadAllText(path), Options) ?? new Store() : new Store();
         }
 
-        static Store S { get { if (store == null) Load(); return store; } }
+        static Store LoadedStore
+        {
+            get
+            {
+                if (store == null)
+                {
+                    Load();
+                }
+                return store;
+            }
+        }
 
-        public static int GetInt(string key, int defaultValue = 0) { return S.ints.TryGetValue(key, out var v) ? v : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0f) { return S.floats.TryGetValue(key, out var v) ? v : defaultValue; }
-        public static string GetString(string key, string defaultValue = "") { return S.strings.TryGetValue(key, out var v) ? v : defaultValue; }
-        public static void SetInt(string key, int value) { DeleteKey(key); S.ints[key] = value; }
-        public static void SetFloat(string key, float value) { DeleteKey(key); S.floats[key] = value; }
-        public static void SetString(string key, string value) { DeleteKey(key); S.strings[key] = value ?? ""; }
-        public static bool HasKey(string key) { return S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key); }
+        public static int GetInt(string key, int defaultValue = 0)
+        {
+            return LoadedStore.ints.TryGetValue(key, out int value) ? value : defaultValue;
+        }
+
+        public static float GetFloat(string key, float defaultValue = 0f)
+        {
+            return LoadedStore.floats.TryGetValue(key, out float value) ? value : defaultValue;
+        }
+
+        public static string GetString(string key, string defaultValue = "")
+        {
+            return LoadedStore.strings.TryGetValue(key, out string value) ? value : defaultValue;
+        }
+
+        public static void SetInt(string key, int value)
+        {
+            DeleteKey(key);
+            LoadedStore.ints[key] = value;
+        }
+
+        public static void SetFloat(string key, float value)
+        {
+            DeleteKey(key);
+            LoadedStore.floats[key] = value;
+        }
+
+        public static void SetString(string key, string value)
+        {
+            DeleteKey(key);
+            LoadedStore.strings[key] = value ?? "";
+        }
 
         public static void DeleteKey(string key)
         {
-            S.ints.Remove(key);
-            S.floats.Remove(key);
-            S.strings.Remove(key);
+            LoadedStore.ints.Remove(key);
+            LoadedStore.floats.Remove(key);
+            LoadedStore.strings.Remove(key);
         }
-
-        public static void DeleteAll() { store = new Store(); }
 
         public static void Save()
         {
-            var s = S;
+            Store current = LoadedStore;
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
-            File.WriteAllText(path + ".tmp", JsonSerializer.Serialize(s, Options));
+            File.WriteAllText(path + ".tmp", JsonSerializer.Serialize(current, Options));
             File.Move(path + ".tmp", path, true);
         }
     }
