@@ -183,7 +183,7 @@ namespace UnityEngine
             try
             {
                 var go = new GameObject(name);
-                if (type != null && type != typeof(Transform)) Ser.Fill(go.AddComponent(type), go, 0);
+                if (type != null && type != typeof(Transform)) Serialization.Fill(go.AddComponent(type), go, 0);
                 return go;
             }
             finally { Engine.makingAsset = false; }

@@ -452,7 +452,7 @@ namespace UnityEngine
             {
                 var go = new GameObject(type.Name);
                 go.active = false;
-                Ser.Fill(go.AddComponent(type), go, 0);
+                Serialization.Fill(go.AddComponent(type), go, 0);
                 roots.Add(go);
             }
             foreach (var go in roots) go.SetActive(true);

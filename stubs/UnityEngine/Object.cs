@@ -57,14 +57,14 @@ namespace UnityEngine
             go.SetScene(Engine.Persistent);
         }
 
-        public static Object Instantiate(Object original) { return Ser.Instantiate(original, null, false); }
-        public static T Instantiate<T>(T original) where T : Object { return (T)Ser.Instantiate(original, null, false); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Ser.Instantiate(original, parent, false); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Ser.Instantiate(original, parent, worldPositionStays); }
+        public static Object Instantiate(Object original) { return Serialization.Instantiate(original, null, false); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Serialization.Instantiate(original, null, false); }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Serialization.Instantiate(original, parent, false); }
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Serialization.Instantiate(original, parent, worldPositionStays); }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object
         {
-            var o = Ser.Instantiate(original, parent, false);
+            var o = Serialization.Instantiate(original, parent, false);
             var t = (o as GameObject)?.transform ?? (o as Component)?.transform;
             if (t != null)
             {

@@ -10,65 +10,87 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    internal static class Ser
+    internal static class Serialization
     {
-        const int MaxChildDepth = 8, MaxDepth = 10;
+        const int MaxChildDepth = 8;
+        const int MaxDepth = 10;
         const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        static readonly Dictionary<Type, FieldInfo[]> serialized = new Dictionary<Type, FieldInfo[]>(), all = new Dictionary<Type, FieldInfo[]>();
+        static readonly Dictionary<Type, FieldInfo[]> serialized = new Dictionary<Type, FieldInfo[]>();
+        static readonly Dictionary<Type, FieldInfo[]> all = new Dictionary<Type, FieldInfo[]>();
         static readonly Assembly stubs = typeof(Object).Assembly;
 
-        static bool IsBase(Type t)
+        static bool IsBase(Type type)
         {
-            return t == null || t == typeof(object) || t == typeof(ValueType) || t == typeof(Object) || t == typeof(Component)
-                || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject);
+            return type == null || type == typeof(object) || type == typeof(ValueType) || type == typeof(Object) || type == typeof(Component)
+                || type == typeof(Behaviour) || type == typeof(MonoBehaviour) || type == typeof(ScriptableObject);
         }
 
         static FieldInfo[] Walk(Type type, Func<FieldInfo, bool> keep)
         {
-            var list = new List<FieldInfo>();
-            for (var t = type; !IsBase(t); t = t.BaseType) list.InsertRange(0, t.GetFields(Declared).Where(keep));
+            List<FieldInfo> list = new List<FieldInfo>();
+            for (Type current = type; !IsBase(current); current = current.BaseType)
+            {
+                list.InsertRange(0, current.GetFields(Declared).Where(keep));
+            }
             return list.ToArray();
         }
 
         /// <summary>The fields Unity serializes: public or [SerializeField], not static, readonly or [NonSerialized].</summary>
         internal static FieldInfo[] Fields(Type type)
         {
-            if (!serialized.TryGetValue(type, out var f))
+            if (!serialized.TryGetValue(type, out FieldInfo[] fields))
             {
-                serialized[type] = f = Walk(type, x => !x.IsNotSerialized && !x.IsInitOnly && (x.IsPublic || x.IsDefined(typeof(SerializeField), false)) && Serializable(x.FieldType));
+                fields = Walk(type, field => !field.IsNotSerialized && !field.IsInitOnly && (field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && Serializable(field.FieldType));
+                serialized[type] = fields;
             }
-            return f;
+            return fields;
         }
 
         /// <summary>Every field of an engine type but the [NonSerialized] ones.</summary>
         static FieldInfo[] AllFields(Type type)
         {
-            if (!all.TryGetValue(type, out var f)) all[type] = f = Walk(type, x => !x.IsNotSerialized);
-            return f;
+            if (!all.TryGetValue(type, out FieldInfo[] fields))
+            {
+                fields = Walk(type, field => !field.IsNotSerialized);
+                all[type] = fields;
+            }
+            return fields;
         }
 
-        internal static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
-
-        static Type Element(Type t) { return t.IsArray ? t.GetElementType() : IsList(t) ? t.GetGenericArguments()[0] : null; }
-
-        static bool Serializable(Type t)
+        internal static bool IsList(Type type)
         {
-            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
-            var e = Element(t);
-            if (e != null) return (!t.IsArray || t.GetArrayRank() == 1) && Element(e) == null && Serializable(e);
-            return IsSerializableClass(t);
+            return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
         }
 
-        internal static bool IsSerializableClass(Type t)
+        static Type Element(Type type)
         {
-            return (t.Attributes & TypeAttributes.Serializable) != 0 && !t.IsAbstract && !t.IsInterface && !t.IsPrimitive && !t.IsEnum
-                && !typeof(Delegate).IsAssignableFrom(t) && !(t.Namespace ?? "").StartsWith("System");
+            return type.IsArray ? type.GetElementType() : IsList(type) ? type.GetGenericArguments()[0] : null;
         }
 
-        internal static object New(Type t)
+        static bool Serializable(Type type)
         {
-            return t.IsValueType || t.GetConstructor(Declared & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null
-                ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+            if (type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type))
+            {
+                return true;
+            }
+            Type element = Element(type);
+            if (element != null)
+            {
+                return (!type.IsArray || type.GetArrayRank() == 1) && Element(element) == null && Serializable(element);
+            }
+            return IsSerializableClass(type);
+        }
+
+        internal static bool IsSerializableClass(Type type)
+        {
+            return (type.Attributes & TypeAttributes.Serializable) != 0 && !type.IsAbstract && !type.IsInterface && !type.IsPrimitive && !type.IsEnum
+                && !typeof(Delegate).IsAssignableFrom(type) && !(type.Namespace ?? "").StartsWith("System");
+        }
+
+        internal static object New(Type type)
+        {
+            return type.IsValueType || type.GetConstructor(Declared & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
         }
 
         /// <summary>Fills the serialized fields that hold nothing as a scene would have set them: strings
@@ -77,143 +99,219 @@ namespace UnityEngine
         /// child holding one (filled the same way).</summary>
         internal static void Fill(object target, GameObject owner, int level, int depth = 0)
         {
-            if (target == null || target.GetType().Assembly == stubs) return;
-            foreach (var f in Fields(target.GetType()))
+            if (target == null || target.GetType().Assembly == stubs)
             {
-                object v = f.GetValue(target), n = Filled(v, f.FieldType, f.Name, owner, level, depth);
-                if (!ReferenceEquals(v, n) || f.FieldType.IsValueType) f.SetValue(target, n);
+                return;
             }
-        }
-
-        static object Filled(object v, Type t, string name, GameObject owner, int level, int depth)
-        {
-            if (t.IsPrimitive || t.IsEnum) return v;
-            if (t == typeof(string)) return v ?? "";
-            if (t.IsArray) return v ?? Array.CreateInstance(t.GetElementType(), 0);
-            if (IsList(t)) return v ?? Activator.CreateInstance(t);
-            if (typeof(Object).IsAssignableFrom(t)) return v ?? Make(t, name, owner, level);
-            if (v == null && depth < MaxDepth) v = New(t);
-            if (t.Assembly != stubs) Fill(v, owner, level, depth + 1);
-            return v;
-        }
-
-        static object Make(Type t, string name, GameObject owner, int level)
-        {
-            if (t == typeof(GameObject) || t == typeof(Transform))
+            foreach (FieldInfo field in Fields(target.GetType()))
             {
-                if (owner == null || level >= MaxChildDepth) return null;
-                var child = Child(owner, name);
-                return t == typeof(GameObject) ? (object)child : child.transform;
-            }
-            if (typeof(Component).IsAssignableFrom(t))
-            {
-                if (owner == null) return null;
-                for (var p = owner.transform; p != null; p = p.parent)
+                object value = field.GetValue(target);
+                object filled = Filled(value, field.FieldType, field.Name, owner, level, depth);
+                if (!ReferenceEquals(value, filled) || field.FieldType.IsValueType)
                 {
-                    var c = p.gameObject.GetComponent(t);
-                    if (c != null) return c;
+                    field.SetValue(target, filled);
                 }
-                var type = t == typeof(Renderer) ? typeof(MeshRenderer) : t == typeof(Collider) ? typeof(BoxCollider) : t;
-                if (type.IsAbstract || IsBase(type) || level >= MaxChildDepth) return null;
-                var go = Child(owner, name);
-                var comp = go.AddComponent(type);
-                Fill(comp, go, level + 1);
-                return comp;
             }
-            if (t.IsAbstract || t == typeof(Object)) return null;
-            var o = (Object)New(t);
-            o.name = name;
-            return o;
+        }
+
+        static object Filled(object value, Type type, string name, GameObject owner, int level, int depth)
+        {
+            if (type.IsPrimitive || type.IsEnum)
+            {
+                return value;
+            }
+            if (type == typeof(string))
+            {
+                return value ?? "";
+            }
+            if (type.IsArray)
+            {
+                return value ?? Array.CreateInstance(type.GetElementType(), 0);
+            }
+            if (IsList(type))
+            {
+                return value ?? Activator.CreateInstance(type);
+            }
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                return value ?? Make(type, name, owner, level);
+            }
+            if (value == null && depth < MaxDepth)
+            {
+                value = New(type);
+            }
+            if (type.Assembly != stubs)
+            {
+                Fill(value, owner, level, depth + 1);
+            }
+            return value;
+        }
+
+        static object Make(Type type, string name, GameObject owner, int level)
+        {
+            if (type == typeof(GameObject) || type == typeof(Transform))
+            {
+                if (owner == null || level >= MaxChildDepth)
+                {
+                    return null;
+                }
+                GameObject child = Child(owner, name);
+                return type == typeof(GameObject) ? (object)child : child.transform;
+            }
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (owner == null)
+                {
+                    return null;
+                }
+                for (Transform parent = owner.transform; parent != null; parent = parent.parent)
+                {
+                    Component found = parent.gameObject.GetComponent(type);
+                    if (found != null)
+                    {
+                        return found;
+                    }
+                }
+                Type componentType = type == typeof(Renderer) ? typeof(MeshRenderer) : type == typeof(Collider) ? typeof(BoxCollider) : type;
+                if (componentType.IsAbstract || IsBase(componentType) || level >= MaxChildDepth)
+                {
+                    return null;
+                }
+                GameObject holder = Child(owner, name);
+                Component component = holder.AddComponent(componentType);
+                Fill(component, holder, level + 1);
+                return component;
+            }
+            if (type.IsAbstract || type == typeof(Object))
+            {
+                return null;
+            }
+            Object placeholder = (Object)New(type);
+            placeholder.name = name;
+            return placeholder;
         }
 
         static GameObject Child(GameObject owner, string name)
         {
-            var go = new GameObject(name);
-            go.transform.SetParent(owner.transform, false);
-            return go;
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(owner.transform, false);
+            return child;
         }
 
         internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
         {
-            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            var go = original as GameObject ?? (original as Component)?.gameObject;
-            if (go == null)
+            if (original == null)
             {
-                var copy = original.CloneObject();
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            }
+            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
+            if (source == null)
+            {
+                Object copy = original.CloneObject();
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
-            var map = new Dictionary<Object, Object>();
-            var clone = Build(go, map);
-            foreach (var kv in map.ToList())
+            Dictionary<Object, Object> map = new Dictionary<Object, Object>();
+            GameObject clone = Build(source, map);
+            foreach (KeyValuePair<Object, Object> pair in map.ToList())
             {
-                if (kv.Key is Component c && !(c is Transform)) CopyFields(c, (Component)kv.Value, map);
+                if (pair.Key is Component component && !(component is Transform))
+                {
+                    CopyFields(component, (Component)pair.Value, map);
+                }
             }
-            clone.name = go.name + "(Clone)";
+            clone.name = source.name + "(Clone)";
             if (parent != null)
             {
                 clone.transform.SetParent(parent, false);
                 if (worldPositionStays)
                 {
-                    clone.transform.position = go.transform.position;
-                    clone.transform.rotation = go.transform.rotation;
+                    clone.transform.position = source.transform.position;
+                    clone.transform.rotation = source.transform.rotation;
                 }
             }
-            clone.active = go.active;
+            clone.active = source.active;
             Engine.ActiveChanged(clone, false);
             return map[original];
         }
 
         static GameObject Build(GameObject source, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(source.name) { tag = source.tag, hideFlags = source.hideFlags };
-            go.active = false;
-            map[source] = go;
-            map[source.transform] = go.transform;
-            go.transform.localPosition = source.transform.localPosition;
-            go.transform.localRotation = source.transform.localRotation;
-            go.transform.localScale = source.transform.localScale;
-            foreach (var c in source.components.Skip(1)) map[c] = go.Attach(c.GetType());
+            GameObject copy = new GameObject(source.name) { tag = source.tag, hideFlags = source.hideFlags };
+            copy.active = false;
+            map[source] = copy;
+            map[source.transform] = copy.transform;
+            copy.transform.localPosition = source.transform.localPosition;
+            copy.transform.localRotation = source.transform.localRotation;
+            copy.transform.localScale = source.transform.localScale;
+            foreach (Component component in source.components.Skip(1))
+            {
+                map[component] = copy.Attach(component.GetType());
+            }
             foreach (Transform child in source.transform)
             {
-                var cg = Build(child.gameObject, map);
-                cg.transform.SetParent(go.transform, false);
-                cg.active = child.gameObject.active;
+                GameObject childCopy = Build(child.gameObject, map);
+                childCopy.transform.SetParent(copy.transform, false);
+                childCopy.active = child.gameObject.active;
             }
-            return go;
+            return copy;
         }
 
         static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
-            foreach (var f in from.GetType().Assembly == stubs ? AllFields(from.GetType()) : Fields(from.GetType()))
+            foreach (FieldInfo field in from.GetType().Assembly == stubs ? AllFields(from.GetType()) : Fields(from.GetType()))
             {
-                f.SetValue(to, Copy(f.GetValue(from), map, 0));
+                field.SetValue(to, Copy(field.GetValue(from), map, 0));
             }
-            if (from is Behaviour b) ((Behaviour)to).isEnabled = b.isEnabled;
+            if (from is Behaviour behaviour)
+            {
+                ((Behaviour)to).isEnabled = behaviour.isEnabled;
+            }
         }
 
-        static object Copy(object v, Dictionary<Object, Object> map, int depth)
+        static object Copy(object value, Dictionary<Object, Object> map, int depth)
         {
-            if (v == null || v is string) return v;
-            if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
-            var t = v.GetType();
-            if (t.IsPrimitive || t.IsEnum) return v;
-            if (v is Array a)
+            if (value == null || value is string)
             {
-                var r = Array.CreateInstance(t.GetElementType(), a.Length);
-                for (int i = 0; i < a.Length; i++) r.SetValue(Copy(a.GetValue(i), map, depth), i);
-                return r;
+                return value;
             }
-            if (IsList(t))
+            if (value is Object original)
             {
-                var l = (IList)Activator.CreateInstance(t);
-                foreach (var x in (IList)v) l.Add(Copy(x, map, depth));
-                return l;
+                return map.TryGetValue(original, out Object mapped) ? mapped : original;
             }
-            if (!IsSerializableClass(t) || depth > MaxDepth) return v;
-            var c = t.IsValueType ? v : New(t);
-            foreach (var f in Fields(t)) f.SetValue(c, Copy(f.GetValue(v), map, depth + 1));
-            return c;
+            Type type = value.GetType();
+            if (type.IsPrimitive || type.IsEnum)
+            {
+                return value;
+            }
+            if (value is Array array)
+            {
+                Array result = Array.CreateInstance(type.GetElementType(), array.Length);
+                for (int index = 0; index < array.Length; index++)
+                {
+                    result.SetValue(Copy(array.GetValue(index), map, depth), index);
+                }
+                return result;
+            }
+            if (IsList(type))
+            {
+                IList list = (IList)Activator.CreateInstance(type);
+                foreach (object item in (IList)value)
+                {
+                    list.Add(Copy(item, map, depth));
+                }
+                return list;
+            }
+            if (!IsSerializableClass(type) || depth > MaxDepth)
+            {
+                return value;
+            }
+            object copy = type.IsValueType ? value : New(type);
+            foreach (FieldInfo field in Fields(type))
+            {
+                field.SetValue(copy, Copy(field.GetValue(value), map, depth + 1));
+            }
+            return copy;
         }
     }
 }
