@@ -1,5 +1,5 @@
 // Stands in for the maker's in-house local notifications library (MIVEFEN.Notifications and
-// .Internal): notifications are kept in a schedule list and written to the log, nothing is shown.
+// .Internal): scheduled notifications are written to the log, nothing is shown.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -51,14 +51,7 @@ namespace MIVEFEN.Notifications.Internal
     public abstract class NotificationsBase<T> : MonoBehaviour where T : NotificationsBase<T>
     {
         protected List<NotificationChannel> channels = new List<NotificationChannel>();
-        private readonly List<Notification> scheduled = new List<Notification>();
         private bool nativeLogs;
-
-        /// <summary>What is scheduled now, soonest first.</summary>
-        public IList<Notification> Scheduled
-        {
-            get { return scheduled.AsReadOnly(); }
-        }
 
         protected virtual void InitChannels()
         {
@@ -82,18 +75,13 @@ namespace MIVEFEN.Notifications.Internal
             return channels.Find(c => c.Id == id);
         }
 
-        /// <summary>A notification replaces the one scheduled under the same Android id.</summary>
         protected void SetNotification(Notification notification)
         {
-            scheduled.RemoveAll(n => n.AndroidId == notification.AndroidId);
-            scheduled.Add(notification);
-            scheduled.Sort((a, b) => a.TimeToFire.CompareTo(b.TimeToFire));
             Log("scheduled #" + notification.AndroidId + " at " + notification.TimeToFire + ": " + notification.Title + " / " + notification.Content);
         }
 
         protected void RemoveAll(bool alsoDelivered)
         {
-            scheduled.Clear();
             Log("all cancelled");
         }
 
