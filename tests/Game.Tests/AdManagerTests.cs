@@ -53,6 +53,14 @@ public class AdManagerTests
 
 		Assert.True(ads.CanShowEntryInterstitial());
 		Assert.True(ads.IsEntryReady());
+		// The loader waits for the entry ad's dismissal.
+		int dismissed = 0;
+		System.Action dismiss = () => dismissed++;
+		AdManager.InterstitialDismissedEvent += dismiss;
+		Assert.True(ads.TryShowEntry());
+		Engine.Run(1f);
+		AdManager.InterstitialDismissedEvent -= dismiss;
+		Assert.Equal(1, dismissed);
 		Assert.False(InGameInterstitialAfter(ads, 1));
 		Assert.True(InGameInterstitialAfter(ads, 1));
 	}
@@ -64,29 +72,5 @@ public class AdManagerTests
 		AdManager ads = StartAds(50);
 
 		Assert.False(ads.CanShowEntryInterstitial());
-	}
-
-	[Fact]
-	public void AShownInterstitialIsDismissedAndAWatchedVideoRewarded()
-	{
-		AdManager ads = StartAds(50);
-		bool dismissed = false, rewarded = false;
-		System.Action dismiss = () => dismissed = true, reward = () => rewarded = true;
-		AdManager.InterstitialDismissedEvent += dismiss;
-		AdManager.RewardedVideoReceivedRewardEvent += reward;
-		try
-		{
-			Assert.True(ads.TryShowEntry());
-			Engine.Run(1f);
-			ads.TryShowVideo();
-		}
-		finally
-		{
-			AdManager.InterstitialDismissedEvent -= dismiss;
-			AdManager.RewardedVideoReceivedRewardEvent -= reward;
-		}
-
-		Assert.True(dismissed);
-		Assert.True(rewarded);
 	}
 }

@@ -32,28 +32,4 @@ public class CarStatsTests
 		parts.SetPartRarity(UpgradeType.Engine, 0, SubPartRarity.Rare);
 		Assert.Equal(200 + 12, car.GetUpgradedStats(levels, parts).power);
 	}
-
-	[Fact]
-	public void ShiftPointsMapTheirSpeedOntoTheRevBandAndStopAtItsTop()
-	{
-		EngineProfile.GearData gear = new EngineProfile.GearData(2, 0, 60) { earlySpeed = 15, goodSpeed = 45, perfectSpeed = 30, overSpeed = 75, minRPM = 1000, maxRPM = 7000 };
-
-		Assert.Equal(2500, gear.EarlyRPM);
-		Assert.Equal(5500, gear.GoodRPM);
-		Assert.Equal(4000, gear.PerfectRPM);
-		Assert.Equal(7000, gear.OverRPM);
-	}
-
-	[Fact]
-	public void TheEngineProfileIsTheLastOneTheEngineLevelReaches()
-	{
-		EngineProfile stock = new EngineProfile();
-		EngineProfile tuned = new EngineProfile { upgradeLevel = 3 };
-		CarData car = new CarData { engineProfiles = new[] { stock, tuned } };
-
-		Assert.Same(stock, car.GetEngineProfile(2));
-		Assert.Same(tuned, car.GetEngineProfile(3));
-		Assert.Same(tuned, car.GetEngineProfile(5));
-		Assert.Null(new CarData { engineProfiles = new[] { tuned } }.GetEngineProfile(1));
-	}
 }

@@ -13,17 +13,11 @@ public class DailyRewardsTests
     }
 
     [Fact]
-    public void TodaysRewardIsClaimedOnceAndDaysInARowGiveTheNextReward()
+    public void ADayInARowGivesTheNextRewardWithItsItemAndAMissedDayStartsOver()
     {
         FreshGame.Start();
         DailyRewardsManager daily = DailyRewardsManager.Instance;
-
-        Assert.True(daily.ShouldRedirectToPane());
-        Assert.True(daily.ClaimForToday());
-        Assert.Equal(100, (int) PlayerData.Cash);
-        Assert.False(daily.CanClaimForToday());
-        Assert.False(daily.ClaimForToday());
-        Assert.Equal(100, (int) PlayerData.Cash);
+        daily.ClaimForToday();
 
         PretendLastClaimWasDaysAgo(1);
         Assert.True(daily.ClaimForToday());

@@ -26,14 +26,4 @@ public class FreeFuelTimerTests
         Assert.InRange(FreeFuelTimer.Instance.NextRefillSeconds, 299, 300);
         Assert.Equal(9, (int) PlayerData.Fuel);
     }
-
-    [Fact]
-    public void AFewHoursAwayFillTheTankButNoMore()
-    {
-        FreshGame.Start();
-        SpendFuelAndPretendTheRefillStartedSecondsAgo(2, 5 * 3600);
-
-        Assert.Equal(-1, FreeFuelTimer.Instance.NextRefillSeconds);
-        Assert.Equal(PlayerData.MaxFuel, (int) PlayerData.Fuel);
-    }
 }

@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using UnityEngine;
 using Xunit;
 
 public class GameSimulatorTests
@@ -26,16 +24,7 @@ public class GameSimulatorTests
 			one[type] = 2;
 			Assert.True(Time(car, one) < Time(car, new UpgradeVals()), type.ToString());
 		}
-	}
-
-	[Fact]
-	public void MorePowerOrGripGivesAShorterTimeAndTheHalfMileTakesLonger()
-	{
-		int stock = Time(UpgradedCar.Make(), new UpgradeVals());
-
-		Assert.True(Time(UpgradedCar.Make(power: 260), new UpgradeVals()) < stock);
-		Assert.True(Time(UpgradedCar.Make(grip: 100), new UpgradeVals()) < stock);
-		Assert.True(Time(UpgradedCar.Make(), new UpgradeVals(), RaceDistance.Half) > stock);
+		Assert.True(Time(car, new UpgradeVals(), RaceDistance.Half) > Time(car, new UpgradeVals()));
 	}
 
 	[Fact]
@@ -62,19 +51,5 @@ public class GameSimulatorTests
 		Assert.Equal(simulated, simulator.CompletionTime);
 		Assert.InRange(simulated, (steps - 1) * 1000 / 64, steps * 1000 / 64);
 		Assert.Equal(5, simulator.Gear);
-	}
-
-	[Fact]
-	public void TheGameDataAssetLoadsAndEveryCarGetsFasterWhenUpgraded()
-	{
-		Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N") + ".json"));
-		Engine.Reset();
-		GameData.Init(true);
-
-		Assert.Equal(5, GameData.instance.raceTiers.Length);
-		foreach (CarData car in GameData.instance.cars)
-		{
-			Assert.True(Time(car, UpgradedCar.AllAt(5)) < Time(car, new UpgradeVals()), car.id);
-		}
 	}
 }

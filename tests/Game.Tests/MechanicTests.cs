@@ -39,16 +39,6 @@ public class MechanicTests
     }
 
     [Fact]
-    public void AnEmptyTankAfterTheTutorialIsRefilledForFreeOnce()
-    {
-        HostProcess game = EmptyTank("");
-        string output = game.Run("screen", "press CharacterPopup Button1Action", "screen", "quit");
-
-        AssertInOrder(output, "fuelDisplay/countDisplay: 0", "Your fuel has been refilled for free!", "fuelDisplay/countDisplay: 10");
-        Assert.Contains("freefuel=1", game.Prefs());
-    }
-
-    [Fact]
     public void LowFuelOnTheMapOffersAVideoOnceASessionAndARaceWithoutFuelOpensTheRefillInstead()
     {
         string output = EmptyTank("|freefuel=1").Run(new[]

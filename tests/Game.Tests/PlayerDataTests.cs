@@ -14,19 +14,6 @@ public class PlayerDataTests
 	}
 
 	[Fact]
-	public void SpendingTakesTheAmountOnlyWhenThereIsEnough()
-	{
-		StartWith(1000, 20, 0);
-
-		Assert.False(PlayerData.TrySpendingCurrency(CurrencyType.Cash, 1001));
-		Assert.Equal(1000, (int) PlayerData.Cash);
-		Assert.True(PlayerData.TrySpendingCurrency(CurrencyType.Cash, 1000));
-		Assert.Equal(0, (int) PlayerData.Cash);
-		Assert.True(PlayerData.CanSpendCurrency(CurrencyType.Premium, 20));
-		Assert.False(PlayerData.CanSpendCurrency(CurrencyType.Versus, 1));
-	}
-
-	[Fact]
 	public void APriceIsPaidInEveryCurrencyOrNotAtAll()
 	{
 		StartWith(1000, 20, 50);

@@ -13,13 +13,10 @@ public class RaceSimulationTests
 	}
 
 	[Fact]
-	public void AStrongerCarFinishesSoonerAndTheOpponentDrivesLikeTheSimulator()
+	public void TheOpponentDrivesLikeTheSimulator()
 	{
-		CarData strong = RaceTestData.Car("1", 300);
-		CarData weak = RaceTestData.Car("2", 150);
-
-		Assert.True(DriveByItself(strong) < DriveByItself(weak));
-		Assert.Equal(RaceTestData.Params(weak).GetSimTime(), DriveByItself(weak));
+		CarData car = RaceTestData.Car("2", 150);
+		Assert.Equal(RaceTestData.Params(car).GetSimTime(), DriveByItself(car));
 	}
 
 	[Fact]

@@ -4,7 +4,7 @@
 /// </summary>
 static class UpgradedCar
 {
-	public static CarData Make(int power = 200, int grip = 80)
+	public static CarData Make()
 	{
 		EngineProfile profile = new EngineProfile();
 		int[] maxSpeeds = { 20, 20, 32, 45, 58, 72 };
@@ -17,7 +17,7 @@ static class UpgradedCar
 			};
 		}
 
-		CarData car = new CarData { id = "1", tier = 1, ratingBase = 100, stats = new StatGroup(power, 1200, grip, 10, 2, 40), engineProfiles = new[] { profile }, price = new Price() };
+		CarData car = new CarData { id = "1", tier = 1, ratingBase = 100, stats = new StatGroup(200, 1200, 80, 10, 2, 40), engineProfiles = new[] { profile }, price = new Price() };
 		StatGroup[] gains = { new StatGroup(12, 0, 0, 0, 0, 0), new StatGroup(10, 0, 0, 0, 0, 0), new StatGroup(6, 0, 0, 0, 0, 0), new StatGroup(0, 0, 0, 0, 1, 5), new StatGroup(0, -25, 0, 0, 0, 0), new StatGroup(0, 0, 4, 0, 0, 0), new StatGroup(0, 0, 0, 5, 0, 0) };
 		for (int type = 0; type < car.upgradeGroupsRaw.Length; type++)
 		{
