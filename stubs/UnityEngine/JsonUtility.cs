@@ -68,13 +68,13 @@ namespace UnityEngine
                 }
                 return System.Convert.ChangeType(node.GetDecimal(), type, InvariantCulture);
             }
-            if (type.IsArray || Serialization.IsList(type))
+            Type elementType = Serialization.Element(type);
+            if (elementType != null)
             {
                 if (node.ValueKind != JsonValueKind.Array)
                 {
                     return current;
                 }
-                Type elementType = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
                 IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
                 foreach (JsonElement item in node.EnumerateArray())
                 {

@@ -62,7 +62,7 @@ namespace UnityEngine
             return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
         }
 
-        static Type Element(Type type)
+        internal static Type Element(Type type)
         {
             return type.IsArray ? type.GetElementType() : IsList(type) ? type.GetGenericArguments()[0] : null;
         }
