@@ -40,8 +40,8 @@ public class Analytics : MonoBehaviour
     }
 
     /// <summary>
-    /// Must run before the first ReportEvent call, since ReportEvent calls instance.StartTimer when
-    /// the count is zero.
+    /// Must run before the first ReportEvent or ReportStoreEvent call, since both call
+    /// instance.StartTimer when the count is zero.
     /// </summary>
     public static void Init () {
         instance = CreationHelper.SpawnScriptInstance<Analytics>(PersistentAnchor.Get());
@@ -185,7 +185,8 @@ public class Analytics : MonoBehaviour
     }
 
     /// <summary>
-    /// A success still adds to currentEventCount, so store traffic uses up room for normal events.
+    /// A success still adds to currentEventCount, so store traffic uses up room for normal events;
+    /// the first count of a window starts the one-hour timer here too.
     /// </summary>
     public static void ReportStoreEvent(string eventName, Dictionary<string, object> eventParams)
     {
@@ -197,6 +198,10 @@ public class Analytics : MonoBehaviour
         }
         else
         {
+            if( currentEventCount == 0 )
+            {
+                instance.StartTimer();
+            }
             currentEventCount++;
         }
     }

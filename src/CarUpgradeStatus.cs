@@ -40,14 +40,13 @@ public class CarUpgradeStatus
         {
             // Remaining time is clamped to zero and floored, so a past deadline reads as 0, and
             // 2.7 seconds left reads as 2.
-            float dullSeconds = (float)(deliveryDate - DateTime.Now).TotalSeconds;
+            float dullSeconds = (float)(deliveryDate - DateTimeStore.Now).TotalSeconds;
             dullSeconds = Mathf.Clamp(dullSeconds, 0, int.MaxValue);
             return Mathf.FloorToInt(dullSeconds);
         }
         set
         {
-            // Reads DateTimeStore.Now while the getter uses DateTime.Now, so both clocks have to
-            // agree for the countdown to hold.
+            // Reads DateTimeStore.Now, the clock that the getter counts down against too.
             deliveryDate = DateTimeStore.Now.AddSeconds(value);
         }
     }

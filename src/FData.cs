@@ -273,9 +273,9 @@ public class BossRaceGroup : RaceGroup<BossRaceData>
         else
             num = this.CurrentTotalStep - this.bossStepTotals[i - 1];
         ++this.CurrentTotalStep;
-        // isLast tests the restored step against MaxStep - 1, not the step used for the boss
-        // lookup.
-        return new BossCompletion(num, this.bossStepCounts[i], this.CurrentTotalStep >= this.MaxStep - 1);
+        // isLast tells whether the race just finished, one step before the restored step, was the
+        // group's last.
+        return new BossCompletion(num, this.bossStepCounts[i], this.CurrentTotalStep >= this.MaxStep);
     }
 
     public BossCompletion GetCurrentBossCompletion()

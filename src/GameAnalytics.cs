@@ -81,13 +81,14 @@ public class GameAnalytics
     }
 
     /// <summary>
-    /// Per-session totals are reset only when AppWillQuit ran before this resume. A plain
+    /// Per-session totals are reset only when AppWillQuit ran since the last resume. A plain
     /// background and resume keeps them.
     /// </summary>
     static void AppWillResume()
     {
         if(buttonUsedToQuit)
         {
+            buttonUsedToQuit = false;
             fuelUsed = 0;
             gameBalance = 100;
             sessionStartTime = DateTime.Now;

@@ -201,10 +201,9 @@ public static class GameServices
         data.Scores = new IScore[to - from];
         Array.Copy(scores, from, data.Scores, 0, to - from);
         data.PlayerScore = Array.Find(scores, s => s.userID == Social.localUser.id);
-        // Tokens are there at either end too: a page past the end is empty. The aggregator reads a
-        // missing token as "no page yet" and would fetch the first page again.
-        data.PrevPageToken = new PageToken(leaderboardId, Math.Max(0, from - PageSize), from);
-        data.NextPageToken = new PageToken(leaderboardId, to, to + PageSize);
+        // A page at either end of the board has no token past that end.
+        data.PrevPageToken = from > 0 ? new PageToken(leaderboardId, Math.Max(0, from - PageSize), from) : null;
+        data.NextPageToken = to < scores.Length ? new PageToken(leaderboardId, to, to + PageSize) : null;
         return data;
     }
 

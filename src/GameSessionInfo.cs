@@ -119,9 +119,9 @@ public class GameSessionInfo
 	{
 		int raceCount = 0;
 		int wonRaceCount = 0;
-		for(int i = 0; i < itemCount; i++)
+		for(int i = 0; i < itemCount && i < lastRaceStates.Length; i++)
 		{
-			// Walks backward from the newest entry, wrapping around the buffer's end.
+			// Walks backward from the newest entry, wrapping around the buffer's end once.
 			int checkIndex = Helper.ClampRepeat(lastRaceIndex - i - 1, 0, lastRaceStates.Length - 1);
 			if(lastRaceStates[checkIndex] != null)
 			{

@@ -75,12 +75,11 @@ public class GameUtils
     }
 
     /// <summary>
-    /// Inverse of the float version: the ratio is current/target, so a target above current lowers
-    /// the percent, e.g. current 100, target 200 gives 90.
+    /// The float version in percent, e.g. current 100, target 200 gives 120.
     /// </summary>
     public static int GetPowerMultiplierPercent(int currentRating, int targetRating)
     {
-        FInt rate = (FInt) currentRating / targetRating;
+        FInt rate = (FInt) targetRating / currentRating;
         return ((1 - (1 - rate) / 5) * 100).ToInt();
     }
 }

@@ -109,9 +109,9 @@ public class LeaderboardPlayerAggregator
             }
 
             // An invalid response does not use up an iteration; it retries after 10 seconds with
-            // no limit.
+            // no limit. A page with no further page token is the last one.
             iterationsToGo--;
-            if (iterationsToGo > 0)
+            if (iterationsToGo > 0 && lastToken != null)
             {
                 waitingForNextIteration = true;
                 timeUntilNextIteration = timeBetweenIterations;

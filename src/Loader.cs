@@ -191,12 +191,12 @@ public class Loader : MonoBehaviour, IEscapeBackable {
 	private IEnumerator ShowInterstitial(){
 		if(MonoSingleton<AdManager>.Instance.IsEntryReady() && MonoSingleton<AdManager>.Instance.CanShowEntryInterstitial())
 		{
-			// Subscribe before TryShowEntry so a dismissal raised during the call still clears
-			// showingAd.
+			// Subscribe and set showingAd before TryShowEntry so a dismissal raised during the call
+			// still clears it.
 			AdManager.InterstitialDismissedEvent += AdClosed;
-			showingAd = MonoSingleton<AdManager>.Instance.TryShowEntry();
+			showingAd = true;
 
-			if(showingAd)
+			if(MonoSingleton<AdManager>.Instance.TryShowEntry())
 			{
 				// Loading does not finish until the opening ad is closed.
 				while(showingAd){ //Wait for ad to close

@@ -96,7 +96,7 @@ public class PlayerCar
     {
         get
         {
-            return deliveryDate.HasValue ? DateTimeUtils.GetSecondsBetweenDates(DateTime.Now, deliveryDate.Value) : 0;
+            return deliveryDate.HasValue ? DateTimeUtils.GetSecondsBetweenDates(DateTimeStore.Now, deliveryDate.Value) : 0;
         }
 
         private set

@@ -52,6 +52,7 @@ public class VersusAvatarFetcher : MonoBehaviour, IVersusAvatarFetcher {
 
         avatarTexture = null;
         VersusManager.Instance.avatarKeeper.ReleaseAvatar(currentId, this);
+        currentId = null;
     }
 
     private void OnDestroy() {

@@ -162,10 +162,11 @@ public class AchievementTests
 		aggregator.Tick(5f);
 
 		GameServices.AuthenticatePlayer(false);
-		aggregator.Tick(6f);
 		Assert.False(aggregator.IsCompleted);
-		aggregator.Tick(1f);
+		aggregator.Tick(6f);
+		// The board's one page has no page after it, so the paging ends there.
 		Assert.True(aggregator.IsCompleted);
+		aggregator.Tick(1f);
 		GameServicesScore score = Assert.Single(aggregator.scores);
 		Assert.Equal(3, score.value);
 		Assert.Equal("Player", score.profile.userName);

@@ -41,7 +41,14 @@ public class DealerTests
     [Fact]
     public void ACarWithADeliveryTimeArrivesWhenItIsUpOrAtOnceForGold()
     {
+        if (IsolatedGame.Run(ACarWithADeliveryTimeArrivesWhenItIsUpOrAtOnceForGold))
+        {
+            return;
+        }
         ServicesTestGame.Start();
+        // The device clock was set an hour back since the timers' clock last read it.
+        PlayerPrefs.SetString("DateTimeStore", DateTime.Now.AddHours(1).Ticks.ToString());
+        DateTimeStore.Init();
         var bought = new List<string>();
         var delivered = new List<string>();
         Action<CarData> onBought = c => bought.Add(c.id);
@@ -55,6 +62,9 @@ public class DealerTests
             cars.BuyCar("21", true);
             PlayerCar sedan = cars.GetPlayerCar("21");
             Assert.True(sedan.IsBeingDelivered);
+            Assert.InRange(sedan.DeliverySeconds, sedan.Data.deliveryTime - 1, sedan.Data.deliveryTime);
+            sedan.upgradeStatuses[UpgradeType.Turbo].SetDelivery(600);
+            Assert.InRange(sedan.UpgradeDeliverySeconds(UpgradeType.Turbo), 599, 600);
             Assert.Null(cars.CurrentPlayerCar);
             Assert.Equal(new[] { "21" }, bought);
             Assert.Empty(delivered);

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -33,6 +34,35 @@ public class OptionsTests
     }
 
     [Fact]
+    public void TheSessionTotalsStartAgainAtTheResumeAfterAQuitButNotAtLaterOnes()
+    {
+        if (IsolatedGame.Run(TheSessionTotalsStartAgainAtTheResumeAfterAQuitButNotAtLaterOnes))
+        {
+            return;
+        }
+        ServicesTestGame.Start();
+        GameAnalytics.Init();
+        var log = new StringWriter();
+        TextWriter error = Console.Error;
+        Console.SetError(log);
+        try
+        {
+            GameAnalytics.AppWillQuit();
+            Engine.Pause(true);
+            Engine.Pause(false);
+            PlayerData.TrySpendingFuel(2);
+            Engine.Pause(true);
+            Engine.Pause(false);
+            GameAnalytics.AppWillQuit();
+        }
+        finally
+        {
+            Console.SetError(error);
+        }
+        Assert.Contains("exit_app_energy_used energy_used_amount=2" + Environment.NewLine, log.ToString());
+    }
+
+    [Fact]
     public void TheLanguageSwitchesFromTheSystemsToEnglishAndTheRivalsAreRenamed()
     {
         var game = new HostProcess().TutorialDone();
@@ -47,10 +77,10 @@ public class OptionsTests
         {
             Environment.SetEnvironmentVariable("LC_ALL", null);
         }
-        Assert.Contains("5. Reksu  110", log);
+        Assert.Contains("5. Reksu  100", log);
         Assert.Contains("languageButton/languageLabel: English", log);
         Assert.Contains("languageButton/languageLabel: Korean", log);
-        Assert.Contains("5. Rex  110", log);
+        Assert.Contains("5. Rex  100", log);
         Assert.Contains("\"ForceEnglish\":1", game.Prefs());
     }
 

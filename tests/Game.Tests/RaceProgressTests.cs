@@ -16,9 +16,11 @@ public class RaceProgressTests
 			manager.RaceFinished(bosses.GetCurrentRace(), true);
 		}
 		Assert.Equal(1, manager.UnlockedTier);
+		Assert.False(bosses.GetLastBossCompletion().isLast);
 
 		manager.RaceFinished(bosses.GetCurrentRace(), true);
 		Assert.Equal(2, manager.UnlockedTier);
+		Assert.True(bosses.GetLastBossCompletion().isLast);
 		Assert.Equal(2, manager.GetLowestPendingDemoTier());
 		Assert.True(AchievementManager.Instance.achievements["14"].unlocked);
 	}

@@ -20,6 +20,14 @@ public class RaceSimulationTests
 	}
 
 	[Fact]
+	public void AnOpponentRatedAboveItsCarGetsMorePower()
+	{
+		CarParams carParams = RaceTestData.Params(RaceTestData.Car("2", 150));
+		var opponent = new Opponent { carParams = carParams, rating = carParams.Rating * 2 };
+		Assert.True(opponent.GetCarParams().GetSimTime() < carParams.GetSimTime());
+	}
+
+	[Fact]
 	public void ShiftsAreJudgedAgainstTheGearBandsAndCounted()
 	{
 		CarData car = RaceTestData.Car("1", 200);

@@ -13,6 +13,7 @@ static class ServicesTestGame
 		Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", Path.Combine(Path.GetTempPath(), "services-" + Guid.NewGuid().ToString("N") + ".json"));
 		Engine.Reset();
 		AppStateEventDispatcher.Create();
+		Analytics.Init();
 		GameData.Init(true);
 		DistributedPrefs.Init();
 		SaveManager.Create();
