@@ -36,9 +36,10 @@ public class CarInfoDisplay : MonoBehaviour
 			CarData data = playerCar.Data;
 			carNameDisplay.text = data.displayName;
 			tierPic.sprite = MenuSprites.Instance.GetTierIcon(data.tier);
-			// Shows the player car's current rating, unlike SetCar which shows the base rating.
+			// Shows the player car's current rating, unlike SetCar which shows the base rating, so a
+			// later SetCar with this car's data is not skipped.
 			rankDisplay.text = playerCar.GetRating().ToString();
-			currentCar = data;
+			currentCar = null;
 			RefreshTextColor(data.HasBlueprintPrice());
 		}
 		else

@@ -111,8 +111,11 @@ public class CarPreviewGenerator : MonoBehaviour
 			isGenerating = true;
 			currRequest = requests[0];
 			yield return StartCoroutine(Generate(currRequest));
-			// The callback receives the texture; this class never releases a finished one.
-			currRequest.completionCallback(currRequest.renderTexture);
+			// The callback receives the texture; this class never releases a finished one, so the
+			// request lets go of it first and a cancel from here on leaves it alone.
+			RenderTexture renderTexture = currRequest.renderTexture;
+			currRequest.renderTexture = null;
+			currRequest.completionCallback(renderTexture);
 			if ((bool)model)
 			{
 				UnityEngine.Object.Destroy(model);
@@ -173,8 +176,11 @@ public class CarPreviewGenerator : MonoBehaviour
 
 	private void StopGenerating()
 	{
-		// Stops every coroutine on this object, including the nested Generate.
+		// Stops every coroutine on this object, including the nested Generate, so the light and the
+		// camera are reset here in its place.
 		StopAllCoroutines();
+		SetLightEnabled(enabled: false);
+		cam.targetTexture = null;
 		CleanupStaleData();
 		isGenerating = false;
 	}

@@ -12,7 +12,7 @@ public class CarShowcaseDragger : Touchable
 	{
 		// Scales drag deltas to a 1024x768 reference so spin speed is alike across resolutions.
 		normalizationFactor = new Vector2(1024f / (float)Screen.width, 768f / (float)Screen.height);
-		// Guards the division in OnTouchDrag against a zero factor.
+		// A zero factor would stop every drag, so it falls back to 1.
 		if (Mathf.Approximately(normalizationFactor.x, 0f))
 		{
 			normalizationFactor.x = 1f;
@@ -40,8 +40,8 @@ public class CarShowcaseDragger : Touchable
 	{
 		base.OnTouchDrag();
 		Vector2 delta = (Vector2)Input.mousePosition - lastTouchPos;
-		delta.x /= normalizationFactor.x;
-		delta.y /= normalizationFactor.y;
+		delta.x *= normalizationFactor.x;
+		delta.y *= normalizationFactor.y;
 		carShowcase.Dragged(delta);
 		// Stores the position so each drag sends only the movement since the last event.
 		lastTouchPos = Input.mousePosition;

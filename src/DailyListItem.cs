@@ -141,6 +141,11 @@ public class DailyListItem : ButtonListItem
 
 	private void Anim(float progress)
 	{
+		// The row may be destroyed before the tween finishes.
+		if (!(bool)bustedPic)
+		{
+			return;
+		}
 		bustedPic.SetSpriteAlpha(progress);
 		SetPicGrayscale(progress);
 		bustedObject.transform.localScale = bustedInitialScale * (2f - progress);

@@ -473,14 +473,12 @@ public class ShopPane : Pane
         }
     }
 
-    /// <summary>
-    /// Unlike WillHide, this does not remove IAPPurchased.
-    /// </summary>
     override public void WillChangeScene()
     {
         base.WillChangeScene();
         PlayerData.UnlimitedFuelBoughtEvent -= UnlimitedFuelPurchased;
         StoreManager.Initd -= StoreInitialized;
+        StoreManager.ItemPurchasedEvent -= IAPPurchased;
         LootboxManager.TimeLootboxStatusChangedEvent -= RefreshLootboxOfferIndicator;
     }
 

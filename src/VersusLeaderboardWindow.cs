@@ -230,7 +230,11 @@ public class VersusLeaderboardWindow : Window {
 
     private void PlayersReceived(Timeframe timeframe, int requestedTier, bool success, List<VersusLeaderboardPlayer> players) {
         if (!success) {
-            parent.GettingLeaderboardPlayersFailed();
+            // Failures after a timeout, or for a timeframe or tier no longer selected, are dropped too.
+            if (isWaitingForPlayers && timeframe == currentTimeframe && requestedTier == tier) {
+                StopWaitingForPlayers();
+                parent.GettingLeaderboardPlayersFailed();
+            }
         }
         else {
             // Replies after a timeout, or for a timeframe or tier no longer selected, are dropped.

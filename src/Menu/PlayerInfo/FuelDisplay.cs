@@ -47,6 +47,7 @@ namespace Menu.PlayerInfo
 			countDisplay.text = currentFuel.ToString();
 			countDisplay.gameObject.SetActive(true);
 			infinityPic.SetActive(false);
+			bar.mainBar.GetComponent<Renderer>().material.color = noninfColor;
 			// The empty-fuel mark uses <= 3, so it also shows at exactly 3.
 			noFuelMark.SetActive(currentFuel <= 3);
 		}
