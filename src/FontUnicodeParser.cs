@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using System;
 
 /// <summary>
-/// Each line must begin with an integer code point before ':'. A blank trailing line makes
-/// int.Parse throw.
+/// Each line must begin with an integer code point before ':'; blank lines are skipped. The
+/// characters read are kept in chars.
 /// </summary>
 public class FontUnicodeParser : MonoBehaviour {
 
     public TextAsset textAsset;
+    public string chars;
 
     void Start () {
         string txt = textAsset.text;
@@ -17,10 +18,14 @@ public class FontUnicodeParser : MonoBehaviour {
         List<int> unicodeConverted = new List<int>();
         foreach (string item in lines)
         {
+            if (string.IsNullOrWhiteSpace(item))
+            {
+                continue;
+            }
             unicodeConverted.Add(int.Parse(item.Split(':')[0]));
         }
 
-        string chars = string.Empty;
+        chars = string.Empty;
 
         foreach (int item in unicodeConverted)
         {

@@ -244,8 +244,6 @@ public class MainPane : Pane {
         //shown during startup or when prefs changed due to background web request
         if(DistributedPrefs.SaveConflictExists() && !isShowingSaveConflict)
         {
-            isShowingSaveConflict = true;
-
             var dict = JsonMapper.ToObject<Dictionary<string, object>>(DistributedPrefs.pendingSave);
 
             if(dict != null)
@@ -276,12 +274,14 @@ public class MainPane : Pane {
                         races = int.TryParse(racesStr, out parsedInt) ? parsedInt : 1;
                     }
 
+                    isShowingSaveConflict = true;
                     Popup popup = PopupManager.GetCleanPopup();
 
                     // Closing the popup and pressing "no" both keep the local save: the conflict
-                    // is cleared and the current prefs are saved.
+                    // is cleared, the current prefs are saved and a later conflict is offered again.
                     popup.Init(() =>
                         {
+                            isShowingSaveConflict = false;
                             DistributedPrefs.ClearSaveConflict();
                             DistributedPrefs.Save();
                         });
@@ -290,6 +290,7 @@ public class MainPane : Pane {
                     popup.SetButtons(
                         new PopupButtonParams(PopupButton.Variant.Grey, () =>
                         {
+                            isShowingSaveConflict = false;
                             DistributedPrefs.ClearSaveConflict();
                             DistributedPrefs.Save();
                         }, true, "popup_no"),

@@ -402,10 +402,9 @@ public class MenuControl : MonoBehaviour, IEscapeBackable
         Pane oldPane = paneStack.Peek();
         Pane pane = null;
 
-        // A pending forced pane overrides the requested one and is pushed immediately.
+        // A pending forced pane overrides the requested one and is then shown as any pane is.
         if (forceNextPane != null)
         {
-            paneStack.Push(panes[(PaneType) forceNextPane]);
             pane = panes[(PaneType) forceNextPane];
             paneToShow = (PaneType) forceNextPane;
             forceNextPane = null;
@@ -425,8 +424,7 @@ public class MenuControl : MonoBehaviour, IEscapeBackable
                 paneStack.Pop();
             }
 
-            // Skips the push when the pane is already on top, either from the forced push above or
-            // because it sits beneath the popped one.
+            // Skips the push when the pane is already on top because it sits beneath the popped one.
             if (paneStack.Peek().type != paneToShow)
             {
                 paneStack.Push(pane);

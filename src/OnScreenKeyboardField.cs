@@ -60,14 +60,16 @@ public class OnScreenKeyboardField : MonoBehaviour
 
         TrimInputAndDisplay();
 
-        // A closed or cancelled keyboard shuts down without calling the done callbacks.
-        if (!tsk.active || tsk.wasCanceled)
+        // A confirmed keyboard shuts down, then calls the done callbacks once, even when it closed
+        // in the same frame; a cancelled or otherwise closed keyboard shuts down without them.
+        if (tsk.done && !tsk.wasCanceled)
         {
             ToggleKeyboard(false);
-        }
-        else if (tsk.done)
-        {
             InputDone();
+        }
+        else if (!tsk.active || tsk.wasCanceled)
+        {
+            ToggleKeyboard(false);
         }
     }
 

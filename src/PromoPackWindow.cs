@@ -205,7 +205,9 @@ public class PromoPackWindow : Window, IEscapeBackable
         base.Show();
         EscapeButtonHandler.Register(this);
 
-        // Subscribed on show and removed in Hide so purchases are handled only while open.
+        // Subscribed on show and removed in Hide so purchases are handled only while open; a show
+        // while open (a purchase refreshing the window) does not subscribe twice.
+        StoreManager.ItemPurchasedEvent -= ItemPurchased;
         StoreManager.ItemPurchasedEvent += ItemPurchased;
     }
 

@@ -49,8 +49,10 @@ public class StatDisplayGroup : MonoBehaviour
 
     public void SetLabelColor(Color color)
     {
-        // The rating label is coloured directly because RatingDisplay has no SetLabelColor.
-        this.ratingDisplay.label.color = color;
+        // The rating label, when there is one, is coloured directly because RatingDisplay has no
+        // SetLabelColor.
+        if (this.ratingDisplay)
+            this.ratingDisplay.label.color = color;
         this.power.SetLabelColor(color);
         this.weight.SetLabelColor(color);
         this.grip.SetLabelColor(color);

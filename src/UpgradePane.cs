@@ -742,6 +742,7 @@ public class UpgradePane : Pane
         else
         {
             ClearChosenSubPart();
+            subPartInstallButton.SetActive(false);
         }
 
         Refresh();

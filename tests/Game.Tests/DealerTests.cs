@@ -80,4 +80,19 @@ public class DealerTests
             CarManager.CarDeliveredEvent -= onDelivered;
         }
     }
+
+    [Fact]
+    public void AStatGroupWithoutARatingDisplayStillColoursItsStatLabels()
+    {
+        Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json"));
+        Engine.Reset();
+        StatDisplayGroup stats = Resources.Load<GameObject>("Prefabs/StatDisplayGroup").GetComponent<StatDisplayGroup>();
+        stats.ratingDisplay = null;
+
+        stats.SetLabelColor(Color.red);
+        foreach (StatDisplay stat in new[] { stats.power, stats.weight, stats.grip, stats.gearbox })
+        {
+            Assert.Equal(Color.red, stat.label.color);
+        }
+    }
 }

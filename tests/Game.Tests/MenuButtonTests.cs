@@ -62,4 +62,28 @@ public class MenuButtonTests
         Tap(buyButton);
         Assert.Equal(3, receiver.presses);
     }
+
+    [Fact]
+    public void AForcedPaneIsStackedOnceAndWithoutBackTakesTheOldPanesPlace()
+    {
+        if (IsolatedGame.Run(AForcedPaneIsStackedOnceAndWithoutBackTakesTheOldPanesPlace))
+        {
+            return;
+        }
+        IsolatedGame.Start(ShopTests.Save());
+        MenuControl menu = MenuControl.instance;
+        menu.ShowPane(PaneType.CarShop);
+        Engine.Run(1f);
+        menu.forceNextPane = PaneType.CarShop;
+        menu.ShowPane(PaneType.Options);
+        Engine.Run(1f);
+        menu.forceNextPane = PaneType.Garage;
+        menu.ShowPane(PaneType.Options, false);
+        Engine.Run(1f);
+        Assert.Equal(PaneType.Garage, menu.GetCurrentPaneType());
+
+        menu.GoBack();
+        Engine.Run(1f);
+        Assert.Equal(PaneType.Main, menu.GetCurrentPaneType());
+    }
 }

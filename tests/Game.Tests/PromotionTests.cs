@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -110,6 +111,16 @@ public class PromotionTests
         Assert.Contains("Are you sure you want to leave this offer?", Program.Screen());
         Program.Command("press", "CharacterPopup", "Button1Action");
         Assert.False(PromotionManager.Instance.IsAnyPackOfferActive());
+
+        // An offer bought while another remains shows the window again; closed, it handles no purchase.
+        PromotionManager.Instance.DebugStartOneTimeOffer("offer_losestreak_3");
+        PromotionManager.Instance.DebugStartOneTimeOffer("offer_losestreak_4");
+        Program.Command("press", "MainPane", "StarterPackAction");
+        StandInStore.SetNextPurchasePaid();
+        Program.Command("press", "OneTimeOfferPackGroup", "BuyAction");
+        Program.Command("press", "PromoPackWindow", "HideAction");
+        var handlers = (Delegate)typeof(StoreManager).GetField("ItemPurchasedEvent", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Assert.DoesNotContain(handlers.GetInvocationList(), handler => handler.Target is PromoPackWindow);
     }
 
     [Fact]

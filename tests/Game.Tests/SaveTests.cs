@@ -74,6 +74,25 @@ public class SaveTests
     }
 
     [Fact]
+    public void AConflictRaisedAgainAfterNoIsOfferedAgain()
+    {
+        if (IsolatedGame.Run(AConflictRaisedAgainAfterNoIsOfferedAgain))
+        {
+            return;
+        }
+        IsolatedGame.Start(WithCloudCopy(true).Prefs());
+        Program.Command("back");
+        Assert.Contains("stored level 5 save with 12 races", Program.Screen());
+        Program.Command("press", "Popup", "Button1Action");
+        Assert.DoesNotContain("stored level 5 save", Program.Screen());
+
+        PlayerPrefs.SetString("DistributedPrefsCloud", new JsonObject { ["Main"] = CloudMain }.ToJsonString());
+        DistributedPrefs.Init();
+        Engine.Run(1f);
+        Assert.Contains("stored level 5 save with 12 races", Program.Screen());
+    }
+
+    [Fact]
     public void OnceThePlayerAllowsTheCloudAllIsReloadedAndNoKeepsThisSaveForTheCloud()
     {
         var game = WithCloudCopy(false);

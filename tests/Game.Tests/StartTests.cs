@@ -1,3 +1,5 @@
+using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 public class StartTests
@@ -17,5 +19,25 @@ public class StartTests
         Assert.Contains("fundsDisplay/cashDisplay/display: 10,000", second);
         Assert.DoesNotContain("initialNameWindow", second);
         Assert.Contains("You're new here", second);
+    }
+
+    [Fact]
+    public void AKeyboardThatClosesAsItConfirmsRunsTheDoneCallbacksOnce()
+    {
+        if (IsolatedGame.Run(AKeyboardThatClosesAsItConfirmsRunsTheDoneCallbacksOnce))
+        {
+            return;
+        }
+        IsolatedGame.Start("{}");
+        Program.Command("press", "InitialNameWindow", "NameAction");
+        OnScreenKeyboardField field = Object.FindObjectOfType<InitialNameWindow>().nameField;
+        int done = 0;
+        field.AddDoneCallback(() => done++);
+
+        // A device's keyboard reports done and inactive in the same frame.
+        Engine.TypeText("Speedy");
+        ((TouchScreenKeyboard) typeof(OnScreenKeyboardField).GetField("tsk", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(field)).active = false;
+        Engine.Run(1f);
+        Assert.Equal(1, done);
     }
 }

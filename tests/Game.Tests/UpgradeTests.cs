@@ -128,6 +128,23 @@ public class UpgradeTests
     }
 
     [Fact]
+    public void APartUnfocusedInThePickerTakesAwayTheInstallButton()
+    {
+        if (IsolatedGame.Run(APartUnfocusedInThePickerTakesAwayTheInstallButton))
+        {
+            return;
+        }
+        UpgradePane pane = StartMenuWithACar();
+        Buy(pane);
+        PlayerData.AddItem("sp_1_1_3", 1);
+        Program.Command("press", "SubPartSocketDisplay", "PressedAction");
+        Program.Command("press", "SubPartCard", "PressedAction");
+        Assert.NotNull(GameObject.Find("subPartInstallButton"));
+        Program.Command("press", "SubPartCard", "PressedAction");
+        Assert.Null(GameObject.Find("subPartInstallButton"));
+    }
+
+    [Fact]
     public void TheTopStageBoughtWithGoldComesWithoutItsDeliveryAndReportsItsAchievement()
     {
         if (IsolatedGame.Run(TheTopStageBoughtWithGoldComesWithoutItsDeliveryAndReportsItsAchievement))
