@@ -20,10 +20,10 @@ public class TimerDisplay : MonoBehaviour
     }
 
     public void Set (int seconds) {
-        secondsRemaining = seconds;
+        secondsRemaining = seconds + 1;
         SetActive (true);
-        // TickDown runs immediately, so the first shown value is already one less than the seconds
-        // passed in.
+        // TickDown runs immediately from one second more, so the first shown value is the seconds
+        // passed in, and a negative one hides or clamps at once.
         this.ReinvokeRepeating (TickDown, 1f, 1f);
         TickDown ();
     }

@@ -238,6 +238,8 @@ public class UpgradeTests
         pane.SetUpgrade(UpgradeType.Engine);
         Buy(pane);
         Assert.True(window.gameObject.activeSelf);
+        // The countdown starts from the time left, not a second under it.
+        Assert.Equal(FormatHelper.FormatSeconds(car.UpgradeDeliverySeconds(UpgradeType.Engine)), pane.deliveryButtonGroup.timerDisplay.display.text);
         Engine.Run(181f);
         Assert.False(window.gameObject.activeSelf);
 
