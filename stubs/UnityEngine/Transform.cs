@@ -21,30 +21,30 @@ namespace UnityEngine
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
-        public void SetParent(Transform p) { SetParent(p, true); }
+        public void SetParent(Transform parent) { SetParent(parent, true); }
 
-        public void SetParent(Transform p, bool worldPositionStays)
+        public void SetParent(Transform parent, bool worldPositionStays)
         {
-            if (p == parentTransform) return;
-            for (var t = p; t != null; t = t.parentTransform) if (t == this) return;
+            if (parent == parentTransform) return;
+            for (var t = parent; t != null; t = t.parentTransform) if (t == this) return;
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
-            bool was = gameObject.activeInHierarchy;
+            bool wasActive = gameObject.activeInHierarchy;
             parentTransform?.children.Remove(this);
-            parentTransform = p;
-            if (p != null)
+            parentTransform = parent;
+            if (parent != null)
             {
-                p.children.Add(this);
-                gameObject.SetScene(p.gameObject.sceneName);
+                parent.children.Add(this);
+                gameObject.SetScene(parent.gameObject.sceneName);
             }
             if (worldPositionStays)
             {
                 position = pos;
                 rotation = rot;
-                var ps = p == null ? Vector3.one : p.lossyScale;
-                localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+                var parentScale = parent == null ? Vector3.one : parent.lossyScale;
+                localScale = new Vector3(Div(scale.x, parentScale.x), Div(scale.y, parentScale.y), Div(scale.z, parentScale.z));
             }
-            Engine.ActiveChanged(gameObject, was);
+            Engine.ActiveChanged(gameObject, wasActive);
         }
 
         internal void Detach()
