@@ -40,9 +40,9 @@ public class CarUpgradeStatus
         {
             // Remaining time is clamped to zero and floored, so a past deadline reads as 0, and
             // 2.7 seconds left reads as 2.
-            float dullSeconds = (float)(deliveryDate - DateTimeStore.Now).TotalSeconds;
-            dullSeconds = Mathf.Clamp(dullSeconds, 0, int.MaxValue);
-            return Mathf.FloorToInt(dullSeconds);
+            float secondsLeft = (float)(deliveryDate - DateTimeStore.Now).TotalSeconds;
+            secondsLeft = Mathf.Clamp(secondsLeft, 0, int.MaxValue);
+            return Mathf.FloorToInt(secondsLeft);
         }
         set
         {
@@ -60,7 +60,7 @@ public class CarUpgradeStatus
     {
         // Only slots 0 to 4 are accepted; others are ignored without error. The array grows on
         // demand, so setting slot 3 on an empty array gives length 4.
-        if (slot > 4 || slot < 0)
+        if (slot > SubPart.MaxSlot || slot < 0)
         {
             return;
         }
