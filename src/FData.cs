@@ -40,10 +40,10 @@ public class OpponentNames
         // Chooses the name list by current language id; any other language falls back to names.
         // The chosen array must be non-empty for a random pick.
         if (LocalizationManager.CurrentLangId == "ko")
-            return ArrayExtensions.GetRandom<string>(this.koNames);
+            return this.koNames.GetRandom();
         if (LocalizationManager.CurrentLangId == "jp")
-            return ArrayExtensions.GetRandom<string>(this.jpNames);
-        return ArrayExtensions.GetRandom<string>(this.names);
+            return this.jpNames.GetRandom();
+        return this.names.GetRandom();
     }
 }
 
@@ -78,7 +78,7 @@ public class IntRange
 
     public float Lerp(float progress)
     {
-        return Mathf.Lerp((float) this.min, (float) this.max, progress);
+        return Mathf.Lerp(this.min, this.max, progress);
     }
 
     public int LerpInt(float progress)
@@ -90,7 +90,7 @@ public class IntRange
     public float ILerp(int val)
     {
         // Mathf.InverseLerp clamps to 0..1, so values outside the range map to the nearer end.
-        return Mathf.InverseLerp((float) this.min, (float) this.max, (float) val);
+        return Mathf.InverseLerp(this.min, this.max, val);
     }
 
     public override string ToString()
@@ -165,8 +165,7 @@ public class PowerCompressionVals
     {
         // Clamps input into [start, end], then scales its offset from start by factor. With start
         // 100, end 200 and target 150, factor is 0.5, so 180 becomes 140 and 250 becomes 150.
-        FInt fint = (FInt) (((FInt) MathFInt.Clamp((FInt) inputVal, this.start, this.end) - this.start) * this.factor + this.start);
-        return fint.ToInt();
+        return ((MathFInt.Clamp(inputVal, this.start, this.end) - this.start) * this.factor + this.start).ToInt();
     }
 
     public void Refresh()
@@ -240,7 +239,7 @@ public class BossRaceGroup : RaceGroup<BossRaceData>
             // totals {2,4,6,9}, step 0 or 1 gives boss 0, step 4 or 5 gives boss 2, and any step
             // of 6 or more gives boss 3.
             int currentBoss = this.bossStepTotals.Length - 1;
-            for (int index = this.CurrentTotalStep; currentBoss > 0 && this.bossStepTotals[currentBoss - 1] > index; --currentBoss)
+            for (int step = this.CurrentTotalStep; currentBoss > 0 && this.bossStepTotals[currentBoss - 1] > step; --currentBoss)
             {
             }
             return currentBoss;
@@ -254,7 +253,7 @@ public class BossRaceGroup : RaceGroup<BossRaceData>
             int lastBoss = this.bossStepTotals.Length - 1;
             // Same search as CurrentBoss but for the step just taken, clamped at 0 so step 0 still
             // maps to boss 0 rather than looking up step -1.
-            for (int index = Mathf.Max(this.CurrentTotalStep - 1, 0); lastBoss > 0 && this.bossStepTotals[lastBoss - 1] > index; --lastBoss)
+            for (int step = Mathf.Max(this.CurrentTotalStep - 1, 0); lastBoss > 0 && this.bossStepTotals[lastBoss - 1] > step; --lastBoss)
             {
             }
             return lastBoss;
@@ -266,27 +265,27 @@ public class BossRaceGroup : RaceGroup<BossRaceData>
         // Steps back one temporarily so CurrentBoss resolves to the boss of the race just
         // finished; the step is restored before returning, so callers see no net change.
         --this.CurrentTotalStep;
-        int i = this.CurrentBoss;
-        int num = 0;
-        if (i == 0)
-            num = this.CurrentTotalStep;
+        int boss = this.CurrentBoss;
+        int stepInBoss = 0;
+        if (boss == 0)
+            stepInBoss = this.CurrentTotalStep;
         else
-            num = this.CurrentTotalStep - this.bossStepTotals[i - 1];
+            stepInBoss = this.CurrentTotalStep - this.bossStepTotals[boss - 1];
         ++this.CurrentTotalStep;
         // isLast tells whether the race just finished, one step before the restored step, was the
         // group's last.
-        return new BossCompletion(num, this.bossStepCounts[i], this.CurrentTotalStep >= this.MaxStep);
+        return new BossCompletion(stepInBoss, this.bossStepCounts[boss], this.CurrentTotalStep >= this.MaxStep);
     }
 
     public BossCompletion GetCurrentBossCompletion()
     {
-        int i = this.CurrentBoss;
-        int num = 0;
-        if (i == 0)
-            num = this.CurrentTotalStep;
+        int boss = this.CurrentBoss;
+        int stepInBoss = 0;
+        if (boss == 0)
+            stepInBoss = this.CurrentTotalStep;
         else
-            num = this.CurrentTotalStep - this.bossStepTotals[i - 1];
-        return new BossCompletion(num, this.bossStepCounts[i], this.CurrentTotalStep >= this.MaxStep - 1);
+            stepInBoss = this.CurrentTotalStep - this.bossStepTotals[boss - 1];
+        return new BossCompletion(stepInBoss, this.bossStepCounts[boss], this.CurrentTotalStep >= this.MaxStep - 1);
     }
 
     public override BossRaceData GetCurrentRace()
@@ -308,9 +307,7 @@ public class BossRaceGroup : RaceGroup<BossRaceData>
 
     public bool IsCompleted()
     {
-        int currentTotalStep = this.CurrentTotalStep;
-        int maxStep = this.MaxStep;
-        return currentTotalStep >= maxStep;
+        return this.CurrentTotalStep >= this.MaxStep;
     }
 
     public override void Setup(int tier)
@@ -579,7 +576,7 @@ public class Opponent
 
     public override string ToString()
     {
-        return string.Format("[Opponent: rating={0}, carParams={1}, baseEngineMultiplier={2}, currentColor={3}, currentDecal={4}, currentName={5}]", this.rating, this.carParams, this.baseEngineMultPercent, (object) this.CurrentColor, (object) this.CurrentDecal, (object) this.CurrentName);
+        return string.Format("[Opponent: rating={0}, carParams={1}, baseEngineMultiplier={2}, currentColor={3}, currentDecal={4}, currentName={5}]", this.rating, this.carParams, this.baseEngineMultPercent, this.CurrentColor, this.CurrentDecal, this.CurrentName);
     }
 }
 
@@ -635,9 +632,7 @@ public class ProgressableRaceGroup<T> : RaceGroup<T> where T : ProgressableRaceD
 
     public bool IsCompleted()
     {
-        int num1 = this.CurrentStep;
-        int num2 = this.MaxStep;
-        return num1 >= num2;
+        return this.CurrentStep >= this.MaxStep;
     }
 
     public override string DefaultNameId => "map_label_influence";
@@ -715,12 +710,12 @@ public class RaceData
         if (string.IsNullOrEmpty(this.allowedTiers))
             return 5;
         // The list is ';'-separated, for example "2;4;3" gives 4.
-        int[] numArray = Helper.ParseStringToIntArray(this.allowedTiers, ';');
-        int allowedCarTier = numArray[0];
-        for (int index = 0; index < numArray.Length; ++index)
+        int[] tiers = Helper.ParseStringToIntArray(this.allowedTiers, ';');
+        int allowedCarTier = tiers[0];
+        for (int index = 0; index < tiers.Length; ++index)
         {
-            if (numArray[index] > allowedCarTier)
-                allowedCarTier = numArray[index];
+            if (tiers[index] > allowedCarTier)
+                allowedCarTier = tiers[index];
         }
         return allowedCarTier;
     }
@@ -745,15 +740,15 @@ public class RaceData
 
     public T Clone<T>() where T : RaceData
     {
-        T obj = this.MemberwiseClone() as T;
-        if ((object) obj.opponent != null)
-            obj.opponent = obj.opponent.Clone();
-        return obj;
+        T clone = this.MemberwiseClone() as T;
+        if (clone.opponent != null)
+            clone.opponent = clone.opponent.Clone();
+        return clone;
     }
 
     public override string ToString()
     {
-        return string.Format("[RaceData: distance={0}, Tier={1}, Variant={2}]", (object) this.distance, (object) this.Tier, (object) this.Variant);
+        return string.Format("[RaceData: distance={0}, Tier={1}, Variant={2}]", this.distance, this.Tier, this.Variant);
     }
 }
 
