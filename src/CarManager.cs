@@ -398,14 +398,12 @@ public class CarManager : MonoBehaviour {
 
     public CarPartGroupData GetPartGroupForModel(string modelId, string partId) {
         CarData car = GetCarByModel(modelId);
-        CarPartGroupData pg = Array.Find(car.partGroups, pgr => pgr.id == partId);
-        return pg;
+        return Array.Find(car.partGroups, group => group.id == partId);
     }
     
     public CarPartGroupData GetPartGroup(string carId, string partId) {
         CarData car = GetCar(carId);
-        CarPartGroupData pg = Array.Find(car.partGroups, pgr => pgr.id == partId);
-        return pg;
+        return Array.Find(car.partGroups, group => group.id == partId);
     }
 
     public CarColorPreset GetColor(int id) {
@@ -564,19 +562,18 @@ public class CarManager : MonoBehaviour {
     /// cannot be reached.
     /// </summary>
     public void AutoAdjustCurrentPlayerCar(int underRating) {
-        CarParams origParams = CurrentPlayerCar.GetParams();
-        CarParams @params = origParams;
-        for (int i = 0, j = 0; @params.Rating > underRating && i < 100; i++) {
-            UpgradeType currentUpgradeIndex = autoUpgradeOrder[j % autoUpgradeOrder.Length];
-            if (@params.upgradeLevels[currentUpgradeIndex] > 0) {
-                @params.upgradeLevels[currentUpgradeIndex]--;
-                @params.Refresh();
-                if (@params.Rating <= underRating)
+        CarParams carParams = CurrentPlayerCar.GetParams();
+        for (int i = 0, j = 0; carParams.Rating > underRating && i < 100; i++) {
+            UpgradeType upgradeType = autoUpgradeOrder[j % autoUpgradeOrder.Length];
+            if (carParams.upgradeLevels[upgradeType] > 0) {
+                carParams.upgradeLevels[upgradeType]--;
+                carParams.Refresh();
+                if (carParams.Rating <= underRating)
                     break;
             }
             j++;
         }
-        CurrentPlayerCar.SetAllUpgrades(@params.upgradeLevels);
+        CurrentPlayerCar.SetAllUpgrades(carParams.upgradeLevels);
     }
 
     public void RecordPreRaceUpgrades() {
