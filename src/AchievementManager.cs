@@ -124,24 +124,24 @@ public class AchievementManager : MonoBehaviour
     /// </summary>
     private void CountTime()
     {
-        int val = PlayerPrefs.GetInt("MinutesPlayedToday", 0);
+        int minutes = PlayerPrefs.GetInt("MinutesPlayedToday", 0);
 
-        val++;
+        minutes++;
 
-        int rightDay = DateTime.Now.Day;
-        int rightMonth = DateTime.Now.Month;
+        int currentDay = DateTime.Now.Day;
+        int currentMonth = DateTime.Now.Month;
 
-        int savedDay = PlayerPrefs.GetInt("SavedDay", rightDay);
-        int savedMonth = PlayerPrefs.GetInt("SavedMonth", rightMonth);
+        int savedDay = PlayerPrefs.GetInt("SavedDay", currentDay);
+        int savedMonth = PlayerPrefs.GetInt("SavedMonth", currentMonth);
 
         // A day change discards the minute just counted, so the new day starts at 0 rather than 1.
-        if (savedDay != rightDay || savedMonth != rightMonth)
+        if (savedDay != currentDay || savedMonth != currentMonth)
         {
-            val = 0;
+            minutes = 0;
         }
-        else if (val >= 30)
+        else if (minutes >= 30)
         {
-            val = 0;
+            minutes = 0;
 
             if (achievements["31"].TryUnlocking())
             {
@@ -151,10 +151,10 @@ public class AchievementManager : MonoBehaviour
             CancelInvoke("CountTime");
         }
 
-        PlayerPrefs.SetInt("SavedDay", rightDay);
-        PlayerPrefs.SetInt("SavedMonth", rightMonth);
+        PlayerPrefs.SetInt("SavedDay", currentDay);
+        PlayerPrefs.SetInt("SavedMonth", currentMonth);
 
-        PlayerPrefs.SetInt("MinutesPlayedToday", val);
+        PlayerPrefs.SetInt("MinutesPlayedToday", minutes);
     }
 
     /// <summary>
