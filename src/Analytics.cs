@@ -99,19 +99,19 @@ public class Analytics : MonoBehaviour
     /// </summary>
     public static void AddPendingEvent(string eventName, Dictionary<string,object> eventParams)
     {
-        PendingEvent eventExists = pendingEvents.Find(pe => pe.eventName == eventName);
+        PendingEvent existing = pendingEvents.Find(pe => pe.eventName == eventName);
 
-        if( eventExists != null )
+        if( existing != null )
         {
             foreach(KeyValuePair<string,object> param in eventParams)
             {
-                if( eventExists.eventParams.ContainsKey(param.Key))
+                if( existing.eventParams.ContainsKey(param.Key))
                 {
-                    eventExists.eventParams[param.Key] = param.Value;
+                    existing.eventParams[param.Key] = param.Value;
                 }
                 else
                 {
-                    eventExists.eventParams.Add(param.Key, param.Value);
+                    existing.eventParams.Add(param.Key, param.Value);
                 }
             }
         }
@@ -130,9 +130,9 @@ public class Analytics : MonoBehaviour
     /// </summary>
     static void ReportAllPendingEvents()
     {
-        foreach( PendingEvent eventExists in pendingEvents )
+        foreach( PendingEvent pendingEvent in pendingEvents )
         {
-            ReportEvent(eventExists.eventName, eventExists.eventParams);
+            ReportEvent(pendingEvent.eventName, pendingEvent.eventParams);
         }
         pendingEvents.Clear();
     }
@@ -142,12 +142,12 @@ public class Analytics : MonoBehaviour
     /// </summary>
     public static void ReportPendingEvent(string eventName)
     {
-        PendingEvent eventExists = pendingEvents.Find(pe => pe.eventName == eventName);
+        PendingEvent existing = pendingEvents.Find(pe => pe.eventName == eventName);
 
-        if( eventExists != null )
+        if( existing != null )
         {
-            ReportEvent(eventExists.eventName, eventExists.eventParams);
-            pendingEvents.Remove(eventExists);
+            ReportEvent(existing.eventName, existing.eventParams);
+            pendingEvents.Remove(existing);
         }
         else
         {
@@ -264,9 +264,9 @@ public class Analytics : MonoBehaviour
 
 		if (!paused)
 		{
-			int timeElapsedSinceLastPause = (int)(DateTime.Now - startDate).TotalSeconds;
+			int secondsSinceTimerStart = (int)(DateTime.Now - startDate).TotalSeconds;
 
-			if(timeElapsedSinceLastPause >= (60 * 60))
+			if(secondsSinceTimerStart >= (60 * 60))
 			{
 				this.CancelInvoke(TimerEnded);
 				TimerEnded();
@@ -274,7 +274,7 @@ public class Analytics : MonoBehaviour
 			else
 			{
 				// Let timer continue counting time since we have paused the game.
-				this.Reinvoke(TimerEnded, (60 * 60) - (float)timeElapsedSinceLastPause );	
+				this.Reinvoke(TimerEnded, (60 * 60) - (float)secondsSinceTimerStart );	
 			}
 		}
 		else
