@@ -87,12 +87,12 @@ public class DailyManager
     private void Load()
     {
         string saved = SaveManager.Instance.GetString(PrefsKey);
-        string[] subs = string.IsNullOrEmpty(saved) ? new string[0] : saved.Split(SaveSeparator);
+        string[] parts = string.IsNullOrEmpty(saved) ? new string[0] : saved.Split(SaveSeparator);
         try
         {
-            this.CurrentRaceIndex = subs.Length == 3 ? Mathf.Min(int.Parse(subs[0]), this.races.Length) : 0;
-            this.currentFailed = subs.Length == 3 && subs[1] == "1";
-            this.nextRaceTime = subs.Length == 3 ? new DateTime(long.Parse(subs[2])) : DateTime.MinValue;
+            this.CurrentRaceIndex = parts.Length == 3 ? Mathf.Min(int.Parse(parts[0]), this.races.Length) : 0;
+            this.currentFailed = parts.Length == 3 && parts[1] == "1";
+            this.nextRaceTime = parts.Length == 3 ? new DateTime(long.Parse(parts[2])) : DateTime.MinValue;
         }
         catch (Exception)
         {

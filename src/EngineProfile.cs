@@ -74,8 +74,7 @@ public class EngineProfile
         /// </summary>
         private int GetRPM(int minRpm, int maxRpm, int minSpeed, int maxSpeed, int targetSpeed)
         {
-            FInt res = MathFInt.Lerp(minRpm, maxRpm, MathFInt.ClampedILerp(targetSpeed, minSpeed, maxSpeed));
-            return res.ToInt();
+            return MathFInt.Lerp(minRpm, maxRpm, MathFInt.ClampedILerp(targetSpeed, minSpeed, maxSpeed)).ToInt();
         }
 
         public override string ToString()

@@ -70,9 +70,9 @@ namespace Data.Utils
             IntRange range = new IntRange();
             if (rawString.IsNullOrEmpty() == false)
             {
-                var array = rawString.Split(separator);
-                if (array.Length > 0) range.min = ToInt(array[0]);
-                if (array.Length > 1) range.max = ToInt(array[1]);
+                var parts = rawString.Split(separator);
+                if (parts.Length > 0) range.min = ToInt(parts[0]);
+                if (parts.Length > 1) range.max = ToInt(parts[1]);
             }
             return range;
         }
@@ -97,11 +97,11 @@ namespace Data.Utils
         public static int[] ToIntArray(this string rawString, char separator)
         {
             if (rawString.IsNullOrEmpty()) return new int[] { };
-            var strings = rawString.Split(separator);
-            int[] result = new int[strings.Length];
-            for (int i = 0; i < strings.Length; i++)
+            var parts = rawString.Split(separator);
+            int[] result = new int[parts.Length];
+            for (int i = 0; i < parts.Length; i++)
             {
-                result[i] = ToInt(strings[i]);
+                result[i] = ToInt(parts[i]);
             }
             return result;
         }
@@ -176,9 +176,9 @@ namespace Data.Utils
             foreach (var group in groups)
             {
                 if (group.Contains(valueSeparator) == false) continue;
-                var strs = group.Split(valueSeparator);
-                if (strs.Length != 2) continue;
-                dict[strs[0]] = strs[1];
+                var keyAndValue = group.Split(valueSeparator);
+                if (keyAndValue.Length != 2) continue;
+                dict[keyAndValue[0]] = keyAndValue[1];
             }
             return dict;
         }
