@@ -153,8 +153,7 @@ public class CarParams {
 
     public CarEngineParams GetEngineParams(int powerMultPercent, int baseEngineMultPercent) {
         CarEngineParams result = new CarEngineParams();
-        var stats = Stats;
-        result.stats = stats;
+        result.stats = Stats;
         result.powerMultiplier = ((FInt) powerMultPercent) / 100;
         EnsureValidData();
         result.engineProfile = carData.GetEngineProfile(upgradeLevels.engine);

@@ -72,8 +72,7 @@ public class CarSave
     {
         try
         {
-            CarSave savedData = JsonMapper.ToObject<CarSave>(jsonString);
-            return savedData;
+            return JsonMapper.ToObject<CarSave>(jsonString);
         }
         catch(Exception)
         {
