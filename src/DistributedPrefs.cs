@@ -7,7 +7,7 @@ using UnityEngine;
 /// Prefs kept on the device (PlayerPrefs) and, once the player allows it, mirrored to the cloud
 /// on Save. When Init finds a cloud value that differs from the device's, the cloud one is held
 /// in pendingSave and announced by SaveConflictEvent; the mirror waits until ClearSaveConflict.
-/// The cloud is stood in for by a copy kept in PlayerPrefs.
+/// The cloud copy is kept in PlayerPrefs.
 /// </summary>
 public static class DistributedPrefs
 {
@@ -100,7 +100,7 @@ public static class DistributedPrefs
     }
 
     /// <summary>
-    /// The stand-in cloud account is always available, so permission is granted at once.
+    /// The cloud account is always available, so permission is granted at once.
     /// </summary>
     public static void AskForPermission(Action callback)
     {
