@@ -71,7 +71,7 @@ public static class ArrayExtensions
     /// <summary>
     /// Each item turned into another by selector, in order.
     /// </summary>
-    public static List<TOut> GetFilteredList<TIn, TOut>(this IEnumerable<TIn> items, Func<TIn, TOut> selector)
+    public static List<TOut> GetMappedList<TIn, TOut>(this IEnumerable<TIn> items, Func<TIn, TOut> selector)
     {
         List<TOut> result = new List<TOut>();
         foreach (TIn item in items)
@@ -81,9 +81,9 @@ public static class ArrayExtensions
         return result;
     }
 
-    public static TOut[] GetFilteredArray<TIn, TOut>(this IEnumerable<TIn> items, Func<TIn, TOut> selector)
+    public static TOut[] GetMappedArray<TIn, TOut>(this IEnumerable<TIn> items, Func<TIn, TOut> selector)
     {
-        return items.GetFilteredList(selector).ToArray();
+        return items.GetMappedList(selector).ToArray();
     }
 
     /// <summary>

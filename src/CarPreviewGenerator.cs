@@ -231,7 +231,7 @@ public class CarPreviewGenerator : MonoBehaviour
 		{
 			Transform carTf = carModel.transform;
 			// Extent points are moved into camera space, so x is screen-horizontal and z is depth.
-			Vector3[] points = carModel.extentPoints.GetFilteredArray((Vector3 e) => cam.transform.InverseTransformPoint(carTf.TransformPoint(e)));
+			Vector3[] points = carModel.extentPoints.GetMappedArray((Vector3 e) => cam.transform.InverseTransformPoint(carTf.TransformPoint(e)));
 			Vector3 leftmost = points[0];
 			Vector3 rightmost = points[0];
 			for (int i = 1; i < points.Length; i++)

@@ -28,7 +28,7 @@ public static class Ext
 
     public static List<TOut> Map<TIn, TOut>(IEnumerable<TIn> items, Func<TIn, TOut> selector)
     {
-        return items.GetFilteredList(selector);
+        return items.GetMappedList(selector);
     }
 
     public static int ToBit(this bool value)

@@ -149,7 +149,7 @@ public class PromotionManager : MonoBehaviour {
 			usedNormalPromotions[tier].Clear();
 			return;
 		}
-		List<string> filteredList = cars.GetFilteredList(car => car.id);
+		List<string> filteredList = cars.GetMappedList(car => car.id);
 		List<string> allItems = new List<string>(filteredList);
 		List<string> used = usedNormalPromotions[tier];
 
@@ -240,7 +240,7 @@ public class PromotionManager : MonoBehaviour {
 		// sort the list: cars of players max tier first, then the rest of cars in ascending match, but randomize cars from the same tier
 		cars.Sort((c1, c2) => CompareCarsForSpecialPromos(c1, c2, RaceManager.Instance.ClampedUnlockedTier));
 
-		specialPromotions = cars.GetFilteredList(car => car.id);
+		specialPromotions = cars.GetMappedList(car => car.id);
 		Save();
 	}
 

@@ -703,7 +703,7 @@ public class UpgradePane : Pane
 
         SubPartSocket s = playerCarData.upgradeGroups[currentUpgradeType].sockets[socketIndex];
 
-        var associatedSubPartIds = s.matchingSubParts.GetFilteredArray(sp => sp.invId);
+        var associatedSubPartIds = s.matchingSubParts.GetMappedArray(sp => sp.invId);
 
         Item[] subPartItems = PlayerData.GetItems(i => associatedSubPartIds.Contains(i.id));
 
