@@ -745,7 +745,7 @@ public class AchievementManager : MonoBehaviour
         SaveManager.Instance.SetString(AchievDataPrefsKey, Helper.DictionaryToString(dataToSave, SaveSeparator));
 
         // The shift and start totals are reported on every data save, not only on unlocks.
-        GameServices.TryReportPerfetShiftsAndPerfectStarts(idealShifts, idealStarts);
+        GameServices.TryReportPerfectShiftsAndPerfectStarts(idealShifts, idealStarts);
     }
 
     public void Load()

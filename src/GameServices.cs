@@ -127,7 +127,7 @@ public static class GameServices
         TryReportScore(LeaderboardID.TotalCashEarned, totalCash);
     }
 
-    public static void TryReportPerfetShiftsAndPerfectStarts(int perfectShifts, int perfectStarts)
+    public static void TryReportPerfectShiftsAndPerfectStarts(int perfectShifts, int perfectStarts)
     {
         TryReportScore(LeaderboardID.AllPerfectShifts, perfectShifts);
         TryReportScore(LeaderboardID.AllPerfectStarts, perfectStarts);
