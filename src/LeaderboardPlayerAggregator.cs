@@ -174,22 +174,13 @@ public class LeaderboardPlayerAggregator
         scores = new System.Collections.Generic.List<GameServicesScore>(rawScores.Count);
         foreach(var rawScore in rawScores)
         {
-            var convertedScore = new GameServicesScore();
-
-            convertedScore = new GameServicesScore(rawScore);
-
-
-            scores.Add(convertedScore);
+            scores.Add(new GameServicesScore(rawScore));
         }
     }
 
     private GameServicesUserProfile ConvertProfile(IUserProfile profile)
     {
-        GameServicesUserProfile result = null;
-
-        result = new GameServicesUserProfile(profile.userName, profile.id, null);
-
-        return result;
+        return new GameServicesUserProfile(profile.userName, profile.id, null);
     }
 
     private string GetTag()
