@@ -21,45 +21,45 @@ public static class LegacySaveParser
         CarSave save = new CarSave();
 
         // Index 2 is skipped. Short or non-numeric input throws here rather than returning null.
-        string[] strValues = saveString.Split(SaveSeparator);
+        string[] fields = saveString.Split(SaveSeparator);
 
-        save.version = int.Parse(strValues[0]);
-        save.id = strValues[1];
+        save.version = int.Parse(fields[0]);
+        save.id = fields[1];
 
-        save.currentColor = int.Parse(strValues[3]);
-        save.upgrades = GetUpgradeStatuses(strValues[4]);
-        save.deliveryTicks = long.Parse(strValues[5]);
+        save.currentColor = int.Parse(fields[3]);
+        save.upgrades = GetUpgradeStatuses(fields[4]);
+        save.deliveryTicks = long.Parse(fields[5]);
         // The JSON format stores no delivery as null, so 0 is normalized to match.
         if (save.deliveryTicks == 0) save.deliveryTicks = null;
-        save.currentDecal = strValues[6];
-        save.ownedDecals = !string.IsNullOrEmpty(strValues[7]) ? new List<string>(strValues[7].Split(UpgradeSaveSeparator)) : new List<string>();
-        save.currentDecalColor = int.Parse(strValues[8]);
+        save.currentDecal = fields[6];
+        save.ownedDecals = !string.IsNullOrEmpty(fields[7]) ? new List<string>(fields[7].Split(UpgradeSaveSeparator)) : new List<string>();
+        save.currentDecalColor = int.Parse(fields[8]);
 
-        save.ownedPartGroups = !string.IsNullOrEmpty(strValues[9]) ? new List<string>(strValues[9].Split(UpgradeSaveSeparator)) : new List<string>();
-        save.currentPartGroup = strValues[10];
-        if (!string.IsNullOrEmpty(strValues[11])) 
-                save.bestTimes = strValues[11];
+        save.ownedPartGroups = !string.IsNullOrEmpty(fields[9]) ? new List<string>(fields[9].Split(UpgradeSaveSeparator)) : new List<string>();
+        save.currentPartGroup = fields[10];
+        if (!string.IsNullOrEmpty(fields[11])) 
+                save.bestTimes = fields[11];
 
         return save;
     }
 
     private static List<CarSave.Upgrade> GetUpgradeStatuses(string saveString)
     {
-        string[] split = saveString.Split(UpgradeSaveSeparator);
+        string[] entries = saveString.Split(UpgradeSaveSeparator);
         List<CarSave.Upgrade> upgrades = new List<CarSave.Upgrade>();
 
         // Entries come in pairs of type then "unlocked.used.ticks"; an odd count throws on the
         // missing second half.
-        for (int i = 0; i < split.Length; i += 2)
+        for (int i = 0; i < entries.Length; i += 2)
         {
             CarSave.Upgrade upgrade = new CarSave.Upgrade();
-            upgrade.type = (UpgradeType)int.Parse(split[i]);
+            upgrade.type = (UpgradeType)int.Parse(entries[i]);
 
-            string[] split2 = split[i + 1].Split(UpgradeSecSaveSeparator);
+            string[] statusValues = entries[i + 1].Split(UpgradeSecSaveSeparator);
 
-            upgrade.unlockedLevel = int.Parse(split2[0]);
-            upgrade.usedLevel = int.Parse(split2[1]);
-            upgrade.deliveryTicks = long.Parse(split2[2]);
+            upgrade.unlockedLevel = int.Parse(statusValues[0]);
+            upgrade.usedLevel = int.Parse(statusValues[1]);
+            upgrade.deliveryTicks = long.Parse(statusValues[2]);
             
             upgrades.Add(upgrade);
         }
