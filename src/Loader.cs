@@ -144,7 +144,6 @@ public class Loader : MonoBehaviour, IEscapeBackable {
 	}
 	IEnumerator WaitForPrefs() {
 		if (GameServices.arePrefsReady == false) {
-			DateTime waitStartTime = DateTime.Now;
 			while ( !GameServices.arePrefsReady ) {
 				yield return null;
 			}
