@@ -50,14 +50,14 @@ public class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
             return;
         }
 
-        GameObject GO = new GameObject(GetObjectName());
+        GameObject instanceObject = new GameObject(GetObjectName());
 
-        instance = GO.AddComponent<T>();
+        instance = instanceObject.AddComponent<T>();
         // Init runs only for instances created here, not for ones found by
         // ConnectInstanceIfExists.
         instance.Init();
 
-        GO.hideFlags = HideFlags.DontSave;
+        instanceObject.hideFlags = HideFlags.DontSave;
     }
 
     public static void ConnectInstanceIfExists()
