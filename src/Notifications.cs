@@ -279,13 +279,13 @@ public class Notifications : NotificationsBase<Notifications>
 				icon = "not_fuel";
 			}
 
-			Notification n = new Notification(androidId, GetChannel(DefaultChannelId));
-			n.IconName = icon;
-			n.TimeToFire = date;
-			n.Status = "Top Speed";
-			n.Title = title;
-			n.Content = message;
-			SetNotification(n);
+			Notification notification = new Notification(androidId, GetChannel(DefaultChannelId));
+			notification.IconName = icon;
+			notification.TimeToFire = date;
+			notification.Status = "Top Speed";
+			notification.Title = title;
+			notification.Content = message;
+			SetNotification(notification);
 		}
 	}
 
@@ -316,16 +316,16 @@ public class Notifications : NotificationsBase<Notifications>
 
 		if (!string.IsNullOrEmpty(notifPrefsString))
 		{
-			string[] notifPrefsLines = notifPrefsString.Split('.');
-			Allowed = notifPrefsLines[0] == "1";
-			AskedAboutNotifsFuel = notifPrefsLines[1] == "1";
+			string[] notifPrefsBits = notifPrefsString.Split('.');
+			Allowed = notifPrefsBits[0] == "1";
+			AskedAboutNotifsFuel = notifPrefsBits[1] == "1";
 
 			// Older saves hold only the first two fields; the rest stay false then.
-			if (notifPrefsLines.Length > 2)
+			if (notifPrefsBits.Length > 2)
 			{
-				AskedAboutNotifsDaily = notifPrefsLines[2] == "1";
-				AskedAboutNotifsUpgrade = notifPrefsLines[3] == "1";
-				AskedAboutNotifsCar = notifPrefsLines[4] == "1";
+				AskedAboutNotifsDaily = notifPrefsBits[2] == "1";
+				AskedAboutNotifsUpgrade = notifPrefsBits[3] == "1";
+				AskedAboutNotifsCar = notifPrefsBits[4] == "1";
 			}
 		}
 	}
