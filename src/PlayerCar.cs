@@ -200,10 +200,10 @@ public class PlayerCar
     public void SetOwnedUpgradeStage(UpgradeType upgradeType, int newLevel, bool forceNoDelivery = false)
     {
         upgradeStatuses[upgradeType].UnlockedLevel = newLevel;
-        var levels = Data.upgradeGroups[upgradeType];
+        var upgradeGroup = Data.upgradeGroups[upgradeType];
         // newLevel indexes the group's upgrade array and has to be in range. A delayed upgrade is
         // only unlocked, not fitted, so the stat cache stays valid.
-        var upgradeData = levels.upgrades[newLevel];
+        var upgradeData = upgradeGroup.upgrades[newLevel];
         if (upgradeData.HasDelivery() && !forceNoDelivery)
         {
             upgradeStatuses[upgradeType].SetDelivery(upgradeData.deliveryDelay);
@@ -359,8 +359,7 @@ public class PlayerCar
 
     public StatGroup GetCurrentStats()
     {
-        var stats = this.Data.GetUpgradedStats(GetUsedUpgrades(), GetUsedSubParts());
-        return stats;
+        return this.Data.GetUpgradedStats(GetUsedUpgrades(), GetUsedSubParts());
     }
 
     public EngineProfile GetCurrentEngineProfile()
@@ -643,8 +642,7 @@ public class PlayerCar
     #region PREFS
     public static PlayerCar Load(string id)
     {
-        PlayerCar loadedCar = new PlayerCar(SaveManager.Instance.GetString(GetPrefsKey(id)), id);
-        return loadedCar;
+        return new PlayerCar(SaveManager.Instance.GetString(GetPrefsKey(id)), id);
     }
     
     /// <summary>
@@ -686,10 +684,10 @@ public class PlayerCar
             // Types missing from the save keep their default status; unknown types are dropped.
             foreach (var upgrade in save.upgrades)
             {
-                CarUpgradeStatus stat;
-                if (this.upgradeStatuses.TryGetValue(upgrade.type, out stat))
+                CarUpgradeStatus status;
+                if (this.upgradeStatuses.TryGetValue(upgrade.type, out status))
                 {
-                    stat.Load(upgrade);
+                    status.Load(upgrade);
                 }
             }
 
