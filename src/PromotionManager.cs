@@ -14,7 +14,7 @@ public class PromotionManager : MonoBehaviour {
 
 	const char SaveSeparator1 = '.';
 	const char SaveSeparator2 = ';';
-	const char SaveSeperator3 = '|';
+	const char SaveSeparator3 = '|';
 
 	private class SaveContainer {
 		public List<string> usedOneTimeOfferIds;
@@ -73,10 +73,10 @@ public class PromotionManager : MonoBehaviour {
 			// next day
 			DateTime target = normalPromotionStartDate.AddDays(1);
 			// minus the time of day the promotion started
-			DateTime diff = target.Subtract(normalPromotionStartDate.TimeOfDay);
+			DateTime dayEnd = target.Subtract(normalPromotionStartDate.TimeOfDay);
 
 			// minus current time
-			return (int)(diff - DateTime.Now).TotalSeconds;
+			return (int)(dayEnd - DateTime.Now).TotalSeconds;
 		}
 	}
 
@@ -259,7 +259,7 @@ public class PromotionManager : MonoBehaviour {
 			if(playerTier == 5) {
 				return specialPromotions[0];
 			} else {
-				return specialPromotions.Find(cid => CarManager.Instance.GetCar(cid).tier >= playerTier);
+				return specialPromotions.Find(carId => CarManager.Instance.GetCar(carId).tier >= playerTier);
 			}
 		}
 		return null;
@@ -545,18 +545,18 @@ public class PromotionManager : MonoBehaviour {
 	PlayerCar GetBestPlayerCar() {
 		int highestPlayerCarTier = CarManager.Instance.GetHighestPlayerCarTier();
 		PlayerCar[] playerCars = CarManager.Instance.GetPlayerCarsByTier(highestPlayerCarTier);
-		int ratingResult = 0;
-		PlayerCar playerCar = null;
+		int bestRating = 0;
+		PlayerCar bestCar = null;
 		foreach (PlayerCar item in playerCars) {
 			int rating = item.GetRating();
 
-			if (rating > ratingResult || playerCar == null) {
-				playerCar = item;
-				ratingResult = rating;
+			if (rating > bestRating || bestCar == null) {
+				bestCar = item;
+				bestRating = rating;
 			}
 		}
 
-		return playerCar;
+		return bestCar;
 	}
 
 	/// <summary>
@@ -579,7 +579,7 @@ public class PromotionManager : MonoBehaviour {
 		int tier = RaceManager.Instance.ClampedUnlockedTier;
 
 		PlayerCar playerCar = GetBestPlayerCar();
-		int count = playerCar.GetSubPartsCountForRarities(SubPartRarity.Rare, SubPartRarity.Epic);
+		int rareOrEpicSubPartCount = playerCar.GetSubPartsCountForRarities(SubPartRarity.Rare, SubPartRarity.Epic);
 
 		for(int i = 0; i < allStarterPacks.Length; i++) {
 			StarterPackData starterPack = allStarterPacks[i];
@@ -599,7 +599,7 @@ public class PromotionManager : MonoBehaviour {
 				tierIsOk = true;
 			}
 
-			bool subPartsCountIsOk = starterPack.needsSubPartsInstalled == (count <= starterPack.subPartsLimit);
+			bool subPartsCountIsOk = starterPack.needsSubPartsInstalled == (rareOrEpicSubPartCount <= starterPack.subPartsLimit);
 
 			if(tierIsOk && spentCashIsOk && ownCarIsOk && unlimitedFuelIsOk && subPartsCountIsOk) {
 				validPacks.Add(starterPack);
@@ -640,8 +640,8 @@ public class PromotionManager : MonoBehaviour {
 		StartOneTimeOffer(offerId);
 		MarkOfferActivated(offerId);
 		if(secondsUntilEnd >= 0) {
-			OneTimeOfferStatus offerStatus2 = activeOneTimeOffers.Find(o => o.id == offerId);
-			offerStatus2.endTime = DateTime.Now.AddSeconds(secondsUntilEnd);
+			OneTimeOfferStatus startedStatus = activeOneTimeOffers.Find(o => o.id == offerId);
+			startedStatus.endTime = DateTime.Now.AddSeconds(secondsUntilEnd);
 		}
 	}
 
@@ -796,11 +796,11 @@ public class PromotionManager : MonoBehaviour {
 	}
 
 	void StartSpecialLootboxOffer(SpecialLootboxOfferData offer) {
-		SpecialLootboxOfferStatus certainLootboxOfferStatus = new SpecialLootboxOfferStatus();
-		certainLootboxOfferStatus.id = offer.id;
-		certainLootboxOfferStatus.endTime = DateTime.Now.AddHours(offer.durationHours);
+		SpecialLootboxOfferStatus offerStatus = new SpecialLootboxOfferStatus();
+		offerStatus.id = offer.id;
+		offerStatus.endTime = DateTime.Now.AddHours(offer.durationHours);
 
-		activeSpecialLootboxOffer = certainLootboxOfferStatus;
+		activeSpecialLootboxOffer = offerStatus;
 		Save();
 	}
 
@@ -966,7 +966,7 @@ public class PromotionManager : MonoBehaviour {
 			{ "starterpacks", GetStarterPackSaveString() }
 		};
 
-		SaveManager.Instance.SetString(PrefsKey, Helper.DictionaryToString(values, SaveSeperator3));
+		SaveManager.Instance.SetString(PrefsKey, Helper.DictionaryToString(values, SaveSeparator3));
 		SaveManager.Instance.SetString(OtherPrefsKey, GetOtherSaveString());
 	}
 
@@ -975,7 +975,7 @@ public class PromotionManager : MonoBehaviour {
 		// saving is held back until both keys are read so a half-loaded state is not written over
 		// the stored one.
 		isSavingSuppressed = true;
-		Load(Helper.ParseStringToDictionary(SaveManager.Instance.GetString(PrefsKey), SaveSeperator3));
+		Load(Helper.ParseStringToDictionary(SaveManager.Instance.GetString(PrefsKey), SaveSeparator3));
 		LoadOther(SaveManager.Instance.GetString(OtherPrefsKey));
 		isSavingSuppressed = false;
 		// Any Save requested during loading is done once here, after all state is in place.
@@ -990,8 +990,8 @@ public class PromotionManager : MonoBehaviour {
 		if(save.Count > 0) {
 			// A stored "0" means the start date was not saved with time left in the day, so a
 			// fresh daily pick is made instead of parsing ticks.
-			string text = save.ContainsKey("main") ? save["main"] : string.Empty;
-			string[] blocks = text.Split(SaveSeparator2);
+			string value = save.ContainsKey("main") ? save["main"] : string.Empty;
+			string[] blocks = value.Split(SaveSeparator2);
 			// The main string always holds five ';' blocks, one per tier from 1 to 5, in
 			// dictionary order; an empty block keeps that tier's empty list from Init.
 			for(int i = 0; i < 5; i++) {
@@ -1001,12 +1001,12 @@ public class PromotionManager : MonoBehaviour {
 				}
 			}
 
-			text = save.ContainsKey("date") ? save["date"] : string.Empty;
-			if(!string.IsNullOrEmpty(text)) {
-				if(text == "0") { // backwards compatibility for players with 0 in that field
+			value = save.ContainsKey("date") ? save["date"] : string.Empty;
+			if(!string.IsNullOrEmpty(value)) {
+				if(value == "0") { // backwards compatibility for players with 0 in that field
 					ChooseNormalPromotions();
 				} else {
-					normalPromotionStartDate = new DateTime(long.Parse(text));
+					normalPromotionStartDate = new DateTime(long.Parse(value));
 					if(SecondsUntilDayEnd < 0) {
 						ChooseNormalPromotions();
 					}
@@ -1015,20 +1015,20 @@ public class PromotionManager : MonoBehaviour {
 				ChooseNormalPromotions();
 			}
 
-			text = save.ContainsKey("special") ? save["special"] : string.Empty;
-			if(!string.IsNullOrEmpty(text)) {
-				specialPromotions = new List<string>(text.Split(SaveSeparator1));
+			value = save.ContainsKey("special") ? save["special"] : string.Empty;
+			if(!string.IsNullOrEmpty(value)) {
+				specialPromotions = new List<string>(value.Split(SaveSeparator1));
 			} else {
 				ChooseSpecialPromotions();
 			}
-			text = save.ContainsKey("boss") ? save["boss"] : string.Empty;
-			if(!string.IsNullOrEmpty(text)) {
-				pendingBossCarTier = int.Parse(text);
+			value = save.ContainsKey("boss") ? save["boss"] : string.Empty;
+			if(!string.IsNullOrEmpty(value)) {
+				pendingBossCarTier = int.Parse(value);
 			}
 
-			text = save.ContainsKey("starterpacks") ? save["starterpacks"] : string.Empty;
-			if(!string.IsNullOrEmpty(text)) {
-				string[] starterPackDetailsArray = text.Split(SaveSeparator1);
+			value = save.ContainsKey("starterpacks") ? save["starterpacks"] : string.Empty;
+			if(!string.IsNullOrEmpty(value)) {
+				string[] starterPackDetailsArray = value.Split(SaveSeparator1);
 				starterPackPromptCounter = int.Parse(starterPackDetailsArray[0]);
 				currentStarterPackId = starterPackDetailsArray[1];
 				newStarterPackId = starterPackDetailsArray[2];
