@@ -452,14 +452,14 @@ public class GameAnalytics
     /// <summary>
     /// Fires at most one event, and only if some drop is an Epic subpart from a listed lootbox id.
     /// </summary>
-    public static void LootboxOpeningFinished(UnpackedLootbox lb)
+    public static void LootboxOpeningFinished(UnpackedLootbox lootbox)
     {
         string epicSubpartAnalyticsEventName = null;
-        bool epicSubpart = lb.allDrops.TrueForAny(d => d.type == LootboxDropType.SubPart &&
+        bool epicSubpart = lootbox.allDrops.TrueForAny(d => d.type == LootboxDropType.SubPart &&
             d.rarity == LootboxDropRarity.Epic);
         if (epicSubpart)
         {
-            switch (lb.lootboxId)
+            switch (lootbox.lootboxId)
             {
                 case "1":
                     epicSubpartAnalyticsEventName = "silver_chest_epic_drop";
