@@ -70,12 +70,12 @@ public class RaceManager : MonoBehaviour {
 		Load ();
 	}
 
-	public static event Action<RaceData, bool> RaceWillCompleteEvent = delegate (RaceData variant, bool won) { };
-	public static event Action<RaceData, bool> RaceCompletedEvent = delegate (RaceData variant, bool won) { };
+	public static event Action<RaceData, bool> RaceWillCompleteEvent = delegate (RaceData race, bool won) { };
+	public static event Action<RaceData, bool> RaceCompletedEvent = delegate (RaceData race, bool won) { };
 
 	void Setup () {
-		GameData d = GameData.instance;
-		this.tiers = d.raceTiers;
+		GameData gameData = GameData.instance;
+		this.tiers = gameData.raceTiers;
 
 		for (int i = 0, n = this.tiers.Length; i < n; i++) {
 			this.tiers[i].Setup (i + 1); //Tier index starts at 1
@@ -83,7 +83,7 @@ public class RaceManager : MonoBehaviour {
 
 		DailyManager.Instance.Setup (this.tiers[0].dailyRaceGroup.races);
 
-		this.difficultyThresholds = d.difficultyThresholds;
+		this.difficultyThresholds = gameData.difficultyThresholds;
     }
 
 	/// <summary>
@@ -260,16 +260,16 @@ public class RaceManager : MonoBehaviour {
 	/// pending.
 	/// </summary>
 	public int? GetLowestPendingDemoTier () {
-		int? tj = null;
+		int? lowestTier = null;
 
 		for (int i = 0, n = pendingTierDemos.Length; i < n; i++) {
 			if (pendingTierDemos[i]) {
-				tj = i + 2;
+				lowestTier = i + 2;
 				break;
 			}
 		}
 
-		return tj;
+		return lowestTier;
 	}
 
 	/// <summary>
@@ -278,12 +278,12 @@ public class RaceManager : MonoBehaviour {
 	/// falls to the next, harder rating.
 	/// </summary>
 	public RaceDifficulty CalcRelativeDifficultyByTime (int tier, int raceTime, int playerTime) {
-		int result = raceTime - playerTime;
-		if (result > difficultyThresholds[tier - 1].easyTime)
+		int margin = raceTime - playerTime;
+		if (margin > difficultyThresholds[tier - 1].easyTime)
 			return RaceDifficulty.Easy;
-		if (result > difficultyThresholds[tier - 1].challengingTime)
+		if (margin > difficultyThresholds[tier - 1].challengingTime)
 			return RaceDifficulty.Challenging;
-		if (result > difficultyThresholds[tier - 1].hardTime)
+		if (margin > difficultyThresholds[tier - 1].hardTime)
 			return RaceDifficulty.Difficult;
 		return RaceDifficulty.Impossible;
 	}
@@ -294,8 +294,6 @@ public class RaceManager : MonoBehaviour {
 	}
 
 	public string GetLastBossAnalyticsId () {
-		string result = null;
-
 		// Walks down from the highest unlocked tier and returns null if no tier has boss progress.
 		for (int t = this.ClampedUnlockedTier; t > 0; t--) {
 			BossRaceGroup bossGroup = this.tiers[t - 1].bossRaceGroup;
@@ -306,7 +304,7 @@ public class RaceManager : MonoBehaviour {
 			}
 		}
 
-		return result;
+		return null;
 	}
 
 	public void RefreshNamesForLang (string langId) {
