@@ -60,20 +60,20 @@ public class TutorialManager : MonoBehaviour
     public void Save() {
         // Save writes a step one earlier than the current one for the "Explained"/"Started" race
         // steps, so a restarted game resumes before the race rather than inside it.
-        var tempstep = Step;
-        switch (tempstep)
+        var savedStep = Step;
+        switch (savedStep)
         {
             // If that step happens in the game we want to return to the one before the race once we start it again.
             // Necessary because race is not a pane/cutscene and we do not return to the last pane.
-            case TutorialStep.BossRaceExplained: tempstep = TutorialStep.BossRace; break;
-            case TutorialStep.DailyRaceExplained: tempstep = TutorialStep.DailyRace; break;
-            case TutorialStep.InfluenceRaceExplained: tempstep = TutorialStep.InfluenceRace; break;
+            case TutorialStep.BossRaceExplained: savedStep = TutorialStep.BossRace; break;
+            case TutorialStep.DailyRaceExplained: savedStep = TutorialStep.DailyRace; break;
+            case TutorialStep.InfluenceRaceExplained: savedStep = TutorialStep.InfluenceRace; break;
             case TutorialStep.ZoneRaceExplained: 
-            case TutorialStep.ZoneRaceStarted: tempstep = TutorialStep.ZoneRace; break;
+            case TutorialStep.ZoneRaceStarted: savedStep = TutorialStep.ZoneRace; break;
         }
         // Stored as five dot-separated integers in order Step.Upgrade.Mechanic.Customize.Nitro,
         // e.g. "7.2.0.1.4"; Load reads the fields by position, so the order must not change.
-        SaveManager.Instance.SetString(PrefsKey, (int) tempstep + "." + (int) UpgradeStep + "." +
+        SaveManager.Instance.SetString(PrefsKey, (int) savedStep + "." + (int) UpgradeStep + "." +
                                                  (int) MechanicStep + "." + (int) CustomizeStep + "." + (int) NitroStep);
     }
     
@@ -82,10 +82,10 @@ public class TutorialManager : MonoBehaviour
         var saveString = SaveManager.Instance.GetString(PrefsKey);
         if (!String.IsNullOrEmpty(saveString))
         {
-            string[] save = saveString.Split('.');
+            string[] fields = saveString.Split('.');
             // Any non-numeric field throws here; nothing in Load catches it.
-            Step = (TutorialStep) int.Parse(save[0]);
-            UpgradeStep = (UpgradeTutorialStep) int.Parse(save[1]);
+            Step = (TutorialStep) int.Parse(fields[0]);
+            UpgradeStep = (UpgradeTutorialStep) int.Parse(fields[1]);
             // A loaded NotStartedCompat value is mapped to NotStarted so the rest of the code only
             // has to handle one of them.
             if (UpgradeStep == UpgradeTutorialStep.NotStartedCompat)
@@ -95,11 +95,11 @@ public class TutorialManager : MonoBehaviour
 
             // Older saves hold only the main and upgrade steps; with two fields the other three
             // keep their defaults. Three or four fields would throw in int.Parse indexing.
-            if (save.Length > 2)
+            if (fields.Length > 2)
             {
-                MechanicStep = (MechanicTutorialStep) int.Parse(save[2]);
-                CustomizeStep = (CustomizeTutorialStep) int.Parse(save[3]);
-                NitroStep = (NitroTutorialStep) int.Parse(save[4]);
+                MechanicStep = (MechanicTutorialStep) int.Parse(fields[2]);
+                CustomizeStep = (CustomizeTutorialStep) int.Parse(fields[3]);
+                NitroStep = (NitroTutorialStep) int.Parse(fields[4]);
             }
             
             if (Step == TutorialStep.NotStarted) {
