@@ -21,8 +21,7 @@ public class StarterPackData
         
         public Reward GetReward(bool betterOffer)
         {
-            var amount = GetAmount(betterOffer);
-            return Reward.WithCurrency(type, amount);
+            return Reward.WithCurrency(type, GetAmount(betterOffer));
         }
     }
 
