@@ -34,8 +34,8 @@ public class StoreListener : IStoreListener
 		return defaultPurchaseResult;
 	}
 	
-	public void OnPurchaseFailed(Product i, PurchaseFailureReason p)
+	public void OnPurchaseFailed(Product product, PurchaseFailureReason reason)
 	{
-		PurchaseFailureEvent (i, p);
+		PurchaseFailureEvent (product, reason);
 	}
 }

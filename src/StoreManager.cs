@@ -173,7 +173,7 @@ public class StoreManager : MonoSingleton<StoreManager> {
 		AwardItem(e.purchasedProduct.definition.id, e.purchasedProduct.receipt);
 	}
 
-	void OnPurchaseFailed(Product i, PurchaseFailureReason p) {
+	void OnPurchaseFailed(Product product, PurchaseFailureReason reason) {
 	}
 
 	void AwardItem(string itemID) {
@@ -251,14 +251,14 @@ public class StoreManager : MonoSingleton<StoreManager> {
 
 	void AwardFuelItem(IAPData iap, ShopData shopData) {
 		switch (iap.id) {
-			case "ext_fuel":
+			case ShopData.FuelExtensionId:
 				PlayerData.SetTankExtended();
 				if (CanShowPopup()) {
 					PopupManager.CreateIAPTankSuccessPopup();
 				}
 
 				break;
-			case "unlimited_fuel":
+			case ShopData.UnlimitedFuelId:
 				PlayerData.SetUnlimitedFuel();
 				break;
 			default:
@@ -437,8 +437,7 @@ public class StoreManager : MonoSingleton<StoreManager> {
 			return null;
 		}
 
-		var product = controller.products.WithID(id);
-		return product;
+		return controller.products.WithID(id);
 	}
 
 	#endregion
