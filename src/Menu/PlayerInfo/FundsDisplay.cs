@@ -50,11 +50,11 @@ namespace Menu.PlayerInfo
 			// The very first update only records values, so the initial fill plays no sound.
 			if (!firstUpdate)
 			{
-				int num = (int)PlayerData.Cash;
-				int num2 = (int)PlayerData.PremiumCurrency;
-				int num3 = (int)PlayerData.VersusCurrency;
+				int cash = (int)PlayerData.Cash;
+				int premium = (int)PlayerData.PremiumCurrency;
+				int versus = (int)PlayerData.VersusCurrency;
 				// Versus currency counts toward the sound only when this bar has a versus counter.
-				if (num != lastCash || num2 != lastPremium || (versusDisplay != null && num3 != lastVersus))
+				if (cash != lastCash || premium != lastPremium || (versusDisplay != null && versus != lastVersus))
 				{
 					MenuAudio.instance.PlayCurrencyUp();
 				}
