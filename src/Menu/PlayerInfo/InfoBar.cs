@@ -159,10 +159,10 @@ namespace Menu.PlayerInfo
 		{
 			if (shopOfferIndicator != null)
 			{
-				LootboxManager instance = MonoSingleton<LootboxManager>.Instance;
+				LootboxManager lootboxManager = MonoSingleton<LootboxManager>.Instance;
 				// The indicator shows only when not suppressed, lootboxes are enabled and a timed
 				// lootbox can be claimed.
-				shopOfferIndicator.SetActive(!shopOfferIndicatorSuppressed && instance.AreLootboxesEnabled() && instance.AnyTimeLootboxClaimable());
+				shopOfferIndicator.SetActive(!shopOfferIndicatorSuppressed && lootboxManager.AreLootboxesEnabled() && lootboxManager.AnyTimeLootboxClaimable());
 			}
 		}
 
