@@ -476,26 +476,26 @@ public class MenuSprites : MonoBehaviour
     /// </summary>
     public GameObject GetMapGameObject(string id)
     {
-        GameObject mapGameObect = null;
-        string mapGameObectName = string.Empty; 
+        GameObject mapGameObject = null;
+        string mapGameObjectName = string.Empty; 
 
         if (id.Contains("boss") || id.Contains("rivalrace"))
         {
-            mapGameObectName = id + "_big";
-            mapGameObect = Resources.Load<GameObject>("Sprites/Map/Prefabs/" + mapGameObectName);
+            mapGameObjectName = id + "_big";
+            mapGameObject = Resources.Load<GameObject>("Sprites/Map/Prefabs/" + mapGameObjectName);
         }
         else 
         {
-            mapGameObectName = id + "_small";
-            mapGameObect = Resources.Load<GameObject>("Sprites/Map/Prefabs/" + mapGameObectName);
+            mapGameObjectName = id + "_small";
+            mapGameObject = Resources.Load<GameObject>("Sprites/Map/Prefabs/" + mapGameObjectName);
         }
 
-        if (mapGameObect != null)
+        if (mapGameObject != null)
         {
-            mapGameObect.name = mapGameObectName;    
+            mapGameObject.name = mapGameObjectName;    
         }
 
-        return mapGameObect;            
+        return mapGameObject;            
     }
 
     public static Sprite GetBigCharacterSprite(string id)
