@@ -9,7 +9,7 @@ public class ReturnFavorPlayerBox : MonoBehaviour
     /// <summary>
     /// What the last send request was for, so its result marks the right gift as sent.
     /// </summary>
-    public static bool isSendingfuel;
+    public static bool isSendingFuel;
 
     public string playerId;
     public TextMesh nameDisplay;
@@ -43,12 +43,12 @@ public class ReturnFavorPlayerBox : MonoBehaviour
     /// </summary>
     public void RequestSent()
     {
-        if (isSendingfuel && sendFuelCheckbox.activeSelf)
+        if (isSendingFuel && sendFuelCheckbox.activeSelf)
         {
             sendFuelCheckbox.SetActive(false);
             fuelSentTxt.SetActive(true);
         }
-        else if (!isSendingfuel && sendPowerBoostCheckbox.activeSelf)
+        else if (!isSendingFuel && sendPowerBoostCheckbox.activeSelf)
         {
             sendPowerBoostCheckbox.SetActive(false);
             powerBoostSentTxt.SetActive(true);

@@ -258,7 +258,7 @@ public class SocialRewardsPane : Pane {
                 playerIds = playerIds.Substring(0, playerIds.Length - 1);
                 // Static flag that is set before the request so the result can be attributed to
                 // fuel rather than power boost.
-                ReturnFavorPlayerBox.isSendingfuel = true;
+                ReturnFavorPlayerBox.isSendingFuel = true;
                 SocialMedia.instance.CreateRequest(SocialMedia.RequestType.Send, SocialMedia.RewardType.Fuel, false, playerIds);
             }
         }
@@ -282,7 +282,7 @@ public class SocialRewardsPane : Pane {
             if (!string.IsNullOrEmpty(playerIds) && ids > 0)
             {
                 playerIds = playerIds.Substring(0, playerIds.Length - 1);
-                ReturnFavorPlayerBox.isSendingfuel = false;
+                ReturnFavorPlayerBox.isSendingFuel = false;
                 SocialMedia.instance.CreateRequest(SocialMedia.RequestType.Send, SocialMedia.RewardType.PowerBoost, false, playerIds);
             }
         }
