@@ -287,11 +287,11 @@ public class VersusPane : Pane
 
 	private void RefreshReplays()
 	{
-		bool flag = Connectivity.IsInternetConnected();
-		noNetOverlay.SetActive(!flag);
+		bool connected = Connectivity.IsInternetConnected();
+		noNetOverlay.SetActive(!connected);
 		// The no-car overlay only appears while online, so the offline overlay is never stacked
 		// with it.
-		noCarOverlay.SetActive(flag && GetPlayerCar() == null);
+		noCarOverlay.SetActive(connected && GetPlayerCar() == null);
 		if (noCarOverlay.activeSelf)
 		{
 			noCarLabel.Refresh(noCarLabel.localizationId, tier.ToString());
@@ -313,9 +313,9 @@ public class VersusPane : Pane
 		// not availableReplays.
 		availableReplays.RemoveRange(MonoSingleton<VersusManager>.Instance.disabledReplays);
 		RefreshReplayItems();
-		bool flag2 = replays.Count > 0;
-		noReplayGroup.SetActive(!flag2);
-		replayListGroup.SetActive(flag2);
+		bool hasReplays = replays.Count > 0;
+		noReplayGroup.SetActive(!hasReplays);
+		replayListGroup.SetActive(hasReplays);
 	}
 
 	/// <summary>
