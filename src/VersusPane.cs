@@ -100,7 +100,7 @@ public class VersusPane : Pane
 		ShowMain();
 		// Picks a car only when none is stored for this tier, so an earlier choice survives
 		// reopening the pane.
-		if (!MonoSingleton<VersusManager>.Instance.HasCarForTier(tier))
+		if (!VersusManager.Instance.HasCarForTier(tier))
 		{
 			SetDefaultCar();
 		}
@@ -133,13 +133,13 @@ public class VersusPane : Pane
 	/// </summary>
 	private void GetNewReplays(bool force = false)
 	{
-		if ((CanSearchForReplays() && (!MonoSingleton<VersusManager>.Instance.HasReplays() || force)) ? true : false)
+		if (CanSearchForReplays() && (!VersusManager.Instance.HasReplays() || force))
 		{
-			MonoSingleton<VersusManager>.Instance.SearchForReplays(tier, NewReplaysReceived);
+			VersusManager.Instance.SearchForReplays(tier, NewReplaysReceived);
 		}
 		else if (GetPlayerCar() == null || Connectivity.IsInternetConnected())
 		{
-			MonoSingleton<VersusManager>.Instance.GetDummyReplays(tier, NewReplaysReceived);
+			VersusManager.Instance.GetDummyReplays(tier, NewReplaysReceived);
 		}
 	}
 
@@ -177,17 +177,17 @@ public class VersusPane : Pane
 		// status bar.
 		canUpdateBarCar = false;
 		Menu.PlayerInfo.InfoBar.instance.ResetCar();
-		MonoSingleton<VersusManager>.Instance.ClearReplays();
+		VersusManager.Instance.ClearReplays();
 	}
 
 	public override void WillChangeScene()
 	{
 		base.WillChangeScene();
-		if (MonoSingleton<VersusManager>.Instance.searchingForReplays)
+		if (VersusManager.Instance.searchingForReplays)
 		{
-			MonoSingleton<VersusManager>.Instance.StopSearchingForReplays();
+			VersusManager.Instance.StopSearchingForReplays();
 		}
-		MonoSingleton<VersusManager>.Instance.ClearReplays();
+		VersusManager.Instance.ClearReplays();
 	}
 
 	public override void Refresh()
@@ -207,7 +207,7 @@ public class VersusPane : Pane
 		}
 		// Reschedules itself to fire when the daily streak timer runs out, so the streak display
 		// changes without user input.
-		MonoBehExtensions.Reinvoke(this, Refresh, MonoSingleton<VersusManager>.Instance.DailyStreakRemainingSeconds);
+		this.Reinvoke(Refresh, VersusManager.Instance.DailyStreakRemainingSeconds);
 	}
 
 	private void RefreshCar()
@@ -234,27 +234,27 @@ public class VersusPane : Pane
 	private void RefreshStreak()
 	{
 		streakDisplay.RefreshForTier(tier);
-		if (MonoSingleton<VersusManager>.Instance.HasPendingStreak(tier))
+		if (VersusManager.Instance.HasPendingStreak(tier))
 		{
-			int pendingStreak = MonoSingleton<VersusManager>.Instance.GetPendingStreak(tier);
-			VersusStreakData streakData = MonoSingleton<VersusManager>.Instance.GetStreakData(tier);
+			int pendingStreak = VersusManager.Instance.GetPendingStreak(tier);
+			VersusStreakData streakData = VersusManager.Instance.GetStreakData(tier);
 			// The last reward index is passed as the streak's upper bound.
 			streakDisplay.AnimateForNext(pendingStreak, streakData.rewards.Length - 1);
 			// Marked as shown right after starting the animation so the next Refresh does not play
 			// it again.
-			MonoSingleton<VersusManager>.Instance.MarkPendingStreakAsShown(tier);
+			VersusManager.Instance.MarkPendingStreakAsShown(tier);
 		}
 	}
 
 	public void ClaimReward(int step)
 	{
-		VersusStreakData streakData = MonoSingleton<VersusManager>.Instance.GetStreakData(tier);
+		VersusStreakData streakData = VersusManager.Instance.GetStreakData(tier);
 		VersusStreakReward[] rewards = streakData.rewards;
 		// The upper clamp bound equals rewards.Length, so step == Length still indexes one past
 		// the end; callers must pass 0..Length-1.
 		VersusStreakReward reward = rewards[Mathf.Clamp(step, 0, rewards.Length)];
 		GiveStreakReward(reward);
-		MonoSingleton<VersusManager>.Instance.MarkRewardClaimed(tier, step);
+		VersusManager.Instance.MarkRewardClaimed(tier, step);
 		streakDisplay.RefreshForTier(tier);
 	}
 
@@ -280,7 +280,7 @@ public class VersusPane : Pane
 			PlayerData.AddItem(reward.detailId, 1);
 			break;
 		case VersusStreakReward.Variant.Lootbox:
-			MonoSingleton<LootboxManager>.Instance.AwardLootboxAndPlayAnimation(reward.detailId);
+			LootboxManager.Instance.AwardLootboxAndPlayAnimation(reward.detailId);
 			break;
 		}
 	}
@@ -296,7 +296,7 @@ public class VersusPane : Pane
 		{
 			noCarLabel.Refresh(noCarLabel.localizationId, tier.ToString());
 		}
-		bool searchingForReplays = MonoSingleton<VersusManager>.Instance.searchingForReplays;
+		bool searchingForReplays = VersusManager.Instance.searchingForReplays;
 		replaysLoadingGroup.SetActive(searchingForReplays);
 		replayGroup.SetActive(!searchingForReplays);
 		if (searchingForReplays)
@@ -307,11 +307,11 @@ public class VersusPane : Pane
 		replayGroup.SetActive(true);
 		// Copied so that the manager changing its lists later does not alter what the items were
 		// built from.
-		replays = new List<VersusReplay>(MonoSingleton<VersusManager>.Instance.foundReplays);
+		replays = new List<VersusReplay>(VersusManager.Instance.foundReplays);
 		availableReplays = new List<VersusReplay>(replays);
 		// Disabled replays stay listed but marked unavailable, so the row count matches replays,
 		// not availableReplays.
-		availableReplays.RemoveRange(MonoSingleton<VersusManager>.Instance.disabledReplays);
+		availableReplays.RemoveRange(VersusManager.Instance.disabledReplays);
 		RefreshReplayItems();
 		bool hasReplays = replays.Count > 0;
 		noReplayGroup.SetActive(!hasReplays);
@@ -346,7 +346,7 @@ public class VersusPane : Pane
 
 	private VersusReplayItem CreateReplayItem()
 	{
-		VersusReplayItem versusReplayItem = CreationHelper.Spawn<VersusReplayItem>(replayItemPrefab, default(Vector3));
+		VersusReplayItem versusReplayItem = CreationHelper.Spawn<VersusReplayItem>(replayItemPrefab, Vector3.zero);
 		versusReplayItem.Setup(this, replayItemList);
 		replayItemList.AddElement(versusReplayItem.transform);
 		replayItems.Add(versusReplayItem);
@@ -371,12 +371,12 @@ public class VersusPane : Pane
 	{
 		// Reset so resume and disconnect handlers know a fresh bet is in progress.
 		bettingFinished = false;
-		VersusBetData betData = MonoSingleton<VersusManager>.Instance.GetBetData(tier);
+		VersusBetData betData = VersusManager.Instance.GetBetData(tier);
 		// With no bet data for the tier the pane stays on the main view, although the replay was
 		// already marked used.
 		if (betData != null)
 		{
-			int rating = MonoSingleton<VersusManager>.Instance.GetCarParams(tier).Rating;
+			int rating = VersusManager.Instance.GetCarParams(tier).Rating;
 			mainGroup.SetActive(false);
 			betChooseGroup.SetActive(true);
 			betChooseGroup.Set(chosenReplay, betData.betRange, betData.GetAIBetRange(rating, chosenReplay.replay.rating), betData.buttonDelta, betData.maxBetChangeCount, betData.allowedChange);
@@ -388,7 +388,7 @@ public class VersusPane : Pane
 	{
 		chosenReplay = replay;
 		// Marked used before betting, so cancelling the bet still leaves this replay spent.
-		MonoSingleton<VersusManager>.Instance.MarkReplayUsed(chosenReplay);
+		VersusManager.Instance.MarkReplayUsed(chosenReplay);
 		ShowBetChoosing();
 	}
 
@@ -397,7 +397,7 @@ public class VersusPane : Pane
 		// Set before leaving for the race so resume or network loss during the transition does not
 		// cancel the bet.
 		bettingFinished = true;
-		VersusRaceData raceData = MonoSingleton<VersusManager>.Instance.GenerateRaceData(tier, chosenReplay, finalBetValue);
+		VersusRaceData raceData = VersusManager.Instance.GenerateRaceData(tier, chosenReplay, finalBetValue);
 		MenuControl.instance.GoRace(raceData, GetPlayerCar().GetParams());
 	}
 
@@ -451,12 +451,12 @@ public class VersusPane : Pane
 
 	private PlayerCar GetPlayerCar()
 	{
-		return CarManager.Instance.GetPlayerCar(MonoSingleton<VersusManager>.Instance.GetCarId(tier));
+		return CarManager.Instance.GetPlayerCar(VersusManager.Instance.GetCarId(tier));
 	}
 
 	private void SetPlayerCar(PlayerCar playerCar)
 	{
-		MonoSingleton<VersusManager>.Instance.SetCarId(tier, playerCar.carId);
+		VersusManager.Instance.SetCarId(tier, playerCar.carId);
 	}
 
 	/// <summary>
@@ -624,13 +624,13 @@ public class VersusPane : Pane
 	private void VersusPointsAddAction()
 	{
 		// Changes points by a fixed step of 10 in either direction.
-		MonoSingleton<VersusManager>.Instance.ChangeVersusPoints(tier, 10);
+		VersusManager.Instance.ChangeVersusPoints(tier, 10);
 		RefreshVersusPoints();
 	}
 
 	private void VersusPointsMinusAction()
 	{
-		MonoSingleton<VersusManager>.Instance.ChangeVersusPoints(tier, -10);
+		VersusManager.Instance.ChangeVersusPoints(tier, -10);
 		RefreshVersusPoints();
 	}
 

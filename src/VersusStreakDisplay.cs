@@ -82,17 +82,17 @@ public class VersusStreakDisplay : MonoBehaviour
     public void RefreshForTier(int tier)
     {
         this.tier = tier;
-        int currentStep = MonoSingleton<VersusManager>.Instance.GetStreakStep(tier);
-        int maxStep = MonoSingleton<VersusManager>.Instance.GetStreakMax(tier);
+        int currentStep = VersusManager.Instance.GetStreakStep(tier);
+        int maxStep = VersusManager.Instance.GetStreakMax(tier);
 
         streakDisplay.text = currentStep + "/" + maxStep;
         // maxStep of zero would divide by zero here, giving a non-finite fill.
         streakProgressBar.Set((float)currentStep / maxStep);
         StartTimeCounter();
 
-        VersusStreakData data = MonoSingleton<VersusManager>.Instance.GetStreakData(tier);
-        List<int> claims = MonoSingleton<VersusManager>.Instance.GetRewardsToClaim(tier);
-        RefreshRewards((int)currentStep, data, claims);
+        VersusStreakData data = VersusManager.Instance.GetStreakData(tier);
+        List<int> claims = VersusManager.Instance.GetRewardsToClaim(tier);
+        RefreshRewards(currentStep, data, claims);
         roller.ForceRefreshCurrentPosition();
     }
 
@@ -206,7 +206,7 @@ public class VersusStreakDisplay : MonoBehaviour
     private void RefreshTime()
     {
         streakTimeDisplay.text = LocalizationManager.GetText("ends_in_vs") + " "
-            + FormatHelper.FormatSeconds(MonoSingleton<VersusManager>.Instance.DailyStreakRemainingSeconds);
+            + FormatHelper.FormatSeconds(VersusManager.Instance.DailyStreakRemainingSeconds);
     }
 
     public void ClaimItem(int step)
