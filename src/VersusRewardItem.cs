@@ -81,9 +81,8 @@ public class VersusRewardItem : MonoBehaviour {
                 LootboxDisplay lootboxDisplay = lootboxPic.GetComponent<LootboxDisplay>();
                 lootboxDisplay.SetMaskColor(FormatHelper.HexToColor(lootbox.colorHex));
 
-                Material mat = spriteCutoffMat;
-                lootboxDisplay.top.material = mat;
-                lootboxDisplay.bottom.material = mat;
+                lootboxDisplay.top.material = spriteCutoffMat;
+                lootboxDisplay.bottom.material = spriteCutoffMat;
 
                 // A lootbox reward always counts as one box.
                 rewardDisplay.text = "1";
