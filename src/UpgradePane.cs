@@ -94,13 +94,13 @@ public class UpgradePane : Pane
 
     private void LoadPlayerCar(string id)
     {
-        PlayerCar c = CarManager.Instance.GetPlayerCar(id);
+        PlayerCar car = CarManager.Instance.GetPlayerCar(id);
 
         // The upgrade type only resets to Engine when a different car is loaded. Reopening the
         // pane for the same car keeps the type that was last viewed.
-        if (playerCar != c)
+        if (playerCar != car)
         {
-            playerCar = c;
+            playerCar = car;
             playerCarData = playerCar.Data;
 
             statDisplay.SetBoundsForTier(playerCarData.tier);
@@ -327,33 +327,33 @@ public class UpgradePane : Pane
     private string GetUpgradeName(UpgradeType type)
     {
         // Engine is the default key for any type the switch does not list.
-        string s = "upgrade_name_engine";
+        string nameKey = "upgrade_name_engine";
         switch (type)
         {
             case UpgradeType.Engine:
-                s = "upgrade_name_engine";
+                nameKey = "upgrade_name_engine";
                 break;
             case UpgradeType.Turbo:
-                s = "upgrade_name_turbo";
+                nameKey = "upgrade_name_turbo";
                 break;
             case UpgradeType.Intake:
-                s = "upgrade_name_intake";
+                nameKey = "upgrade_name_intake";
                 break;
             case UpgradeType.Nitro:
-                s = "upgrade_name_nitro";
+                nameKey = "upgrade_name_nitro";
                 break;
             case UpgradeType.Body:
-                s = "upgrade_name_body";
+                nameKey = "upgrade_name_body";
                 break;
             case UpgradeType.Tires:
-                s = "upgrade_name_tires";
+                nameKey = "upgrade_name_tires";
                 break;
             case UpgradeType.Gearbox:
-                s = "upgrade_name_gearbox";
+                nameKey = "upgrade_name_gearbox";
                 break;
         }
 
-        return LocalizationManager.GetText(s);
+        return LocalizationManager.GetText(nameKey);
     }
 
     public override void Refresh()
@@ -571,8 +571,8 @@ public class UpgradePane : Pane
         DeliveryWindow.instance.SetDeliveryConfirmation(currentUpgrade.deliveryDelay,
             currentUpgrade.deliverySkipCost, SkipDelivery);
 
-        GameObject getPic = Instantiate(MenuSprites.GetUpgradeGameObject(currentUpgradeType, currentUpgradeStage));
-        DeliveryWindow.instance.SetGameObject(getPic);
+        GameObject upgradeModel = Instantiate(MenuSprites.GetUpgradeGameObject(currentUpgradeType, currentUpgradeStage));
+        DeliveryWindow.instance.SetGameObject(upgradeModel);
 
         DeliveryWindow.instance.Show();
 
@@ -618,12 +618,12 @@ public class UpgradePane : Pane
         {
             askedForWheelspin = true;
 
-            var p = PopupManager.GetCleanCharPopup();
-            p.Init();
-            p.SetPic("agent");
-            p.SetLabel("popup_are_you_sure");
-            p.SetBody("popup_warning_wheelspin");
-            p.SetButtons(new [] {
+            var popup = PopupManager.GetCleanCharPopup();
+            popup.Init();
+            popup.SetPic("agent");
+            popup.SetLabel("popup_are_you_sure");
+            popup.SetBody("popup_warning_wheelspin");
+            popup.SetButtons(new [] {
                 new PopupButtonParams(PopupButton.Variant.Grey, ResetWheelspinAsking, true, "popup_no"),
                 new PopupButtonParams(PopupButton.Variant.Orange, confirmAction, true, "popup_buy")});
 
@@ -701,9 +701,9 @@ public class UpgradePane : Pane
 
         selectedSubPartSocket = socketIndex;
 
-        SubPartSocket s = playerCarData.upgradeGroups[currentUpgradeType].sockets[socketIndex];
+        SubPartSocket socket = playerCarData.upgradeGroups[currentUpgradeType].sockets[socketIndex];
 
-        var associatedSubPartIds = s.matchingSubParts.GetFilteredArray(sp => sp.invId);
+        var associatedSubPartIds = socket.matchingSubParts.GetFilteredArray(sp => sp.invId);
 
         Item[] subPartItems = PlayerData.GetItems(i => associatedSubPartIds.Contains(i.id));
 
@@ -721,13 +721,13 @@ public class UpgradePane : Pane
 
     public void LockedSubPartSocketPressed(int socketIndex)
     {
-        SubPartSocket s = playerCarData.upgradeGroups[currentUpgradeType].sockets[socketIndex];
+        SubPartSocket socket = playerCarData.upgradeGroups[currentUpgradeType].sockets[socketIndex];
 
-        var p = PopupManager.GetCleanPopup();
-        p.Init();
-        p.HideLabel();
-        p.SetBody("subparts_sockets_locked", s.requiredLevel.ToString());
-        p.SetButtons(new PopupButtonParams(PopupButton.Variant.Orange, null, true, "popup_ok"));
+        var popup = PopupManager.GetCleanPopup();
+        popup.Init();
+        popup.HideLabel();
+        popup.SetBody("subparts_sockets_locked", socket.requiredLevel.ToString());
+        popup.SetButtons(new PopupButtonParams(PopupButton.Variant.Orange, null, true, "popup_ok"));
     }
 
     private void SubPartFocused()
