@@ -244,16 +244,16 @@ public class SocialRewardsPane : Pane {
         if (playerBoxes != null && playerBoxes.Length > 0)
         {
             string playerIds = string.Empty;
-            int ids = 0;
+            int idCount = 0;
             for (int i = 0; i < playerBoxes.Length; i++)
             {
                 if (playerBoxes[i].sendFuelCheckbox.activeSelf && !playerBoxes[i].fuelSentTxt.activeSelf)
                 {
                     playerIds += playerBoxes[i].playerId + ",";
-                    ids++;
+                    idCount++;
                 }
             }
-            if (!string.IsNullOrEmpty(playerIds) && ids > 0)
+            if (!string.IsNullOrEmpty(playerIds) && idCount > 0)
             {
                 playerIds = playerIds.Substring(0, playerIds.Length - 1);
                 // Static flag that is set before the request so the result can be attributed to
@@ -270,16 +270,16 @@ public class SocialRewardsPane : Pane {
         if (playerBoxes != null && playerBoxes.Length > 0)
         {
             string playerIds = string.Empty;
-            int ids = 0;
+            int idCount = 0;
             for (int i = 0; i < playerBoxes.Length; i++)
             {
                 if (playerBoxes[i].sendPowerBoostCheckbox.activeSelf && !playerBoxes[i].powerBoostSentTxt.activeSelf)
                 {
                     playerIds += playerBoxes[i].playerId + ",";
-                    ids++;
+                    idCount++;
                 }
             }
-            if (!string.IsNullOrEmpty(playerIds) && ids > 0)
+            if (!string.IsNullOrEmpty(playerIds) && idCount > 0)
             {
                 playerIds = playerIds.Substring(0, playerIds.Length - 1);
                 ReturnFavorPlayerBox.isSendingfuel = false;
@@ -469,17 +469,17 @@ public class SocialRewardsPane : Pane {
     {
         CheckPlayerBoxes();
 
-        GameObject go = checkAllFuel;
+        GameObject checkAllMark = checkAllFuel;
         if (returnAskRequestsWindow.activeSelf)
         {
-            go = checkAllAskFuel;
+            checkAllMark = checkAllAskFuel;
         }
 
         for (int i = 0; i < playerBoxes.Length; i++)
         {
-            playerBoxes[i].ForceFuelCheck(!go.activeSelf);
+            playerBoxes[i].ForceFuelCheck(!checkAllMark.activeSelf);
         }
-        go.SetActive(!go.activeSelf);
+        checkAllMark.SetActive(!checkAllMark.activeSelf);
 
         if (!isReturnAsk)
         {
@@ -491,17 +491,17 @@ public class SocialRewardsPane : Pane {
     {
         CheckPlayerBoxes();
 
-        GameObject go = checkAllPowerBoost;
+        GameObject checkAllMark = checkAllPowerBoost;
         if (returnAskRequestsWindow.activeSelf)
         {
-            go = checkAllAskPowerBoost;
+            checkAllMark = checkAllAskPowerBoost;
         }
 
         for (int i = 0; i < playerBoxes.Length; i++)
         {
-            playerBoxes[i].ForcePowerBoostCheck(!go.activeSelf);
+            playerBoxes[i].ForcePowerBoostCheck(!checkAllMark.activeSelf);
         }
-        go.SetActive(!go.activeSelf);
+        checkAllMark.SetActive(!checkAllMark.activeSelf);
 
         if (!isReturnAsk)
         {
