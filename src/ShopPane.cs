@@ -179,8 +179,8 @@ public class ShopPane : Pane
 
     private void RefreshLootboxOfferIndicator()
     {
-        var data = LootboxManager.Instance;
-        lootboxOfferIndicator.SetActive(data.AreLootboxesEnabled() && data.AnyTimeLootboxClaimable());
+        var manager = LootboxManager.Instance;
+        lootboxOfferIndicator.SetActive(manager.AreLootboxesEnabled() && manager.AnyTimeLootboxClaimable());
     }
 
     private void RefreshLootboxSpecialOffer()
