@@ -47,14 +47,14 @@ public class SubPartGroup
             return;
 
         int from = GetRawVal(type);
-        int adjustment = slotMults[slot];
+        int slotMult = slotMults[slot];
         // Below the slot multiplier this digit is already 0, so there is nothing to remove.
-        if (from >= adjustment)
+        if (from >= slotMult)
         {
-            int prevValue = (from / adjustment % 10) * adjustment;
+            int prevValue = (from / slotMult % 10) * slotMult;
             from -= prevValue;
         }
-        from += (int) rarity * adjustment;
+        from += (int) rarity * slotMult;
         SetRawVal(type, from);
     }
 
@@ -136,9 +136,9 @@ public class SubPartGroup
     public static SubPartGroup GetMax()
     {
         SubPartGroup ret = new SubPartGroup();
-        int alpha = 4;
-        int temp = alpha + alpha * 10 + alpha * 100 + alpha * 1000;
-        ret.engine = ret.turbo = ret.intake = ret.nitro = ret.body = ret.tires = ret.gearbox = temp;
+        int maxRarity = (int) SubPartRarity.Epic;
+        int maxValue = maxRarity + maxRarity * 10 + maxRarity * 100 + maxRarity * 1000;
+        ret.engine = ret.turbo = ret.intake = ret.nitro = ret.body = ret.tires = ret.gearbox = maxValue;
         return ret;
     }
 #endregion
