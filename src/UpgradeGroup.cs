@@ -27,17 +27,17 @@ public class UpgradeGroup
         if (startLevel == endLevel)
             return new StatGroup();
 
-		int iter = startLevel - endLevel > 0 ? -1 : 1;
+		int step = startLevel - endLevel > 0 ? -1 : 1;
         // Going down, the walk starts at startLevel and endLevel is raised by one, so the level at
         // the lower end itself is left out.
-        int traversal = iter > 0 ? startLevel + iter : startLevel;
-		if (iter < 0)
-			endLevel -= iter;
+        int level = step > 0 ? startLevel + step : startLevel;
+		if (step < 0)
+			endLevel -= step;
         StatGroup stats = new StatGroup();
-		while (traversal != endLevel + iter)
+		while (level != endLevel + step)
 		{
-            stats += upgrades[traversal].statChange * iter;
-			traversal += iter;
+            stats += upgrades[level].statChange * step;
+			level += step;
 		}
 		return stats;
     }
