@@ -20,13 +20,13 @@ public class UpgradeSwipe : Touchable {
 
         // Fraction of screen width dragged horizontally; e.g. a 300 px drag on a 1200 px screen
         // gives 0.25, positive for rightward drags.
-        float cmPercentage = (finalPos.x - initialPos.x) / Screen.width;
+        float dragFraction = (finalPos.x - initialPos.x) / Screen.width;
 
         // Drags at or under the threshold are ignored, so screenPercentThreshold is a fraction of
         // width, not pixels.
-        if (Mathf.Abs(cmPercentage) > screenPercentThreshold)
+        if (Mathf.Abs(dragFraction) > screenPercentThreshold)
         {
-            if (cmPercentage > 0)
+            if (dragFraction > 0)
             {
                 control.NextUpgradeAction();
             }
