@@ -11,7 +11,7 @@ public class ColorPickerElement : MonoBehaviour
 	/// </summary>
 	public static ColorPickerElement Create()
 	{
-		return CreationHelper.Spawn<ColorPickerElement>("Prefabs/ColorPickerElement");
+		return CreationHelper.Spawn<ColorPickerElement>(PrefabPath);
 	}
 
 	public static ColorPickerElement Create(Color color)

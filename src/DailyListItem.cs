@@ -29,7 +29,7 @@ public class DailyListItem : ButtonListItem
 
 	public static DailyListItem CreateDaily()
 	{
-		return CreationHelper.Spawn<DailyListItem>("Prefabs/DailyListItem");
+		return CreationHelper.Spawn<DailyListItem>(DailyPrefabPath);
 	}
 
 	/// <summary>
