@@ -80,8 +80,7 @@ public class CarPreviewGenerator : MonoBehaviour
 			previewRequest.completionCallback = completionCallback;
 			previewRequest.rtSizeXOverride = rtSizeXOverride;
 			previewRequest.rtSizeYOverride = rtSizeYOverride;
-			PreviewRequest item = previewRequest;
-			requests.Add(item);
+			requests.Add(previewRequest);
 			Refresh();
 		}
 	}
@@ -273,7 +272,7 @@ public class CarPreviewGenerator : MonoBehaviour
 	private float GetFrustumSizeAtDistance(float distance)
 	{
 		// Full frustum height at a depth; it is used as the width, which assumes a square aspect.
-		return 2f * distance * Mathf.Tan(cam.fieldOfView * 0.5f * ((float)Math.PI / 180f));
+		return 2f * distance * Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
 	}
 
 	private void OnDestroy()
