@@ -17,8 +17,8 @@ public static class GUIGrid
     /// </summary>
     static GUIGrid()
     {
-        cellWidth = (int)(Screen.width / Columns);
-        cellHeight = (int)(Screen.height / Rows);
+        cellWidth = Screen.width / Columns;
+        cellHeight = Screen.height / Rows;
     }
 
     public static bool Button(int column, int row, string label)
