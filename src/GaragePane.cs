@@ -202,22 +202,22 @@ public class GaragePane : Pane
 			// Drops any pending delivery refresh from the last shown car, so only the car now
 			// shown has a timer set.
 			this.CancelInvoke(Refresh);
-			PlayerCar currentPlayerCar = playerCars[currentCarIndex];
-			Showcase.ShowCar(currentPlayerCar.carId, currentPlayerCar.currentColorId, currentPlayerCar.GetCurrentDecalId());
-			Showcase.SetCurrentCarDecalColorId(currentPlayerCar.currentDecalColorId);
+			PlayerCar shownCar = playerCars[currentCarIndex];
+			Showcase.ShowCar(shownCar.carId, shownCar.currentColorId, shownCar.GetCurrentDecalId());
+			Showcase.SetCurrentCarDecalColorId(shownCar.currentDecalColorId);
 
-			if (currentPlayerCar.Data.HasPartGroups())
+			if (shownCar.Data.HasPartGroups())
 			{
-				Showcase.SetCurrentCarPartGroupId(currentPlayerCar.carId, currentPlayerCar.GetCurrentPartGroupId());
+				Showcase.SetCurrentCarPartGroupId(shownCar.carId, shownCar.GetCurrentPartGroupId());
 			}
 
 			if (playerCars.Length > 1)
 			{
-				carCycler.Set(currentPlayerCar.Data.displayName, true, true);
+				carCycler.Set(shownCar.Data.displayName, true, true);
 			}
 			else
 			{
-				carCycler.Set(currentPlayerCar.Data.displayName, false, false);
+				carCycler.Set(shownCar.Data.displayName, false, false);
 			}
 
 			currentCar = playerCars[currentCarIndex];
@@ -233,10 +233,10 @@ public class GaragePane : Pane
 			}
 
 			statDisplay.SetActive(true);
-			statDisplay.SetBoundsForTier(currentPlayerCar.Data.tier);
+			statDisplay.SetBoundsForTier(shownCar.Data.tier);
 			statDisplay.Set(playerCars[currentCarIndex].GetCurrentStats());
 			statDisplay.SetRating(playerCars[currentCarIndex].GetRating());
-			statDisplay.SetLabelColor(currentPlayerCar.Data.HasBlueprintPrice() ? MenuSprites.Instance.specialCarTextColor : MenuSprites.Instance.normalCarTextColor);
+			statDisplay.SetLabelColor(shownCar.Data.HasBlueprintPrice() ? MenuSprites.Instance.specialCarTextColor : MenuSprites.Instance.normalCarTextColor);
 
 			if(currentCar.IsBeingDelivered)
 			{
@@ -251,12 +251,12 @@ public class GaragePane : Pane
 			else
 			{
 				//show regular use button
-				PlayerCar currentPlayerCarLocal = GetCurrentPlayerCar();
-				if(currentPlayerCarLocal != null)
+				PlayerCar currentPlayerCar = GetCurrentPlayerCar();
+				if(currentPlayerCar != null)
 				{
 					// The use button is only active when the shown car is not already the current
 					// one.
-					useButton.Set(true, currentCar.carId != currentPlayerCarLocal.carId);
+					useButton.Set(true, currentCar.carId != currentPlayerCar.carId);
 					deliveryButton.SetActive(false);
 				}
 				else
@@ -266,7 +266,7 @@ public class GaragePane : Pane
 				}
 			}
 
-			Color carTextColor = currentPlayerCar.Data.HasBlueprintPrice() ? MenuSprites.Instance.specialCarTextColor : MenuSprites.Instance.normalCarTextColor;
+			Color carTextColor = shownCar.Data.HasBlueprintPrice() ? MenuSprites.Instance.specialCarTextColor : MenuSprites.Instance.normalCarTextColor;
 			carCycler.SetLabelColor (carTextColor);
 		}
 		else
@@ -292,9 +292,9 @@ public class GaragePane : Pane
 		//tint the list pictures of special cars
 		Color specialCarTextColor = MenuSprites.Instance.specialCarTextColor;
 		PlayerCar[] specialPlayerCars = Array.FindAll(playerCars, c => c.Data.HasBlueprintPrice());
-		foreach (PlayerCar spc in specialPlayerCars)
+		foreach (PlayerCar specialCar in specialPlayerCars)
 		{
-			CompactListItem item = carList.GetItem(spc.carId);
+			CompactListItem item = carList.GetItem(specialCar.carId);
 			if(item)
 			{
 				item.pic.color = specialCarTextColor;
