@@ -89,11 +89,11 @@ public class InitialNameWindow : Window, IEscapeBackable
 
     void PlayerAuthenticated()
     {
-        string initialName = GameServices.GetPlayerName();
+        string playerName = GameServices.GetPlayerName();
         // A social login name already set takes priority over the game services name.
-        if (!string.IsNullOrEmpty(initialName) && !fbNameIsSet)
+        if (!string.IsNullOrEmpty(playerName) && !fbNameIsSet)
         {
-            nameField.SetText(initialName);
+            nameField.SetText(playerName);
         }
         RefreshGPGSButton(false);
     }
