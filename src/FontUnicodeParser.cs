@@ -15,23 +15,21 @@ public class FontUnicodeParser : MonoBehaviour {
         string txt = textAsset.text;
         string[] lines = txt.Split('\n');
 
-        List<int> unicodeConverted = new List<int>();
-        foreach (string item in lines)
+        List<int> codePoints = new List<int>();
+        foreach (string line in lines)
         {
-            if (string.IsNullOrWhiteSpace(item))
+            if (string.IsNullOrWhiteSpace(line))
             {
                 continue;
             }
-            unicodeConverted.Add(int.Parse(item.Split(':')[0]));
+            codePoints.Add(int.Parse(line.Split(':')[0]));
         }
 
         chars = string.Empty;
 
-        foreach (int item in unicodeConverted)
+        foreach (int codePoint in codePoints)
         {
-            string newText =  Char.ConvertFromUtf32(item);
-
-            chars += newText;
+            chars += Char.ConvertFromUtf32(codePoint);
         }
     }
 }
