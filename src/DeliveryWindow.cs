@@ -87,12 +87,12 @@ public class DeliveryWindow : Window, IEscapeBackable
     {
         // GetComponentsInChildren includes the root itself, which is excluded so only earlier
         // shown objects are destroyed.
-        Transform[] ts = pic.transform.GetComponentsInChildren<Transform>(true);
-        foreach (Transform t in ts)
+        Transform[] children = pic.transform.GetComponentsInChildren<Transform>(true);
+        foreach (Transform child in children)
         {
-            if (t != pic.transform)
+            if (child != pic.transform)
             {
-                Destroy(t.gameObject);
+                Destroy(child.gameObject);
             }
         }
 

@@ -92,10 +92,10 @@ public class MTouchSCamController : MonoBehaviour {
 	public void Clear() {
 		// The values are copied and the dictionary emptied before any callback runs, so callbacks
 		// see no held fingers and the loop never enumerates the live dictionary.
-		var vals = new List<MultiTouchable>(touchedObjects.Values);
+		var heldObjects = new List<MultiTouchable>(touchedObjects.Values);
 		touchedObjects.Clear();
-		foreach(var val in vals) {
-			val.OnForceTouchUp();
+		foreach(var heldObject in heldObjects) {
+			heldObject.OnForceTouchUp();
 		}
 	}
     

@@ -125,17 +125,17 @@ public class MechanicPane : Pane
             }
             else
             {
-                MechanicHelpData[] datas = GameData.instance.mechanic.boosts;
+                MechanicHelpData[] boosts = GameData.instance.mechanic.boosts;
                 for (int i = 0; i < buttons.Length; i++)
                 {
-                    buttons[i].SetData(datas[i]);
+                    buttons[i].SetData(boosts[i]);
                 }
                 // During the mechanic tutorial, the first boost is shown as free;
                 // TryBuyingMechanic applies the same condition to set its cost to 0.
                 if (TutorialManager.Instance.MechanicStep == MechanicTutorialStep.Explained ||
                     TutorialManager.Instance.MechanicStep == MechanicTutorialStep.Started)
                 {
-                    buttons[0].SetFree(datas[0]);
+                    buttons[0].SetFree(boosts[0]);
                     MenuTutorialItems.instance.mechanicBuy.SetActive(true);
                 }
             }
