@@ -34,8 +34,8 @@ public class StoreListener : IStoreListener
 		return defaultPurchaseResult;
 	}
 	
-	public void OnPurchaseFailed(Product product, PurchaseFailureReason reason)
+	public void OnPurchaseFailed(Product i, PurchaseFailureReason p)
 	{
-		PurchaseFailureEvent (product, reason);
+		PurchaseFailureEvent (i, p);
 	}
 }

@@ -173,7 +173,7 @@ public class StoreManager : MonoSingleton<StoreManager> {
 		AwardItem(e.purchasedProduct.definition.id, e.purchasedProduct.receipt);
 	}
 
-	void OnPurchaseFailed(Product product, PurchaseFailureReason reason) {
+	void OnPurchaseFailed(Product i, PurchaseFailureReason p) {
 	}
 
 	void AwardItem(string itemID) {
@@ -251,14 +251,14 @@ public class StoreManager : MonoSingleton<StoreManager> {
 
 	void AwardFuelItem(IAPData iap, ShopData shopData) {
 		switch (iap.id) {
-			case ShopData.FuelExtensionId:
+			case "ext_fuel":
 				PlayerData.SetTankExtended();
 				if (CanShowPopup()) {
 					PopupManager.CreateIAPTankSuccessPopup();
 				}
 
 				break;
-			case ShopData.UnlimitedFuelId:
+			case "unlimited_fuel":
 				PlayerData.SetUnlimitedFuel();
 				break;
 			default:
@@ -437,7 +437,8 @@ public class StoreManager : MonoSingleton<StoreManager> {
 			return null;
 		}
 
-		return controller.products.WithID(id);
+		var product = controller.products.WithID(id);
+		return product;
 	}
 
 	#endregion
