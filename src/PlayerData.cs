@@ -427,21 +427,21 @@ public static class PlayerData
 	static void Load( string loadedString )
 	{
 		try {
-			int[] fields = Helper.ParseStringToIntArray( loadedString, '.' );
-			int version = fields[0];
-			Cash = fields[1];
-			PremiumCurrency = fields[2];
-			Level = fields[3];
-			Xp = fields[4];
-			PremiumMode = fields[5] == 1;
-			FuelTankExtension = fields[6] == 1;
-			MechanicRaces = fields[8];
-			if (fields.Length > 9)
-				UnlimitedFuel = fields [9] == 1;
-			if (fields.Length > 10)
-				VersusCurrency = fields [10];
-			if (fields.Length > 11)
-				ReceivedRewardForFacebook = fields [11] == 1;
+			int[] info = Helper.ParseStringToIntArray( loadedString, '.' );
+			int version = info[0];
+			Cash = info[1];
+			PremiumCurrency = info[2];
+			Level = info[3];
+			Xp = info[4];
+			PremiumMode = info[5] == 1;
+			FuelTankExtension = info[6] == 1;
+			MechanicRaces = info[8];
+			if (info.Length > 9)
+				UnlimitedFuel = info [9] == 1;
+			if (info.Length > 10)
+				VersusCurrency = info [10];
+			if (info.Length > 11)
+				ReceivedRewardForFacebook = info [11] == 1;
 
 			Name = SaveManager.Instance.GetString( NamePrefsKey );
 			PlayfabCustomId = SaveManager.Instance.GetString( PlayfabCustomIdPrefsKey );
@@ -471,7 +471,7 @@ public static class PlayerData
 	{
 		// Field order is the save format; Load reads by position, so new fields go only at the
 		// end.
-		return Version  + "."
+		string str = Version  + "."
 					 + Cash  + "."
 					 + PremiumCurrency  + "."
 					 + Level  + "."
@@ -484,6 +484,7 @@ public static class PlayerData
 					// separated with "."
 					 + VersusCurrency + "."
 					 + ReceivedRewardForFacebook.ToBit();
+		return str;
 	}
 	
 	private static void Save()
