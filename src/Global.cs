@@ -75,16 +75,16 @@ public static class Global
 			TutorialManager.Create();
 			AchievementManager.Create();
 			PromotionManager.Create();
-			MonoSingleton<DailyRewardsManager>.Create();
-			MonoSingleton<DailyTasksManager>.Create();
-			MonoSingleton<LootboxManager>.Create();
+			DailyRewardsManager.Create();
+			DailyTasksManager.Create();
+			LootboxManager.Create();
 			GameAnalytics.Load();
 			yield return null;
 
-			MonoSingleton<StoreManager>.Create();
+			StoreManager.Create();
 			yield return null;
 
-			MonoSingleton<AdManager>.Create();
+			AdManager.Create();
 			yield return null;
 
 			// Notifications is created last; it hooks into AppStateEventDispatcher, which must
@@ -117,17 +117,17 @@ public static class Global
 		TutorialManager.Instance.Load();
 		TutorialManager.Instance.RefreshTut();
 
-		if (MonoSingleton<DailyRewardsManager>.HasInstance())
-			MonoSingleton<DailyRewardsManager>.Instance.Load();
+		if (DailyRewardsManager.HasInstance())
+			DailyRewardsManager.Instance.Load();
 
-		if (MonoSingleton<DailyTasksManager>.HasInstance())
-			MonoSingleton<DailyTasksManager>.Instance.Load();
+		if (DailyTasksManager.HasInstance())
+			DailyTasksManager.Instance.Load();
 
-		if (MonoSingleton<LootboxManager>.HasInstance())
-			MonoSingleton<LootboxManager>.Instance.Load();
+		if (LootboxManager.HasInstance())
+			LootboxManager.Instance.Load();
 
-		if (MonoSingleton<VersusManager>.HasInstance())
-			MonoSingleton<VersusManager>.Instance.Load();
+		if (VersusManager.HasInstance())
+			VersusManager.Instance.Load();
 
 		GameAnalytics.Load();
 	}

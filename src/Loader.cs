@@ -153,7 +153,7 @@ public class Loader : MonoBehaviour, IEscapeBackable {
 		waitLabel.text = this.usedStrings[4];
 		bar.Set(0.7f);
 		// The bar holds at 0.7 until the ad service finishes init, then jumps to 1.
-		while (!MonoSingleton<AdManager>.Instance.IsInitFinished())
+		while (!AdManager.Instance.IsInitFinished())
 		{
 			yield return null;
 		}
@@ -166,7 +166,7 @@ public class Loader : MonoBehaviour, IEscapeBackable {
 		}
 		
 		versusKillswitchFetcher.UpdateValueIfNecessary(); //Sane value on errors
-		MonoSingleton<VersusManager>.Instance.modeEnabled = versusKillswitchFetcher.versusEnabled;
+		VersusManager.Instance.modeEnabled = versusKillswitchFetcher.versusEnabled;
 		
 		//If MenuControl is already loaded, refresh the visibility
 		if(MenuControl.instance) {
@@ -188,14 +188,14 @@ public class Loader : MonoBehaviour, IEscapeBackable {
 	}
 	
 	private IEnumerator ShowInterstitial(){
-		if(MonoSingleton<AdManager>.Instance.IsEntryReady() && MonoSingleton<AdManager>.Instance.CanShowEntryInterstitial())
+		if(AdManager.Instance.IsEntryReady() && AdManager.Instance.CanShowEntryInterstitial())
 		{
 			// Subscribe and set showingAd before TryShowEntry so a dismissal raised during the call
 			// still clears it.
 			AdManager.InterstitialDismissedEvent += AdClosed;
 			showingAd = true;
 
-			if(MonoSingleton<AdManager>.Instance.TryShowEntry())
+			if(AdManager.Instance.TryShowEntry())
 			{
 				// Loading does not finish until the opening ad is closed.
 				while(showingAd){ //Wait for ad to close

@@ -61,7 +61,7 @@ public class MapPane : Pane
             // so tier 3 rolls to index 2.
             PlayNewTierDemo(pendingDemoTier.Value - 1);
         }
-        else if ((int)PlayerData.Fuel <= 4 && !GameSessionInfo.askedAboutLowFuel && MonoSingleton<AdManager>.Instance.IsVideoReady())
+        else if ((int)PlayerData.Fuel <= 4 && !GameSessionInfo.askedAboutLowFuel && AdManager.Instance.IsVideoReady())
         {
             // Set before the popup opens so the offer is made at most once per game session,
             // whichever button the player presses.
@@ -433,13 +433,13 @@ public class MapPane : Pane
     {
         if (Connectivity.IsInternetConnected())
         {
-            if (MonoSingleton<AdManager>.Instance.IsVideoReady())
+            if (AdManager.Instance.IsVideoReady())
             {
                 // Removing before adding keeps at most one subscription if the popup is used more
                 // than once.
                 AdManager.RewardedVideoReceivedRewardEvent -= AdRewardReceived;
                 AdManager.RewardedVideoReceivedRewardEvent += AdRewardReceived;
-                MonoSingleton<AdManager>.Instance.TryShowVideo();
+                AdManager.Instance.TryShowVideo();
             }
             else
             {

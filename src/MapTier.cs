@@ -68,7 +68,7 @@ public class MapTier : MonoBehaviour
         RefreshItem(MapItem.Type.RaceMaster, tierData.masterRaceGroup, tierUnlocked && raceManager.UnlockedTier > 5);
 
         mechanicItem.SetActive(tierUnlocked && tierData.MechanicUnlocked);
-        versusItem.SetActive(tierUnlocked && MonoSingleton<VersusManager>.Instance.modeEnabled);
+        versusItem.SetActive(tierUnlocked && VersusManager.Instance.modeEnabled);
     }
 
     private void CreateItem<T>(MapItem.Type type, RaceGroup<T> group) where T : RaceData, new()

@@ -67,7 +67,7 @@ public class MechanicPane : Pane
         PlayerData.FuelTankExtendedEvent += UpgradeTankSuccess;
         PlayerData.UnlimitedFuelBoughtEvent += UnlimitedFuelBought;
 
-        if (!MonoSingleton<StoreManager>.Instance.IsInitialized())
+        if (!StoreManager.Instance.IsInitialized())
             StoreManager.Initd += StoreInitialized;
         RefreshIAPPrices();
         Refresh();
@@ -309,7 +309,7 @@ public class MechanicPane : Pane
     {
         if (Device.IsConnected())
         {
-            MonoSingleton<StoreManager>.Instance.PurchaseItem("ext_fuel");
+            StoreManager.Instance.PurchaseItem("ext_fuel");
         }
         else
         {
@@ -321,7 +321,7 @@ public class MechanicPane : Pane
     {
         if(Device.IsConnected())
         {
-            MonoSingleton<StoreManager>.Instance.PurchaseItem("unlimited_fuel");
+            StoreManager.Instance.PurchaseItem("unlimited_fuel");
         }
         else
         {
@@ -337,9 +337,9 @@ public class MechanicPane : Pane
 
     private void WatchAction()
     {
-        if(MonoSingleton<AdManager>.Instance.IsVideoReady() && Connectivity.IsInternetConnected())
+        if(AdManager.Instance.IsVideoReady() && Connectivity.IsInternetConnected())
         {
-            MonoSingleton<AdManager>.Instance.TryShowVideo();
+            AdManager.Instance.TryShowVideo();
         }
         else
         {
@@ -384,8 +384,8 @@ public class MechanicPane : Pane
 
     private void RefreshIAPPrices()
     {
-        tankUpgradePriceDisplay.text = MonoSingleton<StoreManager>.Instance.GetPriceStringFor("ext_fuel");
-        unlimitedFuelPriceDisplay.text = MonoSingleton<StoreManager>.Instance.GetPriceStringFor("unlimited_fuel");
+        tankUpgradePriceDisplay.text = StoreManager.Instance.GetPriceStringFor("ext_fuel");
+        unlimitedFuelPriceDisplay.text = StoreManager.Instance.GetPriceStringFor("unlimited_fuel");
     }
 
     /// <summary>

@@ -235,7 +235,7 @@ public class MenuControl : MonoBehaviour, IEscapeBackable
 
     public void RefreshTopBarVisibility()
     {
-        bool versusModeEnabled = MonoSingleton<VersusManager>.Instance.modeEnabled;
+        bool versusModeEnabled = VersusManager.Instance.modeEnabled;
 
         oldBar.gameObject.SetActive(!versusModeEnabled);
         newBar.gameObject.SetActive(versusModeEnabled);
@@ -331,7 +331,7 @@ public class MenuControl : MonoBehaviour, IEscapeBackable
                     vpointsChange -= ((VersusRaceData) race.raceData).betValue;
                 }
 
-                MonoSingleton<VersusManager>.Instance.ChangeVersusPoints(race.raceData.Tier, vpointsChange);
+                VersusManager.Instance.ChangeVersusPoints(race.raceData.Tier, vpointsChange);
             }
 
             ProfileData.AddShifts(race.playerResult.earlyShifts, race.playerResult.perfectShifts, race.playerResult.lateShifts);
@@ -348,7 +348,7 @@ public class MenuControl : MonoBehaviour, IEscapeBackable
 
             if (race.playerResult.replay != null)
             {
-                MonoSingleton<VersusManager>.Instance.SaveLocalPlayerReplay(race.playerResult.replay);
+                VersusManager.Instance.SaveLocalPlayerReplay(race.playerResult.replay);
             }
 
             // For versus, map then versus is pushed under the results, so going back from results

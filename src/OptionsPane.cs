@@ -124,7 +124,7 @@ public class OptionsPane : Pane
     {
         if(Device.IsConnected())
         {
-            MonoSingleton<StoreManager>.Instance.RestorePurchases();
+            StoreManager.Instance.RestorePurchases();
         }
         else
         {

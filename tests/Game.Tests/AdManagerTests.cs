@@ -18,8 +18,8 @@ public class AdManagerTests
 		Dictionary<string, string> profile = Helper.ParseStringToDictionary(SaveManager.Instance.GetString("ProfileData"), ';');
 		profile["totalFuel"] = fuelUsed.ToString();
 		ProfileData.Load(Helper.DictionaryToString(profile, ';'));
-		MonoSingleton<AdManager>.Create();
-		return MonoSingleton<AdManager>.Instance;
+		AdManager.Create();
+		return AdManager.Instance;
 	}
 
 	private static bool InGameInterstitialAfter(AdManager ads, int races)

@@ -219,7 +219,7 @@ public class SaveTests
     {
         ServicesTestGame.Start();
         TutorialManager.Create();
-        MonoSingleton<VersusManager>.Create();
+        VersusManager.Create();
         CarManager.Instance.BuyCar("11", true);
         var other = new JsonObject
         {
@@ -235,7 +235,7 @@ public class SaveTests
         Assert.Equal(3, (int) PlayerData.Level);
         Assert.Equal(2, RaceManager.Instance.UnlockedTier);
         Assert.True(TutorialManager.Instance.IsDone());
-        Assert.Equal(2, MonoSingleton<VersusManager>.Instance.GetStreakStep(1));
+        Assert.Equal(2, VersusManager.Instance.GetStreakStep(1));
         Assert.False(CarManager.Instance.IsCarOwned("11"));
         PlayerCar car = CarManager.Instance.CurrentPlayerCar;
         Assert.Equal("21", car.carId);

@@ -25,6 +25,6 @@ static class ServicesTestGame
 		SocialMedia.Init();
 		AchievementManager.Create();
 		PromotionManager.Create();
-		MonoSingleton<LootboxManager>.Create();
+		LootboxManager.Create();
 	}
 }

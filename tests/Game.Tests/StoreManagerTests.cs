@@ -7,7 +7,7 @@ public class StoreManagerTests
 	public StoreManagerTests()
 	{
 		ServicesTestGame.Start();
-		MonoSingleton<StoreManager>.Create();
+		StoreManager.Create();
 		// Past the restore window that follows the store's start.
 		Engine.Run(1.5f);
 	}
@@ -16,7 +16,7 @@ public class StoreManagerTests
 	public void APaidTankExtensionMakesTheTankBigger()
 	{
 		StandInStore.SetNextPurchasePaid();
-		MonoSingleton<StoreManager>.Instance.PurchaseItem("ext_fuel");
+		StoreManager.Instance.PurchaseItem("ext_fuel");
 		Assert.Equal(15, PlayerData.MaxFuel);
 		Assert.False(PlayerData.UnlimitedFuel);
 	}
@@ -25,7 +25,7 @@ public class StoreManagerTests
 	public void APaidBossCarIsAddedToTheGarage()
 	{
 		StandInStore.SetNextPurchasePaid();
-		MonoSingleton<StoreManager>.Instance.PurchaseItem("boss_car_1");
+		StoreManager.Instance.PurchaseItem("boss_car_1");
 
 		Assert.NotNull(CarManager.Instance.GetPlayerCar("71"));
 	}

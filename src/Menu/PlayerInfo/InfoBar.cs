@@ -159,7 +159,7 @@ namespace Menu.PlayerInfo
 		{
 			if (shopOfferIndicator != null)
 			{
-				LootboxManager lootboxManager = MonoSingleton<LootboxManager>.Instance;
+				LootboxManager lootboxManager = LootboxManager.Instance;
 				// The indicator shows only when not suppressed, lootboxes are enabled and a timed
 				// lootbox can be claimed.
 				shopOfferIndicator.SetActive(!shopOfferIndicatorSuppressed && lootboxManager.AreLootboxesEnabled() && lootboxManager.AnyTimeLootboxClaimable());
