@@ -388,37 +388,37 @@ public class AchievementManager : MonoBehaviour
     /// </summary>
     public void MaxLevelUpgradeBought(UpgradeType upgradeType)
     {
-        var achivId = string.Empty;
+        var achievementId = string.Empty;
 
         // Unknown upgrade types return early and unlock nothing.
         switch (upgradeType)
         {
             case UpgradeType.Engine:
-                achivId = "24";
+                achievementId = "24";
                 break;
 
             case UpgradeType.Turbo:
-                achivId = "27";
+                achievementId = "27";
                 break;
 
             case UpgradeType.Intake:
-                achivId = "26";
+                achievementId = "26";
                 break;
 
             case UpgradeType.Nitro:
-                achivId = "25";
+                achievementId = "25";
                 break;
 
             case UpgradeType.Body:
-                achivId = "28";
+                achievementId = "28";
                 break;
 
             case UpgradeType.Tires:
-                achivId = "29";
+                achievementId = "29";
                 break;
 
             case UpgradeType.Gearbox:
-                achivId = "30";
+                achievementId = "30";
                 break;
                 
             default:
@@ -426,7 +426,7 @@ public class AchievementManager : MonoBehaviour
         }
 
 
-        var changed = achievements[achivId].TryUnlocking();
+        var changed = achievements[achievementId].TryUnlocking();
         if (changed)
         {
             SaveAchievs();
@@ -435,28 +435,28 @@ public class AchievementManager : MonoBehaviour
 
     public void BossBattleCompleted(int tier)
     {
-        var achivId = string.Empty;
+        var achievementId = string.Empty;
 
         switch (tier)
         {
             case 1:
-                achivId = "14";
+                achievementId = "14";
                 break;
 
             case 2:
-                achivId = "16";
+                achievementId = "16";
                 break;
 
             case 3:
-                achivId = "18";
+                achievementId = "18";
                 break;
 
             case 4:
-                achivId = "20";
+                achievementId = "20";
                 break;
 
             case 5:
-                achivId = "22";
+                achievementId = "22";
                 break;
 
             default:
@@ -464,7 +464,7 @@ public class AchievementManager : MonoBehaviour
         }
 
 
-        var changed = achievements[achivId].TryUnlocking();
+        var changed = achievements[achievementId].TryUnlocking();
         if (changed)
         {
             SaveAchievs();
@@ -473,28 +473,28 @@ public class AchievementManager : MonoBehaviour
 
     public void AllRacesCompleted(int tier)
     {
-        var achivId = string.Empty;
+        var achievementId = string.Empty;
 
         switch (tier)
         {
             case 1:
-                achivId = "15";
+                achievementId = "15";
                 break;
 
             case 2:
-                achivId = "17";
+                achievementId = "17";
                 break;
 
             case 3:
-                achivId = "19";
+                achievementId = "19";
                 break;
 
             case 4:
-                achivId = "21";
+                achievementId = "21";
                 break;
 
             case 5:
-                achivId = "23";
+                achievementId = "23";
                 break;
 
             default:
@@ -502,7 +502,7 @@ public class AchievementManager : MonoBehaviour
         }
 
 
-        var changed = achievements[achivId].TryUnlocking();
+        var changed = achievements[achievementId].TryUnlocking();
         if (changed)
         {
             SaveAchievs();
@@ -511,28 +511,28 @@ public class AchievementManager : MonoBehaviour
 
     public void InfluenceRaceCompleted(int tier)
     {
-        var achivId = string.Empty;
+        var achievementId = string.Empty;
 
         switch (tier)
         {
             case 1:
-                achivId = "37";
+                achievementId = "37";
                 break;
 
             case 2:
-                achivId = "38";
+                achievementId = "38";
                 break;
 
             case 3:
-                achivId = "39";
+                achievementId = "39";
                 break;
 
             case 4:
-                achivId = "40";
+                achievementId = "40";
                 break;
 
             case 5:
-                achivId = "41";
+                achievementId = "41";
                 break;
 
             default:
@@ -540,7 +540,7 @@ public class AchievementManager : MonoBehaviour
         }
 
 
-        var changed = achievements[achivId].TryUnlocking();
+        var changed = achievements[achievementId].TryUnlocking();
         if (changed)
         {
             SaveAchievs();
@@ -604,57 +604,57 @@ public class AchievementManager : MonoBehaviour
     /// </summary>
     public void WonRaceByManufacturerCar(string manuId)
     {
-        var achivId = string.Empty;
+        var achievementId = string.Empty;
 
         // These ids overlap with the race-tier and influence achievements ("32".."41"), so both
         // paths unlock the same entries.
         switch (manuId)
         {
             case "1":
-                achivId = "36";
+                achievementId = "36";
                 break;
 
             case "2":
-                achivId = "35";
+                achievementId = "35";
                 break;
 
             case "3":
-                achivId = "38";
+                achievementId = "38";
                 break;
 
             case "4":
-                achivId = "37";
+                achievementId = "37";
                 break;
 
             case "5":
-                achivId = "34";
+                achievementId = "34";
                 break;
 
             case "6":
-                achivId = "32";
+                achievementId = "32";
                 break;
 
             case "7":
-                achivId = "33";
+                achievementId = "33";
                 break;
 
             case "8":
-                achivId = "39";
+                achievementId = "39";
                 break;
 
             case "9":
-                achivId = "40";
+                achievementId = "40";
                 break;
 
             case "10":
-                achivId = "41";
+                achievementId = "41";
                 break;
 
             default:
                 return;
         }
 
-        var changed = achievements[achivId].TryUnlocking();
+        var changed = achievements[achievementId].TryUnlocking();
         if (changed)
         {
             SaveAchievs();

@@ -17,7 +17,7 @@ public class ShopPane : Pane
         Lootbox,
     }
 
-    #region serialized fiels
+    #region serialized fields
     [SerializeField]
     private GameObject mainWindow;
     [SerializeField]
