@@ -115,7 +115,7 @@ public class CarPreviewGenerator : MonoBehaviour
 			RenderTexture renderTexture = currRequest.renderTexture;
 			currRequest.renderTexture = null;
 			currRequest.completionCallback(renderTexture);
-			if ((bool)model)
+			if (model)
 			{
 				UnityEngine.Object.Destroy(model);
 			}
@@ -186,12 +186,12 @@ public class CarPreviewGenerator : MonoBehaviour
 
 	private void CleanupStaleData()
 	{
-		if (currRequest != null && (bool)currRequest.renderTexture)
+		if (currRequest != null && currRequest.renderTexture)
 		{
 			currRequest.renderTexture.Release();
 			currRequest.renderTexture.DiscardContents();
 		}
-		if ((bool)model)
+		if (model)
 		{
 			UnityEngine.Object.Destroy(model);
 		}
@@ -206,7 +206,7 @@ public class CarPreviewGenerator : MonoBehaviour
 
 	private void SetLightEnabled(bool enabled)
 	{
-		if ((bool)dirLight)
+		if (dirLight)
 		{
 			dirLight.enabled = enabled;
 		}
@@ -226,7 +226,7 @@ public class CarPreviewGenerator : MonoBehaviour
 		{
 			carModel = model.GetComponent<CarModel>();
 		}
-		if ((bool)carModel)
+		if (carModel)
 		{
 			Transform carTf = carModel.transform;
 			// Extent points are moved into camera space, so x is screen-horizontal and z is depth.

@@ -72,7 +72,7 @@ public class CarShowcase : MonoBehaviour
 	{
 		spawnPoint.localPosition = dealerSpawnPosition;
 		spawnPoint.localEulerAngles = dealerSpawnEulers;
-		if ((bool)currentCameraPivot)
+		if (currentCameraPivot)
 		{
 			currentCameraPivot.gameObject.SetActive(value: false);
 		}
@@ -84,7 +84,7 @@ public class CarShowcase : MonoBehaviour
 	{
 		spawnPoint.localPosition = customizeSpawnPosition;
 		spawnPoint.localEulerAngles = customizeSpawnEulers;
-		if ((bool)currentCameraPivot)
+		if (currentCameraPivot)
 		{
 			currentCameraPivot.gameObject.SetActive(value: false);
 		}
@@ -133,7 +133,7 @@ public class CarShowcase : MonoBehaviour
 			return;
 		}
 		model = CarModel.Spawn(car.modelId);
-		if ((bool)model)
+		if (model)
 		{
 			model.Setup(CarManager.Instance.GetColor(colorId), decalId);
 			model.SetDecalColor(Color.white);
@@ -163,7 +163,7 @@ public class CarShowcase : MonoBehaviour
 
 	public void SetCurrentCarColorIndex(int colorIndex)
 	{
-		if ((bool)model)
+		if (model)
 		{
 			model.SetColor(CarManager.Instance.GetColor(currentCarId, colorIndex));
 		}
@@ -171,7 +171,7 @@ public class CarShowcase : MonoBehaviour
 
 	public void SetCurrentCarColorId(int colorId)
 	{
-		if ((bool)model)
+		if (model)
 		{
 			model.SetColor(CarManager.Instance.GetColor(colorId));
 		}
@@ -179,7 +179,7 @@ public class CarShowcase : MonoBehaviour
 
 	public void SetCurrentCarColor(CarColorPreset color)
 	{
-		if ((bool)model)
+		if (model)
 		{
 			model.SetColor(color);
 		}
@@ -187,7 +187,7 @@ public class CarShowcase : MonoBehaviour
 
 	public void SetCurrentCarDecalColorId(int colorId)
 	{
-		if ((bool)model)
+		if (model)
 		{
 			model.SetDecalColor(CarManager.Instance.GetDecalColor(colorId));
 		}
@@ -195,7 +195,7 @@ public class CarShowcase : MonoBehaviour
 
 	public void SetCurrentCarDecalColor(Color color)
 	{
-		if ((bool)model)
+		if (model)
 		{
 			model.SetDecalColor(color);
 		}
@@ -203,7 +203,7 @@ public class CarShowcase : MonoBehaviour
 
 	public void SetCurrentCarDecal(string id)
 	{
-		if ((bool)model)
+		if (model)
 		{
 			model.SetDecal(id);
 		}
@@ -211,7 +211,7 @@ public class CarShowcase : MonoBehaviour
 
 	public void SetCurrentCarDecalToDefault()
 	{
-		if ((bool)model)
+		if (model)
 		{
 			// Assumes currentCarId is still set while a model exists; ClearModel clears both
 			// together.
@@ -225,7 +225,7 @@ public class CarShowcase : MonoBehaviour
 
 	public void SetCurrentCarPartGroupId(string carId, string id)
 	{
-		if ((bool)model)
+		if (model)
 		{
 			model.SetExtraPartGroup(id);
 		}
@@ -233,7 +233,7 @@ public class CarShowcase : MonoBehaviour
 
 	public void ClearModel()
 	{
-		if ((bool)model)
+		if (model)
 		{
 			UnityEngine.Object.Destroy(model.gameObject);
 			model = null;
@@ -284,7 +284,7 @@ public class CarShowcase : MonoBehaviour
 
 	private void SetBlueprintParticlesActive(bool active)
 	{
-		if ((bool)blueprintCarParticles)
+		if (blueprintCarParticles)
 		{
 			blueprintCarParticles.SetActive(active);
 		}

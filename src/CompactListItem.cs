@@ -18,7 +18,7 @@ public class CompactListItem : MonoBehaviour
 
 	public void Toggle(bool itemEnabled)
 	{
-		if ((bool)pic)
+		if (pic)
 		{
 			pic.SetSpriteAlpha(itemEnabled ? 1f : 0.5f);
 		}

@@ -132,7 +132,7 @@ public class DailyListItem : ButtonListItem
 		DOTween.To(Anim, 0f, 1f, 1f).SetDelay(0.5f).OnComplete(delegate
 		{
 			// The row may be destroyed before the tween finishes.
-			if ((bool)completionSlot)
+			if (completionSlot)
 			{
 				completionSlot.SetActive(value: true);
 			}
@@ -142,7 +142,7 @@ public class DailyListItem : ButtonListItem
 	private void Anim(float progress)
 	{
 		// The row may be destroyed before the tween finishes.
-		if (!(bool)bustedPic)
+		if (!bustedPic)
 		{
 			return;
 		}
