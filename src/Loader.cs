@@ -87,7 +87,7 @@ public class Loader : MonoBehaviour, IEscapeBackable {
 			versusKillswitchFetcher.DownloadKillswitch();
 		}
 		xmasKillswitchFetcher = CreationHelper.SpawnScriptInstance<XmasKillswitchFetcher>(this.transform); //Spawn it so it starts doing the request ASAP
-		xmasKillswitchFetcher.DownloadKillswitch(); //Xmas killswitch always downoads
+		xmasKillswitchFetcher.DownloadKillswitch(); //Xmas killswitch always downloads
 	}
 
 	// Intercept back button from mobile device hardware.

@@ -28,16 +28,16 @@ public class OptionCycler : MonoBehaviour
     public void Set(bool prevEnabled, bool nextEnabled)
     {
         this.nextEnabled = nextEnabled;
-        Color col = nextArrow.color;
+        Color nextColor = nextArrow.color;
         // Disabled arrows stay visible at half alpha rather than hiding; only alpha is changed, so
         // their tint is kept.
-        col.a = (nextEnabled)? 1f : 0.5f;
-        nextArrow.color = col;
+        nextColor.a = (nextEnabled)? 1f : 0.5f;
+        nextArrow.color = nextColor;
 
         this.prevEnabled = prevEnabled;
-        Color colprev = previousArrow.color;
-        colprev.a = (prevEnabled) ? 1f : 0.5f;
-        previousArrow.color = colprev;
+        Color previousColor = previousArrow.color;
+        previousColor.a = (prevEnabled) ? 1f : 0.5f;
+        previousArrow.color = previousColor;
     }
 
     public void SetLabelColor(Color color)
